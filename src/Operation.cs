@@ -1,0 +1,6 @@
+public enum Operation
+{
+    ADD = 1,
+    UPDATE = 2,
+    DELETE = 3
+}
