@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Collections;
-using VELRETRO.Common;
 
 namespace VELRETRO
 {

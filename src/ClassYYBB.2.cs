@@ -8,7 +8,6 @@ using DevExpress.XtraEditors;
 using System.Drawing.Imaging;
 using DevExpress.XtraGrid;
 using System.IO.Compression;
-using ICSharpCode.SharpZipLib.Checksums;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Management;
 

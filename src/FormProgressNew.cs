@@ -299,9 +299,7 @@ namespace VELRETRO
 
         private void checkBox_SQL_CheckedChanged(object sender, System.EventArgs e)
         {
-            // Saved under key "sql" but read under "SQL"; whether these are the same entry depends
-            // on how GetProfileValue compares keys.
-            Global.SetProfileValue("数据采集", "sql", checkBox_SQL.Checked);
+            Global.SetProfileValue("数据采集", "SQL", checkBox_SQL.Checked);
         }
     }
 }

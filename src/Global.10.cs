@@ -367,7 +367,7 @@ namespace VELRETRO
 		/// 处理收入数据 科室
 		/// </summary>
 		/// <param name="aBG"></param>
-		static public void ProcessSR_KS(ArrayList aBG, string strZC ,Progress dPro)
+		static public void ProcessSR_KS(ArrayList aBG, string strZC ,FormProgressNew dPro)
 		{
 			//判断破解
 			bool bPoJie = false;
@@ -473,9 +473,9 @@ namespace VELRETRO
 		/// 院级部门
 		/// </summary>
 		/// <param name="aBG"></param>
-		static private void ProcessSR_Y_KS(ArrayList aBG, Progress dPro)
+		static private void ProcessSR_Y_KS(ArrayList aBG, FormProgressNew dPro)
 		{
-			dPro.SetPrompt("正在处理【院级】收入\n");
+			dPro.LoadData("正在处理【院级】收入\n");
 
 			string strPrompt ;
 			foreach(CBGCL cb in aBG)
@@ -486,7 +486,7 @@ namespace VELRETRO
 				strPrompt = "正在处理【院级】收入\n";
 				strPrompt += cb.m_sBH + "  " + cb.m_sBM 
 					+ "  时间：" + cb.m_sDate;
-				dPro.SetPrompt(strPrompt);
+				dPro.LoadData(strPrompt);
 			}
 		}
 
@@ -494,9 +494,9 @@ namespace VELRETRO
 		/// 科级部门
 		/// </summary>
 		/// <param name="aBG"></param>
-		static private void ProcessSR_K_KS(ArrayList aBG, Progress  dPro)
+		static private void ProcessSR_K_KS(ArrayList aBG, FormProgressNew dPro)
 		{
-			dPro.SetPrompt("正在处理【科级】收入\n");
+			dPro.LoadData("正在处理【科级】收入\n");
 
 			string strPrompt ;
 			foreach(CBGCL cb in aBG)
@@ -507,7 +507,7 @@ namespace VELRETRO
 				strPrompt = "正在处理【科级】收入\n";
 				strPrompt += cb.m_sBH + "  " + cb.m_sBM 
 					+ "  时间：" + cb.m_sDate;
-				dPro.SetPrompt(strPrompt);
+				dPro.LoadData(strPrompt);
 
 			}
 		}
@@ -516,7 +516,7 @@ namespace VELRETRO
 		/// 个人部门
 		/// </summary>
 		/// <param name="aBG"></param>
-		static private void ProcessSR_R_KS(ArrayList aBG, Progress  dPro)
+		static private void ProcessSR_R_KS(ArrayList aBG, FormProgressNew dPro)
 		{
 			string strPrompt = "";
 			string strSQL = "";
@@ -531,7 +531,7 @@ namespace VELRETRO
 				strPrompt = "正在处理【个人】收入\n";
 				strPrompt += cb.m_sBH + "  " + cb.m_sBM 
 					+ "  时间：" + cb.m_sDate;
-				dPro.SetPrompt(strPrompt);
+				dPro.LoadData(strPrompt);
 
 				strSQL = " select cast(count(*) as varchar(100)) from " + str_t_hssj_R 
 					+ " where type = '收入' and sfcl=0 and bgly='" 

@@ -17,17 +17,11 @@ using DevExpress.XtraPrinting;
 using DevExpress.XtraSplashScreen;
 using DevExpress.XtraTab;
 
-using ICSharpCode.SharpZipLib.Checksums;
 using ICSharpCode.SharpZipLib.Zip;
 
-using OAppDemo;
 
-using YYJS.Model;
-using VELRETRO.Model;
 
-using Excel;
 
-using Microsoft.Office.Interop.Excel;
 using Microsoft.Office.Interop.Owc11;
 
 using System.Data.SqlClient;
@@ -604,14 +598,6 @@ namespace VELRETRO
             Global.ExecuteSQL(sSQL);
 
             conn.Close();
-        }
-
-        private static string EscapeSqlText(string s)
-        {
-            // Doubles each single quote so a value stays one SQL string literal, e.g. O'Neil
-            // becomes O''Neil. Null is passed through unchanged, so the caller's concatenation
-            // sees an empty piece.
-            return s == null ? s : s.Replace("'", "''");
         }
 
     }

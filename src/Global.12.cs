@@ -5,20 +5,15 @@ using System.Data.OleDb;
 using System.Security.Cryptography;
 using System.Collections;
 using System.Runtime.InteropServices;
-using VELRETRO.BLL.土建折旧;
 
 using Microsoft.Office.Interop.Owc11;
 using System.Text;
 using DevExpress.XtraGrid.Columns;
 using System.Data.SqlClient;
-using VELRETRO.Model;
-using UFIDA.U8.LINQ;
-using UFIDA.U8.LINQ.ZJD_01011;
 using DevExpress;
 using DevExpress.XtraGrid;
 using System.Management;
 using ICSharpCode.SharpZipLib.Zip;
-using ICSharpCode.SharpZipLib.Checksums;
 using DevExpress.XtraEditors;
 namespace VELRETRO
 {

@@ -9,16 +9,6 @@ namespace VELRETRO
 {
 	public partial class Global
 	{
-		/// <summary>
-		/// Doubling single quotes keeps user values inside SQL string literals. A null value is
-		/// passed back unchanged.
-		/// </summary>
-		private static string EscapeSqlText(string text)
-		{
-			if(text == null)
-				return text;
-			return text.Replace("'", "''");
-		}
 
 		private static bool Get_fpyj_special_rs_R(string fpyj,string zrzx,string xm)
 		{
@@ -315,10 +305,10 @@ namespace VELRETRO
 			conn.Close();
 		}
 
-		public static void CJZZAc990(Progress dPro)
+		public static void CJZZAc990(FormProgressNew dPro)
 		{
 			dPro.Show();
-			dPro.SetPrompt("连接数据库....");
+			dPro.LoadData("连接数据库....");
 
 			string sConnect = "Provider = SQLOLEDB; Data Source=" +
 				GetSingValue("select sj from "+str_t_rwxx+" where mc = '服务器名称'") +
@@ -337,7 +327,7 @@ namespace VELRETRO
 				MessageBox.Show("不能连接数据库");
 				return ;
 			}
-			dPro.SetPrompt("数据库已经连接上....");
+			dPro.LoadData("数据库已经连接上....");
 			OleDbTransaction tran = null;
 			try
 			{
@@ -369,7 +359,7 @@ namespace VELRETRO
 				catch
 				{
 				}
-				dPro.SetPrompt("最大凭证号：" + nMzh);
+				dPro.LoadData("最大凭证号：" + nMzh);
 
 				int pzCount = GetSingValueInt(" select count(distinct pzno) from " + str_t_pzdg);
 				if(!(pzCount > 0))
@@ -410,7 +400,7 @@ namespace VELRETRO
 						bzCount = 0;
 						kjfl=0;
 
-						dPro.SetPrompt("正在处理凭证：" + nMzh);
+						dPro.LoadData("正在处理凭证：" + nMzh);
 						string sPZRQ = GetRecorderString(dr1,4);
 
 						// The draft date is expected as yyyyMMdd and is written as yyyy.MM.dd, for

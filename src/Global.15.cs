@@ -375,14 +375,6 @@ namespace VELRETRO
 
 
 		/// <summary>
-		/// 把文本写成 SQL 字符串常量的内容（单引号成对写）
-		/// </summary>
-		private static string QuoteSqlText(string strValue)
-		{
-			return strValue == null ? null : strValue.Replace("'", "''");
-		}
-
-		/// <summary>
 		/// 取his的数据库连接 如果本地没有his的连接　则使用账套设置里的连接
 		/// </summary>
 		/// <returns>取his的数据库连接路径</returns>

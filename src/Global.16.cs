@@ -60,6 +60,7 @@ namespace VELRETRO
             }
         }
 
+#if DOBJPH // DoBJPH_ (the per-organisation step) is missing and nothing shows what it does; see README
         public static void DoBJPH(ArrayList sano, string zt,string datefrom,string dateto, bool bcleardate, FormProgressNew progress)
         {
             string orgcode;
@@ -72,6 +73,7 @@ namespace VELRETRO
             }
             progress.ShowText("处理完毕：");
         }
+#endif
 
         public static string Version()
         {
@@ -587,6 +589,13 @@ namespace VELRETRO
             return sql;
         }
 
+        /// <summary>
+        /// database.cfg 中各部分的表结构：表名后缀（大写）→ "(列定义…, primary key (…))"
+        /// </summary>
+        public static Hashtable m_dateTable_baseinfo_db = new Hashtable(), m_dateTable_baseinfo_rw = new Hashtable(),
+            m_dateTable_baseinfo_n = new Hashtable(), m_dateTable_baseinfo = new Hashtable(), m_dateTable_data = new Hashtable();
+        public static string m_strVer_datebasecf;
+
         public static bool GetDateTable()
         {
             string path = AppDomain.CurrentDomain.BaseDirectory;
@@ -663,6 +672,14 @@ namespace VELRETRO
             reader.Close();
             return true;
         }
+
+        public static string str_t_sr_xm, str_t_hssj_R, str_t_hssj_K, str_t_hssj_Y, str_t_fpbl, str_t_fpyjbl, str_t_fpyj, str_t_ftzc,
+            str_t_xtksdy, str_t_xtfpdy, str_t_sr_R, str_t_sr_K, str_t_zc_K, str_t_fpxs_K, str_t_fpxs_R, str_t_zrzxall, str_t_sxdy,
+            str_t_rydy, str_t_cyry_zc, str_t_cyry_fz, str_t_cyry_jjxy, str_t_knzy, str_t_bggl, str_t_pzdg, str_t_kmdz, str_t_kmdz_add,
+            str_t_kmdm, str_t_jzfs, str_t_srxm_his, str_t_zcxm_his, str_t_dfkm, str_rt_bgsx, str_rt_bgxx, str_t_bbqx, str_t_fzjjbl,
+            str_t_cfybl, str_t_kjzy_sr, str_t_log, str_t_GJBBSJ, str_t_JXKH, str_t_JXKH_K, str_t_JXKHZB, str_t_YPCSTZ, str_t_JJ_ZRZX,
+            str_t_JJ_ZRGR, str_t_GRFPXS, str_t_FPZC_GR2KS, str_t_hisdata_r, str_t_hisdata_k, str_t_jxkh_tz, str_t_kskhcs,
+            str_t_xmcb_gs, str_t_jxkhzb_gs, str_t_khdy, str_t_khry, str_t_BGPageSet;
 
         public static void GetTableName()
         {

@@ -12,6 +12,12 @@ namespace VELRETRO
 {
 	public partial class Global
 	{
+		private static int m_iRadom;
+		/// <summary>
+		/// 本次登记临时表的表名（"tb"+操作员）
+		/// </summary>
+		private static string m_strTemptbName = "";
+
 		/// <summary>
 		/// 得到本次临时表的名称。
 		/// </summary>
@@ -143,6 +149,10 @@ namespace VELRETRO
 			IPHostEntry host=Dns.GetHostByAddress(ip);
 			return host.HostName;
 		}
+
+		public static string str_rt_K, str_rt_R, str_rt_fpK, str_rt_fpR, str_rt_K_FZ, str_rt_R_FZ, str_rt_fpK_FZ, str_rt_fpR_FZ,
+			str_rt_fpK_gzl, str_rt_fpR_gzl, str_rt_sr_R, str_rt_sr_K, str_rt_zc_R, str_rt_zc_K, str_rt_zc_r_fxfz, str_rt_fpxs_K,
+			str_rt_fpxs_R, str_rt_R100;
 
 		/// <summary>
 		/// 获取一个随机数工作表名，适用于返回静态表，如系统配置表。

@@ -103,7 +103,7 @@ namespace VELRETRO
 		{
 			ArrayList alSelection= new ArrayList();
 			ArrayList alError=new ArrayList();
-			string sTable=Global.GetTableName();
+			Global.GetTableName();
 			htResult.Clear();
 			alSelection.Clear();
 			string sErrInfo=null;
@@ -140,7 +140,7 @@ namespace VELRETRO
 		/// </summary>
 		public static bool Check(string sFormula,Hashtable htResult,ArrayList alSelection,ArrayList alError)
 		{
-			string sTable=Global.GetTableName();
+			Global.GetTableName();
 			htResult.Clear();
 			alSelection.Clear();
 			string sErrInfo=null;

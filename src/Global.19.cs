@@ -387,15 +387,6 @@ namespace VELRETRO
 			return dblResult;
 		}
 
-		////SQL字符串值转义
-		private static string EscapeSqlValue(string vsValue)
-		{
-			// A null passes through unchanged. Otherwise single quotes are doubled for use inside
-			// a quoted SQL literal.
-			if(vsValue==null)
-				return null;
-			return vsValue.Replace("'","''");
-		}
 		/////////////////////////////////////////////////////////////////
 	/// 计算单一公式取值
 	/// </summary>

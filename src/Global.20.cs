@@ -15,6 +15,42 @@ namespace VELRETRO
 
 	public partial class Global
 	{
+		/// <summary>
+		/// 0x4E00–0x9FA5 每个汉字的拼音首字母（大写）。GB2312 一级汉字按拼音排列，
+		/// 下面是每个声母的第一个字；一级以外的字取其本身。
+		/// </summary>
+		private static string strChineseFirstPY
+		{
+			get
+			{
+				if (m_strChineseFirstPY != null) return m_strChineseFirstPY;
+				const string firsts = "啊芭擦搭蛾发噶哈击喀垃妈拿哦啪期然撒塌挖昔压匝";
+				const string letters = "ABCDEFGHJKLMNOPQRSTWXYZ";
+				System.Text.Encoding gb = System.Text.Encoding.GetEncoding("gb2312");
+				int[] starts = new int[firsts.Length];
+				for (int i = 0; i < firsts.Length; i++)
+				{
+					byte[] b = gb.GetBytes(firsts.Substring(i, 1));
+					starts[i] = b[0] * 256 + b[1];
+				}
+				char[] table = new char[0x9FA5 - 0x4E00 + 1];
+				for (int i = 0; i < table.Length; i++)
+				{
+					char ch = (char)(0x4E00 + i);
+					byte[] b = gb.GetBytes(new char[] { ch });
+					int code = b.Length == 2 ? b[0] * 256 + b[1] : 0;
+					table[i] = ch;
+					if (code < starts[0] || code > 0xD7F9) continue;    // 一级汉字 B0A1–D7F9
+					int k = starts.Length - 1;
+					while (starts[k] > code) k--;
+					table[i] = letters[k];
+				}
+				m_strChineseFirstPY = new string(table);
+				return m_strChineseFirstPY;
+			}
+		}
+		private static string m_strChineseFirstPY;
+
 		//疑为计算汉字拼音首字母
 		public static string GetChineseSpell(string strText)
 		{
@@ -354,11 +390,6 @@ namespace VELRETRO
 			string strSql;
 			strSql = " insert into " + str_t_log + " values('" + EscapeSqlText(strOpNo) + "'," + GetDateSql() + ",'" + EscapeSqlText(strOp) + "')";
 			ExecuteSQL(strSql);
-		}
-		private static string EscapeSqlText(string text)
-		{
-			if (text == null) return text;
-			return text.Replace("'", "''");
 		}
 		public static void GetKHKS_(System.Collections.Hashtable ht, string khdy)//ht kskk
 		{

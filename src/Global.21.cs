@@ -160,16 +160,6 @@ namespace VELRETRO
         }
 
         /// <summary>
-        /// SQL字符串值中的单引号转义
-        /// </summary>
-        private static string EscapeSqlValue(string s)
-        {
-            // Doubling single quotes keeps values inside their SQL string literal. null passes
-            // through unchanged.
-            return s == null ? null : s.Replace("'", "''");
-        }
-
-        /// <summary>
         /// 得到某一属性的名称
         /// </summary>
         /// <returns></returns>

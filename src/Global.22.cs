@@ -8,14 +8,6 @@ namespace VELRETRO
 {
     public partial class Global
     {
-        /// <summary>
-        /// Doubles every single quote so a value can sit inside a '...' SQL literal. A null input
-        /// stays null, and the callers then concatenate it as empty text.
-        /// </summary>
-        private static string SqlText(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
 
          /// <summary>
          /// Rebuilds the inpatient table (named by zy) and the outpatient table (named by mz). Each

@@ -2,12 +2,11 @@ using System;
 using System.Collections;
 using System.Windows.Forms;
 using System.Data.SqlClient;
-using Logic;
 namespace VELRETRO 
 {
 	public partial class Global
 	{
-		public static string m_strZT="", m_strDate="", m_hiszt="";
+		public static string m_hiszt="";
 		public static string str_t_zc_r_fxfz,str_t_zc_R,str_t_zrzx,str_t_zc_xm,str_t_rwxx;
 
 		/// <summary>

@@ -729,11 +729,6 @@ namespace VELRETRO
 			return gs;
 		}
 
-		private static string QuoteSqlText(string s)
-		{
-			return ("" + s).Replace("'","''");
-		}
-
 		/// <summary>
 		/// Expands only the first "/D" part. If it holds another "/D" part not starting with T, F
 		/// or D, that inner part is expanded first by recursion.

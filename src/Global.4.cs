@@ -3,7 +3,6 @@ using System.Collections;
 using System.Data.OleDb;
 using System.Management;
 using System.Windows.Forms;
-using VELRETRO.BillOPR;
 using Microsoft.Office.Interop.Owc11;
 using DevExpress.XtraEditors;
 
@@ -408,6 +407,17 @@ namespace VELRETRO
 		/// </summary>
 		private static void Process_XSJD_R(string strR)
 		{
+			Process_XSJD_R(strR, "yssj");
+		}
+		/// <summary>
+		/// 收入：每组应分的总额是 yssj*gdbl（sj = yssj*gdbl*fpyjbl）
+		/// </summary>
+		private static void Process_XSJD_R_sr(string strR)
+		{
+			Process_XSJD_R(strR, "yssj*gdbl");
+		}
+		private static void Process_XSJD_R(string strR, string strTotal)
+		{
 			//处理精度
 			string sql=" update "+strR+" set sj = cast(sj as decimal(38,"+m_iXSJD.ToString()+"))";
 			ExecuteSQL(sql);
@@ -415,7 +425,7 @@ namespace VELRETRO
 			OleDbConnection cnn=ConnectDB();
 			System.Collections.ArrayList clistrygh=new System.Collections.ArrayList(1);
 			System.Collections.ArrayList clistsql=new System.Collections.ArrayList(1);
-			sql=" select xmbm,zrzx,datetime,bgly,yssj,sum(sj) from "+strR+" group by xmbm,zrzx,datetime,bgly,yssj";
+			sql=" select xmbm,zrzx,datetime,bgly,"+strTotal+",sum(sj) from "+strR+" group by xmbm,zrzx,datetime,bgly,"+strTotal;
 			OleDbDataReader dr=null;
 			double d_ye,d_sj,d_lzye;
 			string xmbm,zrzx,datetime,bgly;

@@ -11,13 +11,6 @@ namespace VELRETRO
 {
     public partial class Global
     {
-        //把值放进SQL文本字面量前，将单引号加倍
-        static private string EscapeSqlLiteral(object value)
-        {
-            // Doubling single quotes keeps a value such as O'Brien inside one SQL string literal;
-            // a null value becomes an empty literal.
-            return Convert.ToString(value).Replace("'", "''");
-        }
 
         //处理间接效益科目
         static private bool ProcessZC_JJXY(ArrayList aBG, FormProgressNew dPro)

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Collections;
 using System.IO;
 using ICSharpCode.SharpZipLib.Zip ;
-using ICSharpCode.SharpZipLib.Checksums;
 using System.Management;
 using DevExpress.XtraGrid.Columns;
 using Microsoft.Office.Interop.Owc11;
@@ -79,6 +78,29 @@ namespace VELRETRO
 		public static string str_ys_bbqx ;
 		public static string str_ys_data_k ;
 		public static string str_ys_data_r ;
+		/// <summary>
+		/// 数据库类型（m_iDBType 的取值）
+		/// </summary>
+		public const int SQLSVR = 0, ORACLE = 1, SYBASEASE = 2;
+		/// <summary>
+		/// 程序名称（注册表根键）
+		/// </summary>
+		public static string m_strPrograme;
+		public static string strUserName, strUserCode;
+		/// <summary>
+		/// SQL出错时是否提示、是否写日志
+		/// </summary>
+		public static bool m_bShowError, m_bWriteLog;
+		public static System.IO.StreamWriter m_sw_log;
+		public static string m_strLastErr;
+		/// <summary>
+		/// 当前分配方案（zc_bh）及类型（支出/收入）
+		/// </summary>
+		public static string str_zc, str_zc_lx, m_strFpyjZCLX;
+		public static bool m_bYPFT, m_bKNZY, m_bError, m_bsr_zrzx;
+		public static Hashtable m_htFPYJ_lx = new Hashtable();
+		public static Hashtable htZRZX_ZL = new Hashtable();
+		public static string m_strTT_zy = "tb_temp_ry_zy", m_strTT_mz = "tb_temp_ry_mz";
 		public static Object[] m_myMenu;
 		private static VELRETRO.FormProgressNew formProgress=null;
 		[System.Runtime.InteropServices.DllImport("iphlpapi.dll", ExactSpelling = true)]
