@@ -102,7 +102,7 @@ namespace VELRETRO
 		public static Hashtable htZRZX_ZL = new Hashtable();
 		public static string m_strTT_zy = "tb_temp_ry_zy", m_strTT_mz = "tb_temp_ry_mz";
 		public static Object[] m_myMenu;
-		private static VELRETRO.FormProgressNew formProgress=null;
+		internal static VELRETRO.FormProgressNew formProgress=null;
 		[System.Runtime.InteropServices.DllImport("iphlpapi.dll", ExactSpelling = true)]
 		public static extern int SendARP(Int32 DestIP,Int32 SrcIP,[System.Runtime.InteropServices.Out]byte[] pMacAddr,ref   Int32 PhyAddrLen);
 

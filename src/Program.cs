@@ -3,9 +3,11 @@ using System.Data;
 using System.Data.OleDb;
 using System.Windows.Forms;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("VELRETRO.Tests")]
+
 namespace VELRETRO
 {
-	static class Program
+	public static class Program
 	{
 		/// <summary>
 		/// 程序入口
@@ -35,6 +37,12 @@ namespace VELRETRO
 			conn.Close();
 			if (!Global.GetDateTable())
 				return null;
+			// 新数据库：先建系统表
+			if (!Global.IsTableExist("tb_HIS_ZT"))
+			{
+				Global.CreateDB(false);
+				Global.formProgress.m_thread.Join();
+			}
 
 			DataTable zt = Global.GetTable("select bh, dqsj from tb_HIS_ZT order by bh");
 			if (zt != null && zt.Rows.Count > 0)

@@ -236,17 +236,23 @@ namespace System.Data.OleDb
         public override string GetName(int ordinal) { return pg.GetName(ordinal); }
         public override int GetOrdinal(string name) { return pg.GetOrdinal(name); }
         public override string GetDataTypeName(int ordinal) { return pg.GetDataTypeName(ordinal); }
-        public override Type GetFieldType(int ordinal) { return pg.GetFieldType(ordinal); }
+        /// <summary>PostgreSQL's bigint counts and sums are SQL Server's int (the schema holds no bigint).</summary>
+        public override Type GetFieldType(int ordinal) { Type t = pg.GetFieldType(ordinal); return t == typeof(long) ? typeof(int) : t; }
         public override DataTable GetSchemaTable() { return pg.GetSchemaTable(); }
         public override IEnumerator GetEnumerator() { return new DbEnumerator(this); }
         public override bool IsDBNull(int ordinal) { return pg.IsDBNull(ordinal); }
-        public override object GetValue(int ordinal) { return pg.GetValue(ordinal); }
-        public override int GetValues(object[] values) { return pg.GetValues(values); }
+        public override object GetValue(int ordinal) { object v = pg.GetValue(ordinal); return v is long ? (object)checked((int)(long)v) : v; }
+        public override int GetValues(object[] values)
+        {
+            int n = Math.Min(values.Length, FieldCount);
+            for (int i = 0; i < n; i++) values[i] = GetValue(i);
+            return n;
+        }
 
         /// <summary>A NULL throws as it does over OleDb; other values convert (PostgreSQL may hand back a wider type).</summary>
         private object NotNull(int ordinal)
         {
-            object v = pg.GetValue(ordinal);
+            object v = GetValue(ordinal);
             if (v is DBNull) throw new InvalidCastException("Specified cast is not valid.");
             return v;
         }
