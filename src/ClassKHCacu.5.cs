@@ -61,7 +61,7 @@ namespace VELRETRO
 					{
 						string classtype="";
 						string classvalue="";
-						Global.GetLV(sj,out classtype,out classvalue);
+						Global.GetLV(sj,ref classtype,ref classvalue);
 						if (classvalue=="")  
 						{
 							if (progress!=null) 
@@ -156,7 +156,7 @@ namespace VELRETRO
 						if (sj=="") 
 							continue;
 						string viewtype="";
-						Global.GetHisVT(sj,out sj,out viewtype);
+						Global.GetHisVT(sj,ref sj,ref viewtype);
 						if (sj=="") 
 							continue;
 						// The match is a prefix match, so one code removes every entry that starts
@@ -322,7 +322,7 @@ namespace VELRETRO
 					{
 						string classtype="";
 						string classvalue="";
-						Global.GetLV(sj,out classtype,out classvalue);
+						Global.GetLV(sj,ref classtype,ref classvalue);
 						if (classvalue=="")  
 						{
 							if (progress!=null) 
@@ -395,7 +395,7 @@ namespace VELRETRO
 					{
 						string classtype="";
 						string classvalue="";
-						Global.GetLV(sj,out classtype,out classvalue);
+						Global.GetLV(sj,ref classtype,ref classvalue);
 						if (classvalue=="")  
 						{
 							if (progress!=null) 
@@ -454,7 +454,7 @@ namespace VELRETRO
 							if (sj!="") 
 							{
 								string viewtype="";
-								Global.GetHisVT(sj,out sj,out viewtype);
+								Global.GetHisVT(sj,ref sj,ref viewtype);
 								if (sj!="") 
 								{
 									hisfrom=hisfrom+" or ( xmbm like '"+EscapeSqlLiteral(sj)+"%' ";

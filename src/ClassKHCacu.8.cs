@@ -769,11 +769,5 @@ namespace VELRETRO
             }
         }
 
-        private static string EscapeSqlLiteral(string value)
-        {
-            if (value == null)
-                return value;
-            return value.Replace("'", "''");
-        }
     }
 }

@@ -40,9 +40,36 @@ namespace VELRETRO
         private static Microsoft.Office.Interop.Owc11.SpreadsheetClass g_WebSpreadsheet = null;
         private static string g_path = "";
 
-        private static string SqlStr(string value)
+        /// <summary>
+        /// 读取报表 bh 的表样到表格，打印属性读进 bgdysx（见 ReportLayout.Load）
+        /// </summary>
+        public static void LoadTable(string bh, string path, string type, Microsoft.Office.Interop.Owc11.SpreadsheetClass sheet, ArrayList bgdysx)
         {
-            return value == null ? null : value.Replace("'", "''");
+            string file = ReportLayout.Load(m_strTableName, m_strBGDYSX, m_strDateTimeCur, bh, path, type, bgdysx);
+            if (file != "") sheet.HTMLURL = file;
+        }
+        public static void LoadTable(string bh, string path, string type, AxMicrosoft.Office.Interop.Owc11.AxSpreadsheet sheet, ArrayList bgdysx)
+        {
+            string file = ReportLayout.Load(m_strTableName, m_strBGDYSX, m_strDateTimeCur, bh, path, type, bgdysx);
+            if (file != "") sheet.HTMLURL = file;
+        }
+
+        /// <summary>
+        /// 把结果表排进表格（axSpreadsheet 为空时排进 g_WebSpreadsheet）：科室级按责任中心，否则按人员（见 ReportLayout.Construct）
+        /// </summary>
+        internal static void ConstructTable(string tbResult, AxMicrosoft.Office.Interop.Owc11.AxSpreadsheet axSpreadsheet, ArrayList bgdysx, string fpfs, string type, string bh, string zrzxsel)
+        {
+            ReportLayout.Construct(tbResult, axSpreadsheet != null ? axSpreadsheet.ActiveSheet : g_WebSpreadsheet.ActiveSheet,
+                bgdysx, fpfs.IndexOf("科室") == -1, false, type, Global.GetCodeFromText(zrzxsel ?? ""));
+        }
+
+        /// <summary>
+        /// 账簿式：结果表每个日期和摘要一行排进表格，bks 为按科室（见 ReportLayout.Construct）
+        /// </summary>
+        internal static void ConstructTable_zb(string tbResult, AxMicrosoft.Office.Interop.Owc11.AxSpreadsheet axSpreadsheet, ArrayList bgdysx, string fpfs, string type, string bh, bool bks)
+        {
+            ReportLayout.Construct(tbResult, axSpreadsheet != null ? axSpreadsheet.ActiveSheet : g_WebSpreadsheet.ActiveSheet,
+                bgdysx, !bks, true, type, "");
         }
 
         #region 过账簿处理程序

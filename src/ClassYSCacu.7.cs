@@ -625,12 +625,6 @@ namespace VELRETRO
             }
         }
 
-        private static string SqlText(string value)
-        {
-            if (value == null) return value;
-            return value.Replace("'", "''");
-        }
-
     }
 
 }

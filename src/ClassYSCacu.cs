@@ -838,13 +838,6 @@ namespace VELRETRO
         }
 
 
-        //SQL字符串常量中的单引号加倍
-        private static string SqlText(string s)
-        {
-            if (s == null) return s;
-            return s.Replace("'", "''");
-        }
-
         //判断数字
         private static bool IsDigit(string s)
         {

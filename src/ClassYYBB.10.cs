@@ -31,17 +31,44 @@ namespace VELRETRO
 		private static string g_strType = "";
 		private static FormProgressNew g_formProgress = null;
 		private static Microsoft.Office.Interop.Owc11.SpreadsheetClass g_WebSpreadsheet = null;
+
+        /// <summary>
+        /// 读取报表 bh 的表样到表格，打印属性读进 bgdysx（见 ReportLayout.Load）
+        /// </summary>
+        public static void LoadTable(string bh, string path, string type, Microsoft.Office.Interop.Owc11.SpreadsheetClass sheet, ArrayList bgdysx)
+        {
+            string file = ReportLayout.Load(m_strTableName, m_strBGDYSX, m_strDateTimeCur, bh, path, type, bgdysx);
+            if (file != "") sheet.HTMLURL = file;
+        }
+        public static void LoadTable(string bh, string path, string type, AxMicrosoft.Office.Interop.Owc11.AxSpreadsheet sheet, ArrayList bgdysx)
+        {
+            string file = ReportLayout.Load(m_strTableName, m_strBGDYSX, m_strDateTimeCur, bh, path, type, bgdysx);
+            if (file != "") sheet.HTMLURL = file;
+        }
+
+        /// <summary>
+        /// 把结果表排进表格（axSpreadsheet 为空时排进 g_WebSpreadsheet）：科室级按责任中心，否则按人员（见 ReportLayout.Construct）
+        /// </summary>
+        internal static void ConstructTable(string tbResult, AxMicrosoft.Office.Interop.Owc11.AxSpreadsheet axSpreadsheet, ArrayList bgdysx, string fpfs, string type, string bh, string zrzxsel)
+        {
+            ReportLayout.Construct(tbResult, axSpreadsheet != null ? axSpreadsheet.ActiveSheet : g_WebSpreadsheet.ActiveSheet,
+                bgdysx, fpfs.IndexOf("科室") == -1, false, type, Global.GetCodeFromText(zrzxsel ?? ""));
+        }
+
+        /// <summary>
+        /// 账簿式：结果表每个日期和摘要一行排进表格，bks 为按科室（见 ReportLayout.Construct）
+        /// </summary>
+        internal static void ConstructTable_zb(string tbResult, AxMicrosoft.Office.Interop.Owc11.AxSpreadsheet axSpreadsheet, ArrayList bgdysx, string fpfs, string type, string bh, bool bks)
+        {
+            ReportLayout.Construct(tbResult, axSpreadsheet != null ? axSpreadsheet.ActiveSheet : g_WebSpreadsheet.ActiveSheet,
+                bgdysx, !bks, true, type, "");
+        }
 		private static string g_path = "";
 
         public static string m_strTT_zy = "tb_temp_ry_zy_jx";
         public static string m_strTT_mz = "tb_temp_ry_mz_jx";
 		private static bool g_bzb=false;
 		private static int g_bbgs=0;//报表格式 0: 已有客户端程序格式  ； 1 web 程序格式 (在数据字段中 用,号分隔 )
-
-		private static string SqlText(string s)
-		{
-			return s == null ? "" : s.Replace("'", "''");
-		}
 
 		//输出表格数据 ,产生Html文件
 		public static string GetTableData(string strBH,string kjq,string zt,string unit,string m_strType,string path, bool bcalcu,Microsoft.Office.Interop.Owc11.SpreadsheetClass axSpreadsheet,bool bOutAsFile)

@@ -6,6 +6,7 @@ using System.IO;
 using Microsoft.Win32;
 using DevExpress.XtraEditors;
 using Microsoft.Office.Interop.Owc11;
+using AxMicrosoft.Office.Interop.Owc11;
 using ICSharpCode.SharpZipLib.Zip;
 
 namespace VELRETRO

@@ -20,6 +20,29 @@ namespace VELRETRO.Tests
             Global.GetConnStringFromReg();
         }
 
+        /// <summary>
+        /// A new database started by the program (Start creates the system tables), then account set 01 at period
+        /// 202403 with its staff permissions, started again.
+        /// </summary>
+        public static FormMain Started(string catalog)
+        {
+            Fresh(catalog);
+            Program.Start();
+            Global.ExecuteSQL("insert into tb_HIS_ZT (bh, mc, dqsj) values('01', '测试医院', '20240301')");
+            Global.ExecuteSQL("insert into tbQX_zt (zt, gh, qx) values('01', 'postgres', 'syvenex|系统维护|创建本期数据表')");
+            Global.ExecuteSQL("insert into tbQX_zt (zt, gh, qx) values('01', '002', 'syvenex|系统维护|升级数据库')");
+            return Program.Start();
+        }
+
+        /// <summary>Started, and the period's tables created from the menu.</summary>
+        public static FormMain WithPeriodTables(string catalog)
+        {
+            FormMain form = Started(catalog);
+            form.barButtonItemCreateZT.PerformClick();
+            Global.formProgress.m_thread.Join();
+            return form;
+        }
+
         /// <summary>Logs in to a new, empty database (a schema of its own).</summary>
         public static void Fresh(string catalog)
         {

@@ -5,21 +5,10 @@ namespace VELRETRO.Tests
 {
     public class StartTests
     {
-        /// <summary>A new database: Start creates the system tables itself; then one account set, period and staff.</summary>
-        private static FormMain StartOnNewDatabase(string catalog)
-        {
-            Database.Fresh(catalog);
-            Program.Start();
-            Global.ExecuteSQL("insert into tb_HIS_ZT (bh, mc, dqsj) values('01', '测试医院', '20240301')");
-            Global.ExecuteSQL("insert into tbQX_zt (zt, gh, qx) values('01', 'postgres', 'syvenex|系统维护|创建本期数据表')");
-            Global.ExecuteSQL("insert into tbQX_zt (zt, gh, qx) values('01', '002', 'syvenex|系统维护|升级数据库')");
-            return Program.Start();
-        }
-
         [Fact]
         public void StartTakesThePeriodAndCreatesItsTablesFromTheMenu()
         {
-            FormMain form = StartOnNewDatabase("vt_start");
+            FormMain form = Database.Started("vt_start");
             Assert.Equal("01", Global.m_strZT);
             Assert.Equal("202403", Global.m_strDate);
             Assert.Equal("20240301", Global.m_strDateD);
@@ -34,7 +23,7 @@ namespace VELRETRO.Tests
         [Fact]
         public void MenuSettingEnablesEachStaffNumbersItems()
         {
-            FormMain form = StartOnNewDatabase("vt_menu");
+            FormMain form = Database.Started("vt_menu");
             Assert.True(form.barButtonItemCreateZT.Enabled);
             Assert.False(form.barButtonItemUpdateDB.Enabled);
 
@@ -47,9 +36,7 @@ namespace VELRETRO.Tests
         [Fact]
         public void UpdateDateBaseRunsTheNewerBlocksForEachPeriod()
         {
-            FormMain form = StartOnNewDatabase("vt_update");
-            form.barButtonItemCreateZT.PerformClick();
-            Global.formProgress.m_thread.Join();
+            Database.WithPeriodTables("vt_update");
             Global.ExecuteSQL("insert into " + Global.str_t_zrzx + " (bm, mc) values('0101', '内科门诊')");
 
             Global.UpdateDateBase();

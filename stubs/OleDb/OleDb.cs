@@ -182,7 +182,7 @@ namespace System.Data.OleDb
             return c;
         }
 
-        private T Run<T>(Func<NpgsqlCommand, T> f)
+        internal T Run<T>(Func<NpgsqlCommand, T> f)
         {
             NpgsqlCommand c = null;
             try
@@ -212,7 +212,7 @@ namespace System.Data.OleDb
         private readonly NpgsqlCommand command;
         private readonly NpgsqlDataReader pg;
         private readonly CommandBehavior behavior;
-        internal OleDbDataReader(NpgsqlCommand command, NpgsqlDataReader pg, CommandBehavior behavior) { this.command = command; this.pg = pg; this.behavior = behavior; }
+        internal protected OleDbDataReader(NpgsqlCommand command, NpgsqlDataReader pg, CommandBehavior behavior) { this.command = command; this.pg = pg; this.behavior = behavior; }
 
         public override bool Read()
         {

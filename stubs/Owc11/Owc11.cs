@@ -1,11 +1,17 @@
 // Stand-in for Office Web Components 11 (Microsoft.Office.Interop.Owc11), the spreadsheet this program fills,
 // reads and prints. OWC is a Windows ActiveX control that can't be had here; this is a working sheet kept in
-// memory: cell values, formulas, text and number format, font, fill, borders, alignment, merges, row heights and
-// column widths, used range, inserting and deleting rows and columns. Only the members the program calls are here.
+// memory: cell values, formulas (their results computed by NPOI's evaluator), text and number format, font, fill,
+// borders, alignment, merges, row heights and column widths, used range, inserting and deleting rows and columns,
+// Export to an HTML file and HTMLURL loading such a file back. Only the members the program calls are here.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
+using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
 
 namespace Microsoft.Office.Interop.Owc11
 {
@@ -47,6 +53,10 @@ namespace Microsoft.Office.Interop.Owc11
 
     public class Worksheet
     {
+        internal int version;             // bumped on every change of values or formulas
+        private int evaluatedVersion = -1;
+        private HSSFWorkbook workbook;
+        private IFormulaEvaluator evaluator;
         internal readonly SortedDictionary<long, CellData> cells = new SortedDictionary<long, CellData>();
         internal readonly List<int[]> merges = new List<int[]>();          // r1, c1, r2, c2
         internal readonly Dictionary<int, double> rowHeights = new Dictionary<int, double>();
@@ -66,6 +76,51 @@ namespace Microsoft.Office.Interop.Owc11
             CellData c = Get(row, col);
             if (c == null) cells[Key(row, col)] = c = new CellData();
             return c;
+        }
+
+        /// <summary>The result of the formula at row, col, from NPOI's evaluator over a copy of this sheet.</summary>
+        internal object Evaluate(int row, int col)
+        {
+            if (evaluatedVersion != version)
+            {
+                workbook = new HSSFWorkbook();
+                ISheet sh = workbook.CreateSheet(Name);
+                foreach (KeyValuePair<long, CellData> kv in cells)
+                {
+                    int r = (int)(kv.Key >> 20), c = (int)(kv.Key & 0xFFFFF);
+                    if (r > 65536 || c > 256) continue;
+                    ICell x = (sh.GetRow(r - 1) ?? sh.CreateRow(r - 1)).CreateCell(c - 1);
+                    object v = kv.Value.Value;
+                    try
+                    {
+                        if (kv.Value.Formula != null) x.SetCellFormula(kv.Value.Formula.Substring(1));
+                        else if (v is string) x.SetCellValue((string)v);
+                        else if (v is bool) x.SetCellValue((bool)v);
+                        else if (v is DateTime) x.SetCellValue((DateTime)v);
+                        else if (v != null) x.SetCellValue(Convert.ToDouble(v, CultureInfo.InvariantCulture));
+                    }
+                    catch (Exception) { x.SetCellErrorValue(FormulaError.NAME.Code); }
+                }
+                evaluator = workbook.GetCreationHelper().CreateFormulaEvaluator();
+                evaluatedVersion = version;
+            }
+            IRow rw = workbook.GetSheetAt(0).GetRow(row - 1);
+            ICell cell = rw == null ? null : rw.GetCell(col - 1);
+            if (cell == null) return null;
+            if (cell.CellType == CellType.Error) return "#NAME?";
+            try
+            {
+                CellValue cv = evaluator.Evaluate(cell);
+                switch (cv.CellType)
+                {
+                    case CellType.Numeric: return cv.NumberValue;
+                    case CellType.String: return cv.StringValue;
+                    case CellType.Boolean: return cv.BooleanValue;
+                    case CellType.Error: return FormulaError.ForInt(cv.ErrorValue).String;
+                    default: return null;
+                }
+            }
+            catch (Exception) { return "#VALUE!"; }
         }
 
         public Range get_Range(object cell1, object cell2)
@@ -132,6 +187,7 @@ namespace Microsoft.Office.Interop.Owc11
         /// <summary>Moves cells at and after row (or column) `at` by `count`; a negative count deletes.</summary>
         internal void Shift(bool rows, int at, int count)
         {
+            version++;
             List<KeyValuePair<long, CellData>> all = new List<KeyValuePair<long, CellData>>(cells);
             cells.Clear();
             foreach (KeyValuePair<long, CellData> kv in all)
@@ -206,10 +262,10 @@ namespace Microsoft.Office.Interop.Owc11
         public object LineStyle { get { return new Border(range, -1).LineStyle; } set { new Border(range, -1).LineStyle = value; } }
     }
 
-    public class Font
+    public class RangeFont
     {
         private readonly Range range;
-        internal Font(Range range) { this.range = range; }
+        internal RangeFont(Range range) { this.range = range; }
         CellData First { get { return range.Sheet.Get(range.Row, range.Column) ?? new CellData(); } }
         public object Name { get { return First.FontName; } set { range.Each(c => c.FontName = Convert.ToString(value)); } }
         public object Size { get { return First.FontSize; } set { range.Each(c => c.FontSize = Convert.ToDouble(value)); } }
@@ -300,6 +356,7 @@ namespace Microsoft.Office.Interop.Owc11
         void Store(int r, int c, object value)
         {
             CellData d = Sheet.Make(r, c);
+            Sheet.version++;
             d.Formula = null;
             string s = value as string;
             if (s != null && s.StartsWith("=") && s.Length > 1) { d.Formula = s; d.Value = null; return; }
@@ -313,7 +370,7 @@ namespace Microsoft.Office.Interop.Owc11
         {
             CellData d = Sheet.Get(r, c);
             if (d == null) return null;
-            return d.Value;
+            return d.Formula != null ? Sheet.Evaluate(r, c) : d.Value;
         }
 
         public object Formula
@@ -350,7 +407,7 @@ namespace Microsoft.Office.Interop.Owc11
         public object Locked { get { return (Sheet.Get(Row, Column) ?? new CellData()).Locked; } set { Each(c => c.Locked = Convert.ToBoolean(value)); } }
         public object HorizontalAlignment { get { return (Sheet.Get(Row, Column) ?? new CellData()).HAlign; } set { Each(c => c.HAlign = Convert.ToInt32(value)); } }
         public object VerticalAlignment { get { return (Sheet.Get(Row, Column) ?? new CellData()).VAlign; } set { Each(c => c.VAlign = Convert.ToInt32(value)); } }
-        public Font Font { get { return new Font(this); } }
+        public RangeFont Font { get { return new RangeFont(this); } }
         public Interior Interior { get { return new Interior(this); } }
         public Borders Borders { get { return new Borders(this); } }
 
@@ -448,6 +505,101 @@ namespace Microsoft.Office.Interop.Owc11
         public bool ScreenUpdating { get; set; }
         public bool DisplayWorkbookTabs { get; set; }
         public bool DisplayColumnHeadings { get; set; }
+        public Range get_Range(object cell1, object cell2) { return ActiveSheet.get_Range(cell1, cell2); }
+
+        /// <summary>Setting it loads a sheet that Export wrote (a path, or a file: URL).</summary>
+        public string HTMLURL
+        {
+            get { return htmlUrl; }
+            set { htmlUrl = value; ActiveSheet = SheetFile.Read(File.ReadAllText(Regex.Replace(value, "^file:/*", "/").Replace('\\', '/'), Encoding.UTF8)); }
+        }
+        private string htmlUrl = "";
+
+        /// <summary>Writes the active sheet to a file as an HTML table that HTMLURL reads back.</summary>
+        public void Export(string fileName, SheetExportActionEnum action, SheetExportFormat format)
+        {
+            File.WriteAllText(fileName, SheetFile.Write(ActiveSheet), Encoding.UTF8);
+        }
+    }
+
+    /// <summary>The exported file: one HTML table, a td for each cell, with what the cell holds in data- attributes.</summary>
+    internal static class SheetFile
+    {
+        static string A(string s) { return System.Net.WebUtility.HtmlEncode(s ?? ""); }
+
+        public static string Write(Worksheet sheet)
+        {
+            StringBuilder b = new StringBuilder("<html><head><meta charset=\"utf-8\"></head><body><table data-sheet=\"" + A(sheet.Name) + "\">\n");
+            foreach (KeyValuePair<int, double> w in sheet.colWidths)
+                b.AppendFormat(CultureInfo.InvariantCulture, "<col data-col=\"{0}\" width=\"{1}\">\n", w.Key, w.Value);
+            int row = 0;
+            foreach (KeyValuePair<long, CellData> kv in sheet.cells)
+            {
+                int r = (int)(kv.Key >> 20), c = (int)(kv.Key & 0xFFFFF);
+                CellData d = kv.Value;
+                if (r != row)
+                {
+                    b.Append(row == 0 ? "" : "</tr>\n");
+                    double h;
+                    b.AppendFormat(CultureInfo.InvariantCulture, "<tr data-row=\"{0}\"{1}>", r, sheet.rowHeights.TryGetValue(r, out h) ? string.Format(CultureInfo.InvariantCulture, " height=\"{0}\"", h) : "");
+                    row = r;
+                }
+                int[] m = sheet.MergeAt(r, c);
+                string type = d.Value is string ? "s" : d.Value is bool ? "b" : d.Value == null ? "" : "n";
+                b.AppendFormat(CultureInfo.InvariantCulture,
+                    "<td data-cell=\"{0}\" data-type=\"{1}\" data-formula=\"{2}\" data-format=\"{3}\" data-font=\"{4}|{5}|{6}|{7}|{8}|{9}\" data-fill=\"{10}\" data-align=\"{11}|{12}\" data-border=\"{13}|{14}|{15}\" data-locked=\"{16}\" data-merge=\"{17}\">{18}</td>",
+                    Worksheet.ColumnName(c) + r, type, A(d.Formula), A(d.NumberFormat), A(d.FontName), d.FontSize, d.Bold ? 1 : 0, d.Italic ? 1 : 0, d.Underline ? 1 : 0, d.FontColor,
+                    d.FillColor, d.HAlign, d.VAlign, string.Join(",", d.BorderStyle), string.Join(",", d.BorderWeight), string.Join(",", d.BorderColor), d.Locked ? 1 : 0,
+                    m != null && m[0] == r && m[1] == c ? Worksheet.ColumnName(m[3]) + m[2] : "",
+                    A(d.Value is double ? ((double)d.Value).ToString("R", CultureInfo.InvariantCulture) : Convert.ToString(d.Value, CultureInfo.InvariantCulture)));
+            }
+            b.Append(row == 0 ? "" : "</tr>\n").Append("</table></body></html>\n");
+            return b.ToString();
+        }
+
+        public static Worksheet Read(string html)
+        {
+            Worksheet sheet = new Worksheet();
+            Match t = Regex.Match(html, "<table data-sheet=\"([^\"]*)\"");
+            if (t.Success) sheet.Name = System.Net.WebUtility.HtmlDecode(t.Groups[1].Value);
+            foreach (Match m in Regex.Matches(html, "<col data-col=\"(\\d+)\" width=\"([^\"]+)\">"))
+                sheet.colWidths[int.Parse(m.Groups[1].Value)] = double.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture);
+            foreach (Match m in Regex.Matches(html, "<tr data-row=\"(\\d+)\" height=\"([^\"]+)\">"))
+                sheet.rowHeights[int.Parse(m.Groups[1].Value)] = double.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture);
+            foreach (Match m in Regex.Matches(html, "<td((?: data-[a-z]+=\"[^\"]*\")+)>([^<]*)</td>"))
+            {
+                Dictionary<string, string> a = new Dictionary<string, string>();
+                foreach (Match p in Regex.Matches(m.Groups[1].Value, "data-([a-z]+)=\"([^\"]*)\""))
+                    a[p.Groups[1].Value] = System.Net.WebUtility.HtmlDecode(p.Groups[2].Value);
+                int[] at = Worksheet.ParseArea(a["cell"]);
+                CellData d = sheet.Make(at[0], at[1]);
+                string text = System.Net.WebUtility.HtmlDecode(m.Groups[2].Value);
+                d.Value = a["type"] == "s" ? text : a["type"] == "b" ? (object)bool.Parse(text) : a["type"] == "n" ? (object)double.Parse(text, CultureInfo.InvariantCulture) : null;
+                d.Formula = a["formula"] == "" ? null : a["formula"];
+                d.NumberFormat = a["format"];
+                string[] f = a["font"].Split('|');
+                d.FontName = f[0]; d.FontSize = double.Parse(f[1], CultureInfo.InvariantCulture);
+                d.Bold = f[2] == "1"; d.Italic = f[3] == "1"; d.Underline = f[4] == "1"; d.FontColor = int.Parse(f[5]);
+                d.FillColor = int.Parse(a["fill"]);
+                string[] al = a["align"].Split('|');
+                d.HAlign = int.Parse(al[0]); d.VAlign = int.Parse(al[1]);
+                string[] bd = a["border"].Split('|');
+                for (int k = 0; k < 3; k++)
+                {
+                    string[] v = bd[k].Split(',');
+                    int[] to = k == 0 ? d.BorderStyle : k == 1 ? d.BorderWeight : d.BorderColor;
+                    for (int j = 0; j < 4; j++) to[j] = int.Parse(v[j]);
+                }
+                d.Locked = a["locked"] == "1";
+                if (a["merge"] != "")
+                {
+                    int[] end = Worksheet.ParseArea(a["merge"]);
+                    sheet.merges.Add(new[] { at[0], at[1], end[0], end[1] });
+                }
+            }
+            sheet.version++;
+            return sheet;
+        }
     }
 }
 
@@ -461,5 +613,9 @@ namespace AxMicrosoft.Office.Interop.Owc11
         private readonly SpreadsheetClass sheets = new SpreadsheetClass();
         public Worksheet ActiveSheet { get { return sheets.ActiveSheet; } }
         public bool ScreenUpdating { get { return sheets.ScreenUpdating; } set { sheets.ScreenUpdating = value; } }
+        public bool DisplayColumnHeadings { get { return sheets.DisplayColumnHeadings; } set { sheets.DisplayColumnHeadings = value; } }
+        public string HTMLURL { get { return sheets.HTMLURL; } set { sheets.HTMLURL = value; } }
+        public Range get_Range(object cell1, object cell2) { return sheets.get_Range(cell1, cell2); }
+        public void Export(string fileName, SheetExportActionEnum action, SheetExportFormat format) { sheets.Export(fileName, action, format); }
     }
 }

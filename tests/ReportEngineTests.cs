@@ -1,0 +1,109 @@
+using System.Collections;
+using System.IO;
+using AxMicrosoft.Office.Interop.Owc11;
+using Microsoft.Office.Interop.Owc11;
+using VELRETRO;
+using Xunit;
+
+namespace VELRETRO.Tests
+{
+    /// <summary>Each engine loads a stored report layout and lays a result table onto it.</summary>
+    public class ReportEngineTests
+    {
+        static readonly string Dir = Path.GetTempPath();
+
+        /// <summary>
+        /// Report R1 in the version table `tables`: an old layout (20240101) and a later one (20240501), each an
+        /// exported sheet; its print attributes put department code and name in columns 1-2 (or date and memo),
+        /// items 1001 and 1002 in columns 3-4, all in header row 1.
+        /// </summary>
+        static void StoreLayout(string tables, string bgdysx, string type, string codeColumn, string nameColumn)
+        {
+            foreach (string version in new[] { "20240101", "20240501" })
+            {
+                SpreadsheetClass sheet = new SpreadsheetClass();
+                Global.SetRangeText(sheet.ActiveSheet, "A1", version == "20240101" ? codeColumn : "新表样");
+                Global.SetRangeText(sheet.ActiveSheet, "C1", "门诊收入");
+                string file = Path.Combine(Dir, "layout" + version + ".htm");
+                sheet.Export(file, SheetExportActionEnum.ssExportActionNone, SheetExportFormat.ssExportHTML);
+                Global.ExecuteSQL("insert into " + tables + " (no, type, version) values('R1', '" + type + "', '" + version + "')");
+                Assert.True(Global.SaveFileToDB("update " + tables + " set frame=@image where version='" + version + "'", "image", file));
+            }
+            Global.ExecuteSQL("insert into " + bgdysx + " values('R1', '" + type + "', '1-0', '" + codeColumn + "', '列', '', '')");
+            Global.ExecuteSQL("insert into " + bgdysx + " values('R1', '" + type + "', '2-0', '" + nameColumn + "', '列', '', '')");
+            Global.ExecuteSQL("insert into " + bgdysx + " values('R1', '" + type + "', '3-0', '项目代码', '行', '1001', '门诊收入')");
+            Global.ExecuteSQL("insert into " + bgdysx + " values('R1', '" + type + "', '4-0', '项目代码', '行', '1002', '住院收入')");
+        }
+
+        static string Result(string rows)
+        {
+            string table = Global.GetTempTableName();
+            Global.ExecuteSQL("create table " + table + " (xmbm varchar(50), zrzx varchar(50), rygh varchar(50), sj float, tdatetime varchar(50), zy varchar(50))");
+            Global.ExecuteSQL("insert into " + table + " values " + rows);
+            return table;
+        }
+
+        static string Cell(AxSpreadsheet ax, string cell)
+        {
+            return Global.o2s(ax.ActiveSheet.get_Range(cell, cell).get_Value(XlRangeValueType.xlRangeValueDefault));
+        }
+
+        [Fact]
+        public void AssessmentLaysOneRowPerPerson()
+        {
+            Database.WithPeriodTables("vt_kh");
+            StoreLayout(" tb01202403_Tables ", " tb01202403_bgdysx ", "考核", "人员代码", "人员姓名");
+            Global.ExecuteSQL("insert into " + Global.str_t_khry + " (gh, xm, zrzx) values('007', '张三', '0101')");
+            ClassKHCacu.GetTempTable();
+            AxSpreadsheet ax = new AxSpreadsheet();
+            ArrayList bgdysx = new ArrayList();
+
+            ClassKHCacu.LoadTable("R1", Dir, "考核", ax, bgdysx);
+            Assert.Equal(4, bgdysx.Count);
+            Assert.Equal("人员代码", Cell(ax, "A1"));
+            ClassKHCacu.ConstructTable(Result("('1001','0101','007',2,'',''),('1001','0101','008',3,'',''),('1002','0101','007',1.5,'','')"),
+                ax, bgdysx, "个人", "考核", "R1", "");
+            Assert.Equal(new[] { "007", "张三", "2", "1.5" }, new[] { Cell(ax, "A2"), Cell(ax, "B2"), Cell(ax, "C2"), Cell(ax, "D2") });
+            Assert.Equal(new[] { "008", "", "3", "" }, new[] { Cell(ax, "A3"), Cell(ax, "B3"), Cell(ax, "C3"), Cell(ax, "D3") });
+        }
+
+        [Fact]
+        public void BudgetLedgerLaysOneRowPerDateAndMemo()
+        {
+            Database.WithPeriodTables("vt_ys");
+            Global.ExecuteSQL("select * into " + Global.str_ys_tables + " from tb01202403_Tables where 1=0");
+            Global.ExecuteSQL("select * into " + Global.str_ys_bgdysx + " from tb01202403_bgdysx where 1=0");
+            StoreLayout(Global.str_ys_tables, Global.str_ys_bgdysx, "考核", "日期", "摘要");
+            ClassYSCacu.GetTempTable();
+            AxSpreadsheet ax = new AxSpreadsheet();
+            ArrayList bgdysx = new ArrayList();
+
+            ClassYSCacu.LoadTable("R1", Dir, "考核", ax, bgdysx);
+            Assert.Equal("日期", Cell(ax, "A1"));
+            ClassYSCacu.ConstructTable_zb(Result("('1001','0101','',2,'20240305','挂号'),('1002','0101','',4,'20240305','挂号'),('1001','0102','',7,'20240301','药费')"),
+                ax, bgdysx, "", "考核", "R1", true);
+            Assert.Equal(new[] { "20240305", "挂号", "2", "4" }, new[] { Cell(ax, "A2"), Cell(ax, "B2"), Cell(ax, "C2"), Cell(ax, "D2") });
+            Assert.Equal(new[] { "20240301", "药费", "7" }, new[] { Cell(ax, "A3"), Cell(ax, "B3"), Cell(ax, "C3") });
+        }
+
+        [Fact]
+        public void HospitalReportLaysTheSelectedDepartment()
+        {
+            Database.WithPeriodTables("vt_yybb");
+            StoreLayout(" tb01_Tables ", " tb01_BGDYSX ", "收入", "责任中心代码", "责任中心名称");
+            Global.ExecuteSQL("insert into " + Global.str_t_zrzx + " (bm, mc) values('0101', '内科')");
+            ClassYYBB.GetTempTable();
+            ClassYYBB.m_strTableName = " tb01_Tables ";
+            ClassYYBB.m_strBGDYSX = " tb01_BGDYSX ";
+            AxSpreadsheet ax = new AxSpreadsheet();
+            ArrayList bgdysx = new ArrayList();
+
+            ClassYYBB.LoadTable("R1", Dir, "收入", ax, bgdysx);
+            Assert.Equal("门诊收入", Cell(ax, "C1"));
+            ClassYYBB.ConstructTable(Result("('1001','0101','007',2,'',''),('1001','0101','008',3,'',''),('1002','0102','',9,'','')"),
+                ax, bgdysx, "科室级", "收入", "R1", "0101  内科");
+            Assert.Equal(new[] { "0101", "内科", "5", "" }, new[] { Cell(ax, "A2"), Cell(ax, "B2"), Cell(ax, "C2"), Cell(ax, "D2") });
+            Assert.Equal("", Cell(ax, "A3"));
+        }
+    }
+}
