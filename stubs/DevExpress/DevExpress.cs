@@ -130,7 +130,6 @@ namespace DevExpress.XtraGrid.Columns
 {
     public class GridColumn
     {
-        public string FieldName { get; set; }
         public int AbsoluteIndex { get; set; }
     }
 }

@@ -19,12 +19,11 @@ namespace Microsoft.Office.Interop.Owc11
     public enum XlReferenceStyle { xlA1 = 1, xlR1C1 = -4150 }
     public enum XlDeleteShiftDirection { xlShiftToLeft = -4159, xlShiftUp = -4162 }
     public enum XlInsertShiftDirection { xlShiftDown = -4121, xlShiftToRight = -4161 }
-    public enum XlLineStyle { xlContinuous = 1, xlDash = -4115, xlDot = -4118, xlDouble = -4119, xlLineStyleNone = -4142 }
-    public enum XlBorderWeight { xlHairline = 1, xlThin = 2, xlMedium = -4138, xlThick = 4 }
+    public enum XlLineStyle { xlContinuous = 1 }
     public enum XlBordersIndex { xlEdgeLeft = 7, xlEdgeTop = 8, xlEdgeBottom = 9, xlEdgeRight = 10, xlInsideVertical = 11, xlInsideHorizontal = 12 }
     public enum XlHAlign { xlHAlignGeneral = 1, xlHAlignLeft = -4131, xlHAlignCenter = -4108, xlHAlignRight = -4152 }
     public enum XlVAlign { xlVAlignTop = -4160, xlVAlignCenter = -4108, xlVAlignBottom = -4107 }
-    public enum SheetExportActionEnum { ssExportActionNone = 0, ssExportActionOpenInExcel = 1 }
+    public enum SheetExportActionEnum { ssExportActionNone = 0 }
     public enum SheetExportFormat { ssExportXMLSpreadsheet = 0, ssExportHTML = 1 }
 
     /// <summary>What one cell holds.</summary>
@@ -41,14 +40,6 @@ namespace Microsoft.Office.Interop.Owc11
         public readonly int[] BorderStyle = new int[4];   // left, top, bottom, right: XlLineStyle, 0 = none
         public readonly int[] BorderWeight = { 2, 2, 2, 2 };
         public readonly int[] BorderColor = new int[4];
-        public CellData Copy()
-        {
-            CellData c = (CellData)MemberwiseClone();
-            Array.Copy(BorderStyle, c.BorderStyle, 4);
-            Array.Copy(BorderWeight, c.BorderWeight, 4);
-            Array.Copy(BorderColor, c.BorderColor, 4);
-            return c;
-        }
     }
 
     public class Worksheet
@@ -415,11 +406,6 @@ namespace Microsoft.Office.Interop.Owc11
         {
             get { return Sheet.RowHeight(Row); }
             set { for (int r = Row; r <= Math.Min(LastRow, Row + 65535); r++) Sheet.rowHeights[r] = Convert.ToDouble(value); }
-        }
-        public object ColumnWidth
-        {
-            get { return Sheet.ColumnWidth(Column); }
-            set { for (int c = Column; c <= LastColumn; c++) Sheet.colWidths[c] = Convert.ToDouble(value); }
         }
         /// <summary>Row heights follow the tallest font in each used row.</summary>
         public void AutoFit()
