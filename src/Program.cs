@@ -53,7 +53,8 @@ namespace VELRETRO
 				Global.m_strDateD = dqsj.Length >= 8 ? dqsj.Substring(0, 8) : Global.m_strDate + "01";
 			}
 			Global.GetTableName();
-			Global.m_strOperator = Global.m_strUser;
+			// 这些文件里没有登录窗口：操作员（工号）取登录设置的用户名
+			Global.m_strOperator = Global.strUserCode = Global.m_strUser;
 			return new FormMain();
 		}
 	}
