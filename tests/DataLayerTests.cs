@@ -12,9 +12,9 @@ namespace VELRETRO.Tests
         {
             Database.Fresh("vt_data");
             Assert.NotNull(Global.ConnectDB());
-            Assert.Equal(0, Global.ExecuteSQL("create table tbks (bm varchar(20), mc nvarchar(50), sj float primary key (bm))"));
+            Assert.Equal(0, Global.ExecuteSQL("create table tbks (bm varchar(20), mc varchar(50), sj float primary key (bm))"));
             Assert.Equal(1, Global.ExecuteSQL("insert tbks values('01','内科',1.5)"));
-            Assert.Equal(1, Global.ExecuteSQL("insert into [tbks] (bm, mc, sj) values('02', N'外科', null)"));
+            Assert.Equal(1, Global.ExecuteSQL("insert into [tbks] (bm, mc, sj) values('02', '外科', null)"));
             Global.ExecuteSQL("select bm + '  ' + mc as txt, isnull(sj, 0) as sj into tbks_list from vt_data.dbo.tbks with (nolock)");
 
             Assert.Equal("01  内科", Global.GetSingValue("select top 1 txt from [srv].vt_data.dbo.tbks_list order by txt"));
@@ -25,6 +25,8 @@ namespace VELRETRO.Tests
             DataTable table = Global.GetTable("select * from tbks_list where sj = 0");
             Assert.Equal("02  外科", table.Rows[0]["txt"]);
             Assert.Equal("1", Global.GetSingValue("select count(*) from INFORMATION_SCHEMA.TABLES where TABLE_NAME like 'TBKS_L%'"));
+            Assert.Equal(1, Global.ExecuteSQL("update tbks set sj=b.sj + 1 from tbks a, tbks_list b where a.bm + '  ' + a.mc = b.txt and a.bm='02'"));
+            Assert.Equal("1", Global.GetSingValue("select sj from tbks where bm='02'"));
         }
 
         [Fact]

@@ -14,7 +14,7 @@ using Npgsql;
 
 namespace System.Data.OleDb
 {
-    public enum OleDbType { VarChar = 200, VarBinary = 204, Integer = 3, Double = 5, Date = 7, Char = 129, VarWChar = 202, Binary = 128, Decimal = 14 }
+    public enum OleDbType { VarChar = 200, VarBinary = 204 }
 
     public class OleDbConnection : DbConnection
     {

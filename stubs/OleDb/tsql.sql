@@ -14,10 +14,6 @@ create or replace function public.patindex(text, text) returns integer language 
     (case when left($1, 1) = '%' then '' else '^' end) ||
     replace(replace(regexp_replace(trim(both '%' from $1), '([.+*?^$(){}|\\])', '\\\1', 'g'), '%', '.*'), '_', '.') ||
     (case when right($1, 1) = '%' then '' else '$' end)), 0) $$;
-create or replace function public.year(timestamp) returns integer language sql immutable as $$ select extract(year from $1)::integer $$;
-create or replace function public.month(timestamp) returns integer language sql immutable as $$ select extract(month from $1)::integer $$;
-create or replace function public.day(timestamp) returns integer language sql immutable as $$ select extract(day from $1)::integer $$;
-create or replace function public.round(double precision, integer) returns double precision language sql immutable as $$ select round($1::numeric, $2)::double precision $$;
 
 do $$
 begin
@@ -27,10 +23,7 @@ begin
   end if;
   -- SQL Server's own types
   if not exists (select 1 from pg_type where typname = 'datetime') then create domain public.datetime as timestamp; end if;
-  if not exists (select 1 from pg_type where typname = 'smalldatetime') then create domain public.smalldatetime as timestamp; end if;
   if not exists (select 1 from pg_type where typname = 'image') then create domain public.image as bytea; end if;
-  if not exists (select 1 from pg_type where typname = 'tinyint') then create domain public.tinyint as smallint; end if;
-  if not exists (select 1 from pg_type where typname = 'ntext') then create domain public.ntext as text; end if;
   -- a string compared with or added to a number is read as that number, as SQL Server does
   if not exists (select 1 from pg_cast where castsource = 'varchar'::regtype and casttarget = 'integer'::regtype) then
     create cast (varchar as integer) with inout as implicit;
@@ -48,10 +41,5 @@ create or replace view public.tsql_tables as
   select table_schema::citext as table_catalog, 'dbo'::citext as table_schema, table_name::citext as table_name,
          (case when table_type = 'VIEW' then 'VIEW' else 'BASE TABLE' end)::citext as table_type
   from information_schema.tables where table_schema = current_schema();
-create or replace view public.tsql_columns as
-  select table_schema::citext as table_catalog, 'dbo'::citext as table_schema, table_name::citext as table_name,
-         column_name::citext as column_name, ordinal_position, data_type::citext as data_type,
-         character_maximum_length, is_nullable
-  from information_schema.columns where table_schema = current_schema();
 create or replace view public.tsql_sysdatabases as
   select nspname::citext as name from pg_namespace where nspname not like 'pg\_%' and nspname <> 'information_schema';
