@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Threading;
 using System.Windows.Forms;
 using DevExpress.XtraBars;
 
@@ -60,6 +61,19 @@ namespace VELRETRO
 			Text = "医院成本核算 - " + Global.m_strZT + " " + Global.m_strDate;
 			WindowState = FormWindowState.Maximized;
 			barManager.Form = this;
+		}
+
+		/// <summary>
+		/// 菜单任务：在工作线程上运行，进度显示在 Global.formProgress 中，任务结束后窗口显示完成并自己关闭
+		/// </summary>
+		public static void RunJob(string prompt, Action<FormProgressNew> job)
+		{
+			FormProgressNew pro = Global.formProgress = new FormProgressNew();
+			pro.LoadData(prompt);
+			pro.Show();
+			Thread t = new Thread(delegate() { job(pro); pro.m_bClose = true; });
+			pro.m_thread = t;
+			t.Start();
 		}
 
 		private void barButtonItemCreateZT_ItemClick(object sender, ItemClickEventArgs e)

@@ -43,6 +43,12 @@ namespace VELRETRO
         /// </summary>
         protected override void Dispose(bool disposing)
         {
+            // 任务在工作线程上结束时调用 Dispose：改由窗口自己的计时器在界面线程上显示完成并关闭窗口
+            if (disposing && IsHandleCreated && InvokeRequired)
+            {
+                m_bClose = true;
+                return;
+            }
             if (disposing)
             {
                 if (components != null)

@@ -1,3 +1,5 @@
+using System.Threading;
+using System.Windows.Forms;
 using VELRETRO;
 using Xunit;
 
@@ -18,6 +20,15 @@ namespace VELRETRO.Tests
             Global.formProgress.m_thread.Join();
             Assert.Equal("202403", Global.GetSingValue("select sj from " + Global.str_t_rwxx + " where mc='账套日期'"));
             Assert.True(Global.IsTableExist("tb01202403_zc_r"));
+
+            // the job's end leaves its progress window to its own timer, which shows it finished and closes it
+            FormProgressNew progress = Global.formProgress;
+            for (int i = 0; i < 300 && progress.Visible; i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(50);
+            }
+            Assert.False(progress.Visible);
         }
 
         [Fact]
