@@ -719,6 +719,21 @@ namespace VELRETRO
                 Global.ExecuteSQL("Create Table tb" + m_strZT + o2s(en.Key) + " " + o2s(en.Value));
             }
 
+            // Year tables are named tb+ZT+year+key; a year's second month finds them and keeps them.
+            en = m_dateTable_baseinfo_n.GetEnumerator();
+            while (en.MoveNext())
+            {
+                formProgress.ShowText("创建表：" + o2s(en.Key));
+                Global.ExecuteSQL("Create Table tb" + m_strZT + m_strDate.Substring(0, 4) + o2s(en.Key) + " " + o2s(en.Value));
+            }
+
+            en = m_dateTable_baseinfo.GetEnumerator();
+            while (en.MoveNext())
+            {
+                formProgress.ShowText("创建表：" + o2s(en.Key));
+                Global.ExecuteSQL("Create Table tb" + m_strZT + m_strDate + o2s(en.Key) + " " + o2s(en.Value));
+            }
+
             en = m_dateTable_data.GetEnumerator();
             while (en.MoveNext())
             {

@@ -71,8 +71,6 @@ namespace VELRETRO.Tests
         public void BudgetLedgerLaysOneRowPerDateAndMemo()
         {
             Database.WithPeriodTables("vt_ys");
-            Global.ExecuteSQL("select * into " + Global.str_ys_tables + " from tb01202403_Tables where 1=0");
-            Global.ExecuteSQL("select * into " + Global.str_ys_bgdysx + " from tb01202403_bgdysx where 1=0");
             StoreLayout(Global.str_ys_tables, Global.str_ys_bgdysx, "考核", "日期", "摘要");
             ClassYSCacu.GetTempTable();
             AxSpreadsheet ax = new AxSpreadsheet();
