@@ -43,12 +43,13 @@ namespace VELRETRO.Tests
             return form;
         }
 
-        /// <summary>Logs in to a new, empty database (a schema of its own).</summary>
+        /// <summary>Creates a new, empty database (a schema of its own) through master, then logs in to it.</summary>
         public static void Fresh(string catalog)
         {
-            Login(catalog);
+            Login("master");
             Global.ExecuteSQL("drop schema if exists " + catalog + " cascade");
             Global.ExecuteSQL("create schema " + catalog);
+            Login(catalog);
         }
     }
 }

@@ -67,7 +67,7 @@ namespace System.Data.OleDb
 
         public override void Open()
         {
-            if (Pg != null && Pg.State == ConnectionState.Open) return;
+            if (Pg != null && Pg.State == ConnectionState.Open) throw new InvalidOperationException("The connection was not closed. The connection's current state is open.");
             try
             {
                 Pg = new NpgsqlConnection(PgConnectionString());
@@ -82,7 +82,7 @@ namespace System.Data.OleDb
             }
         }
 
-        /// <summary>The T-SQL built-ins once per database, and the catalogue's schema once per process.</summary>
+        /// <summary>The T-SQL built-ins once per database; a catalogue with no schema is refused, except master, as SQL Server refuses it.</summary>
         private void Install()
         {
             lock (installLock)
@@ -96,10 +96,14 @@ namespace System.Data.OleDb
                         c.ExecuteNonQuery();
                     installed.Add(db);
                 }
-                if (installed.Add(db + "/" + Schema))
-                    using (NpgsqlCommand c = new NpgsqlCommand("create schema if not exists \"" + Schema.Replace("\"", "") + "\"", Pg))
-                        c.ExecuteNonQuery();
             }
+            if (Schema != "master")
+                using (NpgsqlCommand c = new NpgsqlCommand("select count(*) from pg_namespace where nspname = @s", Pg))
+                {
+                    c.Parameters.AddWithValue("s", Schema);
+                    if ((long)c.ExecuteScalar() == 0)
+                        throw new InvalidOperationException("Cannot open database \"" + Schema + "\" requested by the login. The login failed.");
+                }
         }
 
         public override void Close()
