@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Drawing;
+using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using DevExpress.XtraBars;
@@ -17,10 +19,13 @@ namespace VELRETRO
 		public BarSubItem barSubItemSystem;
 		public BarButtonItem barButtonItemCreateZT;
 		public BarButtonItem barButtonItemUpdateDB;
+		public BarButtonItem barButtonItemCalcuDataTotal, barButtonItemSetHSSJTotal, barButtonItemCJZZ, barButtonItemConvertData, barButtonItemRegister;
+		public BarSubItem barSubItemMyMenu;
 
 		public FormMain()
 		{
 			InitializeComponent();
+			InitializeMonthEnd();
 			Global.SetBackGroundColorOfMDIForm(this, Color.FromArgb(58, 110, 165));
 			// 菜单条上的顶层菜单常开，其下的菜单项按权限打开
 			foreach (BarItem item in barManager.Items)
@@ -61,6 +66,169 @@ namespace VELRETRO
 			Text = "医院成本核算 - " + Global.m_strZT + " " + Global.m_strDate;
 			WindowState = FormWindowState.Maximized;
 			barManager.Form = this;
+		}
+
+		/// <summary>
+		/// 月末与维护的菜单项（系统维护下），以及“二次开发”菜单：程序目录下每个 DLL 里命名空间 VELRETRO 中有
+		/// ClsGetMenuAndEx 的类，其返回的每一项 object[] { 菜单标题, 方法名 } 成为一个菜单项，点击时由 ClsDo 调用该方法
+		/// </summary>
+		private void InitializeMonthEnd()
+		{
+			barButtonItemCalcuDataTotal = new BarButtonItem();
+			barButtonItemCalcuDataTotal.Caption = "计算数据";
+			barButtonItemCalcuDataTotal.ItemClick += new ItemClickEventHandler(barButtonItemCalcuDataTotal_ItemClick);
+			barButtonItemSetHSSJTotal = new BarButtonItem();
+			barButtonItemSetHSSJTotal.Caption = "核算数据合计";
+			barButtonItemSetHSSJTotal.ItemClick += new ItemClickEventHandler(barButtonItemSetHSSJTotal_ItemClick);
+			barButtonItemCJZZ = new BarButtonItem();
+			barButtonItemCJZZ.Caption = "凭证转账";
+			barButtonItemCJZZ.ItemClick += new ItemClickEventHandler(barButtonItemCJZZ_ItemClick);
+			barButtonItemConvertData = new BarButtonItem();
+			barButtonItemConvertData.Caption = "数据转换";
+			barButtonItemConvertData.ItemClick += new ItemClickEventHandler(barButtonItemConvertData_ItemClick);
+			barButtonItemRegister = new BarButtonItem();
+			barButtonItemRegister.Caption = "注册";
+			barButtonItemRegister.ItemClick += new ItemClickEventHandler(barButtonItemRegister_ItemClick);
+			barSubItemSystem.LinksPersistInfo.AddRange(new LinkPersistInfo[] {
+				new LinkPersistInfo(barButtonItemCalcuDataTotal),
+				new LinkPersistInfo(barButtonItemSetHSSJTotal),
+				new LinkPersistInfo(barButtonItemCJZZ),
+				new LinkPersistInfo(barButtonItemConvertData),
+				new LinkPersistInfo(barButtonItemRegister)});
+			barManager.Items.AddRange(new BarItem[] {
+				barButtonItemCalcuDataTotal, barButtonItemSetHSSJTotal, barButtonItemCJZZ, barButtonItemConvertData, barButtonItemRegister});
+
+			barSubItemMyMenu = new BarSubItem();
+			barSubItemMyMenu.Caption = "二次开发";
+			menuBar.LinksPersistInfo.Add(new LinkPersistInfo(barSubItemMyMenu));
+			barManager.Items.Add(barSubItemMyMenu);
+			ArrayList myMenu = new ArrayList();
+			foreach (string fn in Directory.GetFiles(Global.GetExePath(), "*.dll"))
+				foreach (object[] items in Global.ClsGetMenuAndEx(fn, "VELRETRO"))
+				{
+					myMenu.Add(new object[] { items[0], items[1], fn });
+					BarButtonItem item = new BarButtonItem();
+					item.Caption = Global.o2s(items[0]);
+					item.ItemClick += new ItemClickEventHandler(barButtonItemMyMenu_ItemClick);
+					barSubItemMyMenu.LinksPersistInfo.Add(new LinkPersistInfo(item));
+					barManager.Items.Add(item);
+				}
+			Global.m_myMenu = myMenu.ToArray();
+		}
+
+		/// <summary>
+		/// 最简对话框：控件自上而下排列，下面一个“确定”按钮；按了确定返回 true
+		/// </summary>
+		public static bool ShowDialog(string title, params Control[] controls)
+		{
+			using (Form f = new Form())
+			{
+				Button ok = new Button();
+				ok.Text = "确定";
+				ok.DialogResult = DialogResult.OK;
+				ok.Dock = DockStyle.Bottom;
+				f.Text = title;
+				f.AcceptButton = ok;
+				f.StartPosition = FormStartPosition.CenterScreen;
+				f.ClientSize = new Size(360, 30 + 24 * controls.Length);
+				for (int i = controls.Length - 1; i >= 0; i--)
+				{
+					controls[i].Dock = DockStyle.Top;
+					f.Controls.Add(controls[i]);
+				}
+				f.Controls.Add(ok);
+				return f.ShowDialog() == DialogResult.OK;
+			}
+		}
+
+		/// <summary>
+		/// 本期收入、支出的数据总数，显示在进度窗口中
+		/// </summary>
+		private void barButtonItemCalcuDataTotal_ItemClick(object sender, ItemClickEventArgs e)
+		{
+			RunJob("正在计算数据....", pro =>
+			{
+				Global.CalcuDataTotal("收入", Global.m_strDate, Global.m_strZT, pro);
+				Global.CalcuDataTotal("支出", Global.m_strDate, Global.m_strZT, pro);
+			});
+		}
+
+		/// <summary>
+		/// 选一张报表（本期报表管理），生成它的收入、支出合计表 _SR_R_Total、_ZC_R_Total
+		/// </summary>
+		private void barButtonItemSetHSSJTotal_ItemClick(object sender, ItemClickEventArgs e)
+		{
+			ComboBox box = new ComboBox();
+			box.Name = "comboBoxBG";
+			box.DropDownStyle = ComboBoxStyle.DropDownList;
+			Global.FillComboBox(box, "select no+'  '+mc from " + Global.str_t_bggl + " order by no");
+			if (!ShowDialog("报表", box) || box.SelectedItem == null)
+				return;
+			string bh = Global.GetCodeFromText(Global.o2s(box.SelectedItem));
+			Global.SetHSSJ_SR_R(bh);
+			Global.SetHSSJ_ZC_R(bh);
+		}
+
+		private void barButtonItemCJZZ_ItemClick(object sender, ItemClickEventArgs e)
+		{
+			RunJob("凭证转账", pro => Global.CJZZAc990(pro));
+		}
+
+		private void barButtonItemConvertData_ItemClick(object sender, ItemClickEventArgs e)
+		{
+			OpenFileDialog dlg = new OpenFileDialog();
+			if (dlg.ShowDialog() == DialogResult.OK)
+				ConvertData(dlg.FileName);
+		}
+
+		/// <summary>
+		/// 数据转换：源、目标数据库取登录设置（GetDBConfigure），逐行执行转换脚本；完成后连接回到本程序的数据库
+		/// </summary>
+		public void ConvertData(string file)
+		{
+			int ret = ClassConvertData.GetDBConfigure();
+			if (ret != 0)
+			{
+				MessageBox.Show(ret == -1 ? "目标数据库未配置" : "源数据库未配置");
+				return;
+			}
+			ArrayList sasql = new ArrayList();
+			foreach (string line in File.ReadAllLines(file))
+				if (line.Trim() != "")
+					sasql.Add(line);
+			string datefrom = "", dateto = "";
+			Global.GetCurDateRange(ref datefrom, ref dateto);
+			RunJob("正在转换数据....", pro =>
+			{
+				ClassConvertData.Exec_Formula(true, sasql, datefrom, dateto, Global.m_strDateD, Global.m_strZT, null, null, pro);
+				Global.GetConnStringFromReg();
+			});
+		}
+
+		/// <summary>
+		/// 注册：显示本机的机器码（GetEncodeName），保存用户录入的注册码
+		/// </summary>
+		private void barButtonItemRegister_ItemClick(object sender, ItemClickEventArgs e)
+		{
+			TextBox code = new TextBox();
+			code.Name = "textBoxEncodeName";
+			code.ReadOnly = true;
+			code.Text = Global.GetEncodeName();
+			TextBox regCode = new TextBox();
+			regCode.Name = "textBoxRegCode";
+			Label label = new Label();
+			label.Text = "注册码";
+			Label labelCode = new Label();
+			labelCode.Text = "机器码";
+			if (ShowDialog("注册", labelCode, code, label, regCode))
+				Global.SetProfileValue("注册信息", "注册码", regCode.Text.Trim());
+		}
+
+		private void barButtonItemMyMenu_ItemClick(object sender, ItemClickEventArgs e)
+		{
+			foreach (object[] items in Global.m_myMenu)
+				if (Global.IsMyDefMenuItem(e.Item.Caption) && Global.o2s(items[0]) == e.Item.Caption)
+					Global.ClsDo(Global.o2s(items[2]), "VELRETRO", Global.o2s(items[1]), null);
 		}
 
 		/// <summary>

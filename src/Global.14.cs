@@ -317,7 +317,7 @@ namespace VELRETRO
 				";Password=" +
 				GetSingValue("select sj from "+str_t_rwxx+" where mc = '用户密码'");
 		
-			OleDbConnection conn = ConnectDB(sConnect);
+			OleDbConnection conn = new OleDbConnection(sConnect);
 			try
 			{
 				conn.Open();

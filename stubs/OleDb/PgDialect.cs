@@ -35,6 +35,9 @@ namespace System.Data.OleDb
             s = Regex.Replace(s, @"^\s*exec(ute)?\s+(?!sp_)(" + Name + @")\s*$", "select * from $2", I);
             if (Regex.IsMatch(s, @"^\s*create\s+table\b", I))
                 s = Regex.Replace(s, @"([^\s,(])(\s+)(primary\s+key\s*(clustered\s*)?\()", "$1,$2$3", I);
+            // a comma before the closing bracket of the columns, which SQL Server lets pass
+            if (Regex.IsMatch(s, @"^\s*create\s+table\b", I))
+                s = Regex.Replace(s, @",(\s*\)\s*)$", "$1");
             s = UpdateFrom(s);
             s = Top(s);
             s = Parameters(s);

@@ -14,6 +14,10 @@ create or replace function public.patindex(text, text) returns integer language 
     (case when left($1, 1) = '%' then '' else '^' end) ||
     replace(replace(regexp_replace(trim(both '%' from $1), '([.+*?^$(){}|\\])', '\\\1', 'g'), '%', '.*'), '_', '.') ||
     (case when right($1, 1) = '%' then '' else '$' end)), 0) $$;
+-- substring of a varchar compares as SQL Server compares strings, trailing spaces ignored: the code part
+-- substring(xm,1,patindex('% %',xm)) of 'A01  name' is 'A01 ', equal to 'A01'
+create or replace function public.substring(varchar, integer, integer) returns bpchar language sql immutable as $$
+  select substr($1, $2, $3)::bpchar $$;
 
 do $$
 begin
