@@ -74,21 +74,11 @@ namespace VELRETRO
 		/// </summary>
 		private void InitializeMonthEnd()
 		{
-			barButtonItemCalcuDataTotal = new BarButtonItem();
-			barButtonItemCalcuDataTotal.Caption = "计算数据";
-			barButtonItemCalcuDataTotal.ItemClick += new ItemClickEventHandler(barButtonItemCalcuDataTotal_ItemClick);
-			barButtonItemSetHSSJTotal = new BarButtonItem();
-			barButtonItemSetHSSJTotal.Caption = "核算数据合计";
-			barButtonItemSetHSSJTotal.ItemClick += new ItemClickEventHandler(barButtonItemSetHSSJTotal_ItemClick);
-			barButtonItemCJZZ = new BarButtonItem();
-			barButtonItemCJZZ.Caption = "凭证转账";
-			barButtonItemCJZZ.ItemClick += new ItemClickEventHandler(barButtonItemCJZZ_ItemClick);
-			barButtonItemConvertData = new BarButtonItem();
-			barButtonItemConvertData.Caption = "数据转换";
-			barButtonItemConvertData.ItemClick += new ItemClickEventHandler(barButtonItemConvertData_ItemClick);
-			barButtonItemRegister = new BarButtonItem();
-			barButtonItemRegister.Caption = "注册";
-			barButtonItemRegister.ItemClick += new ItemClickEventHandler(barButtonItemRegister_ItemClick);
+			barButtonItemCalcuDataTotal = NewItem("计算数据", barButtonItemCalcuDataTotal_ItemClick);
+			barButtonItemSetHSSJTotal = NewItem("核算数据合计", barButtonItemSetHSSJTotal_ItemClick);
+			barButtonItemCJZZ = NewItem("凭证转账", barButtonItemCJZZ_ItemClick);
+			barButtonItemConvertData = NewItem("数据转换", barButtonItemConvertData_ItemClick);
+			barButtonItemRegister = NewItem("注册", barButtonItemRegister_ItemClick);
 			barSubItemSystem.LinksPersistInfo.AddRange(new LinkPersistInfo[] {
 				new LinkPersistInfo(barButtonItemCalcuDataTotal),
 				new LinkPersistInfo(barButtonItemSetHSSJTotal),
@@ -107,13 +97,19 @@ namespace VELRETRO
 				foreach (object[] items in Global.ClsGetMenuAndEx(fn, "VELRETRO"))
 				{
 					myMenu.Add(new object[] { items[0], items[1], fn });
-					BarButtonItem item = new BarButtonItem();
-					item.Caption = Global.o2s(items[0]);
-					item.ItemClick += new ItemClickEventHandler(barButtonItemMyMenu_ItemClick);
+					BarButtonItem item = NewItem(Global.o2s(items[0]), barButtonItemMyMenu_ItemClick);
 					barSubItemMyMenu.LinksPersistInfo.Add(new LinkPersistInfo(item));
 					barManager.Items.Add(item);
 				}
 			Global.m_myMenu = myMenu.ToArray();
+		}
+
+		private static BarButtonItem NewItem(string caption, ItemClickEventHandler click)
+		{
+			BarButtonItem item = new BarButtonItem();
+			item.Caption = caption;
+			item.ItemClick += click;
+			return item;
 		}
 
 		/// <summary>

@@ -54,12 +54,18 @@ namespace VELRETRO.Tests
             timer.Start();
         }
 
+        /// <summary>The period's tables, and the staff number may use 系统维护 / item.</summary>
+        static FormMain WithItem(string catalog, string item)
+        {
+            Database.WithPeriodTables(catalog);
+            Global.ExecuteSQL("insert into tbQX_zt (zt, gh, qx) values('01', 'postgres', 'syvenex|系统维护|" + item + "')");
+            return Program.Start();
+        }
+
         [Fact]
         public void CalcuDataTotalShowsThePeriodsIncomeAndExpenseTotals()
         {
-            FormMain form = Database.WithPeriodTables("vt_total");
-            Global.ExecuteSQL("insert into tbQX_zt (zt, gh, qx) values('01', 'postgres', 'syvenex|系统维护|计算数据')");
-            form = Program.Start();
+            FormMain form = WithItem("vt_total", "计算数据");
             string t = "tb01202403";
             Global.ExecuteSQL("insert into " + t + "_srxm (dm, mc, hsfl) values('A01', '挂号', '会计核算收入'), ('A02', '药品', '其他')");
             Global.ExecuteSQL("insert into " + t + "_zcxm (dm, mc, hsfl) values('Z01', '工资', '会计核算支出')");
@@ -81,9 +87,7 @@ namespace VELRETRO.Tests
         [Fact]
         public void SetHSSJTotalFillsTheChosenReportsTotalsTables()
         {
-            FormMain form = Database.WithPeriodTables("vt_hssjtotal");
-            Global.ExecuteSQL("insert into tbQX_zt (zt, gh, qx) values('01', 'postgres', 'syvenex|系统维护|核算数据合计')");
-            form = Program.Start();
+            FormMain form = WithItem("vt_hssjtotal", "核算数据合计");
             string t = "tb01202403";
             Global.ExecuteSQL("insert into " + t + "_bggl (no, type, mc) values('101', '1', '科室收支'), ('102', '1', '其他')");
             // income: the report has allocated rows, copied as they are; expense: summed from the collected rows
@@ -109,15 +113,14 @@ namespace VELRETRO.Tests
         [Fact]
         public void CJZZAc990PostsTheDraftVouchersToTheLedgerWithTheNextNumbers()
         {
-            FormMain form = Database.WithPeriodTables("vt_cjzz");
-            Global.ExecuteSQL("insert into tbQX_zt (zt, gh, qx) values('01', 'postgres', 'syvenex|系统维护|凭证转账')");
-            form = Program.Start();
+            FormMain form = WithItem("vt_cjzz", "凭证转账");
             string t = "tb01202403";
             Global.ExecuteSQL("insert into " + t + "_rwxx (mc, sj) values('服务器名称', '127.0.0.1'), ('用户名', 'postgres'), ('用户密码', 'postgres'), ('账套名称', 'zt001  医院账套'), ('操作员', '01  张三')");
             Global.ExecuteSQL("drop schema if exists ac990zw cascade");
             Global.ExecuteSQL("create schema ac990zw");
-            Global.ExecuteSQL(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/Ledger/ac990zw.sql")),
-                Global.ConnectDB("Provider=SQLOLEDB;Data Source=127.0.0.1;Initial Catalog=ac990zw;User ID=postgres;Password=postgres"));
+            var ledger = Global.ConnectDB("Provider=SQLOLEDB;Data Source=127.0.0.1;Initial Catalog=ac990zw;User ID=postgres;Password=postgres");
+            Global.ExecuteSQL(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/Ledger/ac990zw.sql")), ledger);
+            ledger.Close();
             Global.ExecuteSQL("insert into ac990zw.zt001_pzgl_m (pzh, kjn, kjy) values(5, 2024, 3), (9, 2024, 2)");
 
             // no draft vouchers: the job says so and writes nothing
@@ -166,10 +169,8 @@ namespace VELRETRO.Tests
         [Fact]
         public void RegisterShowsTheMachineCodeAndAMadeUpCodeIsRefusedByTheJobs()
         {
-            FormMain form = Database.WithPeriodTables("vt_register");
-            Global.ExecuteSQL("insert into tbQX_zt (zt, gh, qx) values('01', 'postgres', 'syvenex|系统维护|注册')");
+            FormMain form = WithItem("vt_register", "注册");
             Global.ExecuteSQL("insert into tbyyjbxx (mc, sj) values('医院名称', '测试医院'), ('组织机构代码', '12345678-9')");
-            form = Program.Start();
             string shown = null;
             OnDialog("注册", f =>
             {
