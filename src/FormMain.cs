@@ -115,7 +115,7 @@ namespace VELRETRO
 		/// <summary>
 		/// 最简对话框：控件自上而下排列，下面一个“确定”按钮；按了确定返回 true
 		/// </summary>
-		public static bool ShowDialog(string title, params Control[] controls)
+		public static bool Dialog(string title, params Control[] controls)
 		{
 			using (Form f = new Form())
 			{
@@ -158,7 +158,7 @@ namespace VELRETRO
 			box.Name = "comboBoxBG";
 			box.DropDownStyle = ComboBoxStyle.DropDownList;
 			Global.FillComboBox(box, "select no+'  '+mc from " + Global.str_t_bggl + " order by no");
-			if (!ShowDialog("报表", box) || box.SelectedItem == null)
+			if (!Dialog("报表", box) || box.SelectedItem == null)
 				return;
 			string bh = Global.GetCodeFromText(Global.o2s(box.SelectedItem));
 			Global.SetHSSJ_SR_R(bh);
@@ -216,14 +216,16 @@ namespace VELRETRO
 			label.Text = "注册码";
 			Label labelCode = new Label();
 			labelCode.Text = "机器码";
-			if (ShowDialog("注册", labelCode, code, label, regCode))
-				Global.SetProfileValue("注册信息", "注册码", regCode.Text.Trim());
+			if (Dialog("注册", labelCode, code, label, regCode))
+				Global.SetProfileValue("注册信息", "注册码", regCode.Text);
 		}
 
 		private void barButtonItemMyMenu_ItemClick(object sender, ItemClickEventArgs e)
 		{
+			if (!Global.IsMyDefMenuItem(e.Item.Caption))
+				return;
 			foreach (object[] items in Global.m_myMenu)
-				if (Global.IsMyDefMenuItem(e.Item.Caption) && Global.o2s(items[0]) == e.Item.Caption)
+				if (Global.o2s(items[0]) == e.Item.Caption)
 					Global.ClsDo(Global.o2s(items[2]), "VELRETRO", Global.o2s(items[1]), null);
 		}
 
