@@ -61,6 +61,7 @@ namespace System.Data.OleDb
             b.Password = Element("Password") ?? Element("PWD") ?? "";
             b.SearchPath = Schema + ",public";
             b.CommandTimeout = 0;
+            b.Pooling = false;  // each test schema is its own connection string: pooled idle connections of every one would outlast the run
             return b.ConnectionString;
         }
         internal string Schema { get { string c = Element("Initial Catalog") ?? Element("Database"); return string.IsNullOrEmpty(c) ? "public" : c.ToLowerInvariant(); } }
