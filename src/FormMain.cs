@@ -17,6 +17,10 @@ namespace VELRETRO
 		public BarSubItem barSubItemSystem;
 		public BarButtonItem barButtonItemCreateZT;
 		public BarButtonItem barButtonItemUpdateDB;
+		// 报表：考核报表、预算报表，各开一个报表窗口
+		public BarSubItem barSubItemReport;
+		public BarButtonItem barButtonItemReportKH;
+		public BarButtonItem barButtonItemReportYS;
 
 		public FormMain()
 		{
@@ -56,6 +60,25 @@ namespace VELRETRO
 			barManager.Items.AddRange(new BarItem[] {
 				barSubItemSystem, barButtonItemCreateZT, barButtonItemUpdateDB});
 
+			// 报表
+			barSubItemReport = new BarSubItem();
+			barButtonItemReportKH = new BarButtonItem();
+			barButtonItemReportYS = new BarButtonItem();
+			barSubItemReport.Caption = "报表";
+			barSubItemReport.Name = "barSubItemReport";
+			barButtonItemReportKH.Caption = "考核报表";
+			barButtonItemReportKH.Name = "barButtonItemReportKH";
+			barButtonItemReportKH.ItemClick += new ItemClickEventHandler(barButtonItemReportKH_ItemClick);
+			barButtonItemReportYS.Caption = "预算报表";
+			barButtonItemReportYS.Name = "barButtonItemReportYS";
+			barButtonItemReportYS.ItemClick += new ItemClickEventHandler(barButtonItemReportYS_ItemClick);
+			barSubItemReport.LinksPersistInfo.AddRange(new LinkPersistInfo[] {
+				new LinkPersistInfo(barButtonItemReportKH),
+				new LinkPersistInfo(barButtonItemReportYS)});
+			menuBar.LinksPersistInfo.Add(new LinkPersistInfo(barSubItemReport));
+			barManager.Items.AddRange(new BarItem[] {
+				barSubItemReport, barButtonItemReportKH, barButtonItemReportYS});
+
 			IsMdiContainer = true;
 			ClientSize = new Size(1024, 700);
 			Text = "医院成本核算 - " + Global.m_strZT + " " + Global.m_strDate;
@@ -87,6 +110,19 @@ namespace VELRETRO
 		private void barButtonItemUpdateDB_ItemClick(object sender, ItemClickEventArgs e)
 		{
 			Global.UpdateDateBase();
+		}
+
+		/// <summary>
+		/// 考核报表、预算报表：报表窗口（ClassKHCacu / ClassYSCacu）
+		/// </summary>
+		private void barButtonItemReportKH_ItemClick(object sender, ItemClickEventArgs e)
+		{
+			new FormReport(false) { MdiParent = this }.Show();
+		}
+
+		private void barButtonItemReportYS_ItemClick(object sender, ItemClickEventArgs e)
+		{
+			new FormReport(true) { MdiParent = this }.Show();
 		}
 	}
 }

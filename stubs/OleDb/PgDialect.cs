@@ -30,6 +30,7 @@ namespace System.Data.OleDb
             s = Regex.Replace(s, @"\b(?:master\.)?sysdatabases\b", "public.tsql_sysdatabases", I);
             s = Regex.Replace(s, @"\binformation_schema\.tables\b", "public.tsql_tables", I);
             s = Regex.Replace(s, @"^(\s*)insert\s+(?!into\b)", "$1insert into ", I);
+            s = Regex.Replace(s, @"\b0x([0-9a-f]+)\b", "decode('$1', 'hex')", I);
             s = Regex.Replace(s, @"^\s*create\s+proc(edure)?\s+(" + Name + @")\s+as\s+", "create or replace view $2 as ", I);
             s = Regex.Replace(s, @"^\s*drop\s+proc(edure)?\s+", "drop view if exists ", I);
             s = Regex.Replace(s, @"^\s*exec(ute)?\s+(?!sp_)(" + Name + @")\s*$", "select * from $2", I);

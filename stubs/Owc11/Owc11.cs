@@ -603,5 +603,25 @@ namespace AxMicrosoft.Office.Interop.Owc11
         public string HTMLURL { get { return sheets.HTMLURL; } set { sheets.HTMLURL = value; } }
         public Range get_Range(object cell1, object cell2) { return sheets.get_Range(cell1, cell2); }
         public void Export(string fileName, SheetExportActionEnum action, SheetExportFormat format) { sheets.Export(fileName, action, format); }
+
+        /// <summary>Paints the sheet plainly: each cell's text on a grid, with column widths, row heights and merged cells.</summary>
+        protected override void OnPaint(System.Windows.Forms.PaintEventArgs e)
+        {
+            Worksheet sheet = ActiveSheet;
+            Range used = sheet.UsedRange;
+            e.Graphics.Clear(System.Drawing.Color.White);
+            using (System.Drawing.Font font = new System.Drawing.Font(Font.FontFamily, 9))
+            using (System.Drawing.StringFormat format = new System.Drawing.StringFormat { LineAlignment = System.Drawing.StringAlignment.Center, Trimming = System.Drawing.StringTrimming.Character })
+                for (int r = 1; r <= used.Count; r++)
+                    for (int c = 1; c <= used.Columns.Count; c++)
+                    {
+                        int[] m = sheet.MergeAt(r, c);
+                        if (m != null && (m[0] != r || m[1] != c)) continue;
+                        Range cell = m == null ? sheet.get_Range(Worksheet.ColumnName(c) + r, null) : sheet.get_Range(Worksheet.ColumnName(c) + r, Worksheet.ColumnName(m[3]) + m[2]);
+                        System.Drawing.RectangleF box = new System.Drawing.RectangleF((float)cell.Left * 4 / 3, (float)cell.Top * 4 / 3, (float)cell.Width * 4 / 3, (float)cell.Height * 4 / 3);
+                        e.Graphics.DrawRectangle(System.Drawing.Pens.LightGray, box.X, box.Y, box.Width, box.Height);
+                        e.Graphics.DrawString(Convert.ToString(sheet.get_Range(Worksheet.ColumnName(c) + r, null).Text), font, System.Drawing.Brushes.Black, box, format);
+                    }
+        }
     }
 }
