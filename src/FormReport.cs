@@ -43,9 +43,10 @@ namespace VELRETRO
 			}
 			Text = budget ? "预算报表" : "考核报表";
 			comboReport = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 220, DisplayMember = "bt" };
-			comboReport.DataSource = Global.GetTable(budget ? "select no, type, fpfs, no + '  ' + type + '  ' + isnull(mc, '') bt from " + Global.str_ys_bggl + " order by no"
+			DataTable reports = Global.GetTable(budget ? "select no, type, fpfs, no + '  ' + type + '  ' + isnull(mc, '') bt from " + Global.str_ys_bggl + " order by no"
 				: "select no, type, fpfs, no + '  ' + type + '  ' + isnull(mc, '') bt from " + Global.str_t_bggl + " where type in ('考核', '考核查询', '收入') order by no");
-			comboReport.SelectedIndex = -1;
+			foreach (DataRowView row in reports.DefaultView)
+				comboReport.Items.Add(row);
 			comboUnit = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 160 };
 			Global.FillComboBox(comboUnit, "select bm + '  ' + mc from " + (budget ? Global.str_ys_zrzx : Global.str_t_khdy) + " order by bm");
 			textDate = new TextBox { Text = Global.m_strDateD, Width = 80 };

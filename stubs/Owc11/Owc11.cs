@@ -395,7 +395,16 @@ namespace Microsoft.Office.Interop.Owc11
             }
         }
 
-        public object Locked { get { return (Sheet.Get(Row, Column) ?? new CellData()).Locked; } set { Each(c => c.Locked = Convert.ToBoolean(value)); } }
+        // Setting it changes the cells that hold something (a whole sheet's Cells would otherwise make every cell)
+        public object Locked
+        {
+            get { return (Sheet.Get(Row, Column) ?? new CellData()).Locked; }
+            set
+            {
+                foreach (KeyValuePair<long, CellData> kv in Sheet.cells)
+                    if ((kv.Key >> 20) >= Row && (kv.Key >> 20) <= LastRow && (kv.Key & 0xFFFFF) >= Column && (kv.Key & 0xFFFFF) <= LastColumn) kv.Value.Locked = Convert.ToBoolean(value);
+            }
+        }
         public object HorizontalAlignment { get { return (Sheet.Get(Row, Column) ?? new CellData()).HAlign; } set { Each(c => c.HAlign = Convert.ToInt32(value)); } }
         public object VerticalAlignment { get { return (Sheet.Get(Row, Column) ?? new CellData()).VAlign; } set { Each(c => c.VAlign = Convert.ToInt32(value)); } }
         public RangeFont Font { get { return new RangeFont(this); } }
