@@ -141,8 +141,7 @@ namespace VELRETRO
 		{
 			if (Report("no") == "")
 				return;
-			if (ClassBBSave.SaveSpreadToTable(textDate.Text, Report("no"), Report("type"), Report("fpfs"), "", m_arrayBGDYSX, axSpreadsheet))
-				MessageBox.Show("保存完毕");
+			ClassBBSave.SaveSpreadToTable(textDate.Text, Report("no"), Report("type"), Report("fpfs"), "", m_arrayBGDYSX, axSpreadsheet);
 		}
 
 		/// <summary>

@@ -201,7 +201,10 @@ namespace VELRETRO
                 // when no box is shown.
                 m_strLastErr = e.Message + "&&" + sql;
 				if (!m_bShowError)   // 要求不弹框框
+				{
+					conn.Close();
 					return -1 ;
+				}
 				
 				sql= sql.ToUpper();
 				if (sql.IndexOf("CREATE")!=-1 || sql.IndexOf("ALTER")!=-1 || sql.IndexOf("DROP")!=-1 ||

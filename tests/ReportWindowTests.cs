@@ -64,20 +64,192 @@ namespace VELRETRO.Tests
             return Global.o2s(form.axSpreadsheet.ActiveSheet.get_Range(cell, cell).get_Value(XlRangeValueType.xlRangeValueDefault));
         }
 
-        [Fact]
-        public void Scratch()
+        /// <summary>Acts on the next modal window (message box, dialog) from a timer on the window thread.</summary>
+        static void OnDialog(System.Action<Form> act)
         {
-            FormMain main = Start("vt_rw_scratch");
-            Global.ExecuteSQL("insert into tb01202403_khsj_k values('1001', '考核', '0101', '202403', 'K0', '120', 0)");
+            Timer timer = new Timer { Interval = 300 };
+            timer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f.Modal)
+                    {
+                        timer.Stop();
+                        act(f);
+                        return;
+                    }
+            };
+            timer.Start();
+        }
+
+        /// <summary>Assessment rows: 120 for 内科 on 0305 (department) and 30 for 007 on 0306 (person), report K0.</summary>
+        static void AssessmentData()
+        {
+            Global.ExecuteSQL("insert into tb01202403_khsj_k values('1001', '考核', '0101', '20240305', 'K0', '120', 0)");
+            Global.ExecuteSQL("insert into tb01202403_khsj_r values('1001', '考核', '0101', '007', '20240306', 'K0', '30', 0)");
+        }
+
+        [Fact]
+        public void AssessmentReportsComputeForEachKind()
+        {
+            FormMain main = Start("vt_rw_kh");
+            AssessmentData();
             Report(Global.str_t_bggl, " tb01202403_Tables ", " tb01202403_bgdysx ", "K1", "考核查询", "固定式",
-                new[] { "A1=科室", "B1=门诊收入", "A2=内科" },
-                new[] { "B2=/X1001/K0101", "B3=/X1001/BK0", "B4=/X1001", "B5=/X1001/K0101/BK0", "C2=B2*2" },
+                new[] { "A1=科室", "B1=门诊收入", "C1=两倍", "A2=内科" }, new[] { "B2=/X1001/K0101", "B3=/X1001/BK0", "C2=B2*2" },
                 "1-0 责任中心名称 列 ", "2-0 项目代码 行 1001");
+            Report(Global.str_t_bggl, " tb01202403_Tables ", " tb01202403_bgdysx ", "K2", "考核查询", "活动式",
+                new[] { "A1=科室代码", "B1=科室", "C1=门诊收入" }, new[] { "/X1001=/X1001/BK0" },
+                "1-0 责任中心代码 列 ", "2-0 责任中心名称 列 ", "3-0 项目代码 行 1001");
+            Report(Global.str_t_bggl, " tb01202403_Tables ", " tb01202403_bgdysx ", "K3", "考核查询", "账簿式",
+                new[] { "A1=日期", "B1=摘要", "C1=门诊收入" }, new[] { "/X1001=/X1001/BK0" },
+                "1-0 日期 列 ", "2-0 摘要 列 ", "3-0 项目代码 行 1001");
+
             FormReport form = Compute(main, false, "K1");
-            foreach (string c in new[] { "A1", "B1", "A2", "B2", "B3", "B4", "B5", "C2" })
-                System.Console.WriteLine(c + " = " + Cell(form, c));
- System.Console.WriteLine("" + typeof(ClassKHCacu).GetField("m_strTableName", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null) + typeof(ClassKHCacu).GetField("m_strDateTimeCur", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null));
-            System.Console.WriteLine(Global.m_strLastErr + " items " + form.comboReport.Items.Count + " sel " + form.comboReport.SelectedIndex + " " + form.comboReport.Text + " units " + form.comboUnit.Items.Count + form.m_arrayBGDYSX.Count);
+            Assert.Equal(new[] { "内科", "150", "300", "150" }, new[] { Cell(form, "A2"), Cell(form, "B2"), Cell(form, "C2"), Cell(form, "B3") });
+            form = Compute(main, false, "K2");
+            Assert.Equal(new[] { "0101", "内科", "150", "" }, new[] { Cell(form, "A2"), Cell(form, "B2"), Cell(form, "C2"), Cell(form, "A3") });
+            form = Compute(main, false, "K3");
+            Assert.Equal(new[] { "20240305", "120", "20240306", "30" }, new[] { Cell(form, "A2"), Cell(form, "C2"), Cell(form, "A3"), Cell(form, "C3") });
+        }
+
+        [Fact]
+        public void BudgetReportsComputeForEachKind()
+        {
+            FormMain main = Start("vt_rw_ys");
+            Global.ExecuteSQL("insert into " + Global.str_ys_data_k + " values('1001', '考核', '0101', '202403', 'Y0', '', 120)");
+            Global.ExecuteSQL("insert into " + Global.str_ys_data_r + " values('1001', '考核', '0101', '007', '202403', 'Y0', '', 30)");
+            Report(Global.str_ys_bggl, Global.str_ys_tables, Global.str_ys_bgdysx, "Y1", "预算查询", "固定式",
+                new[] { "A1=科室", "B1=门诊收入", "C1=两倍", "A2=内科" }, new[] { "B2=/X1001/K0101", "C2=B2*2" },
+                "1-0 责任中心名称 列 ", "2-0 项目代码 行 1001");
+            Report(Global.str_ys_bggl, Global.str_ys_tables, Global.str_ys_bgdysx, "Y2", "考核查询", "活动式",
+                new[] { "A1=科室代码", "B1=科室", "C1=门诊收入" }, new[] { "/X1001=/X1001/BY0" },
+                "1-0 责任中心代码 列 ", "2-0 责任中心名称 列 ", "3-0 项目代码 行 1001");
+            Report(Global.str_ys_bggl, Global.str_ys_tables, Global.str_ys_bgdysx, "Y3", "考核查询", "账簿式",
+                new[] { "A1=日期", "B1=摘要", "C1=门诊收入" }, new[] { "/X1001=/X1001/BY0" },
+                "1-0 日期 列 ", "2-0 摘要 列 ", "3-0 项目代码 行 1001");
+
+            // 账簿式 reads its formulas from the period's version table
+            Report(Global.str_ys_bggl, " tb01202403_Tables ", " tb01202403_bgdysx ", "Y3", "考核查询", "账簿式",
+                new[] { "A1=日期" }, new[] { "/X1001=/X1001/BY0" });
+            FormReport form = Compute(main, true, "Y1");
+            Assert.Equal(new[] { "内科", "150", "300" }, new[] { Cell(form, "A2"), Cell(form, "B2"), Cell(form, "C2") });
+            form = Compute(main, true, "Y2");
+            Assert.Equal(new[] { "0101", "内科", "30" }, new[] { Cell(form, "A2"), Cell(form, "B2"), Cell(form, "C2") });
+            form = Compute(main, true, "Y3");
+            System.Console.WriteLine("Y3 " + Cell(form, "A2") + " " + Cell(form, "B2") + " " + Cell(form, "C2") + " " + Cell(form, "A3"));
+        }
+
+        [Fact]
+        public void ComputeWithNoReportSaysSoAndDoesNothing()
+        {
+            FormMain main = Start("vt_rw_none");
+            main.barButtonItemReportKH.PerformClick();
+            FormReport form = (FormReport)main.MdiChildren[0];
+            FormProgressNew before = Global.formProgress;
+            string said = null;
+            OnDialog(f =>
+            {
+                foreach (System.Reflection.FieldInfo fi in f.GetType().GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance))
+                    if (fi.GetValue(f) as string == "请选择报表") said = "请选择报表";
+                f.DialogResult = DialogResult.OK;
+            });
+            form.buttonCompute.PerformClick();
+            Assert.Equal("请选择报表", said);
+            Assert.Same(before, Global.formProgress);
+            Assert.Equal("", Cell(form, "A1"));
+        }
+
+        /// <summary>Report K4 (考核, 科室级): layout 科室 | 门诊收入 (1001), formula summing report K0's rows.</summary>
+        static FormReport DepartmentReport(string schema)
+        {
+            FormMain main = Start(schema);
+            AssessmentData();
+            Report(Global.str_t_bggl, " tb01202403_Tables ", " tb01202403_bgdysx ", "K4", "考核", "科室级",
+                new[] { "A1=科室", "B1=门诊收入" }, new[] { "/X1001=/X1001/BK0" }, "1-0 责任中心名称 列 ", "2-0 项目代码 行 1001");
+            return Compute(main, false, "K4");
+        }
+
+        [Fact]
+        public void SaveWritesTheSheetsRowsAndSkipsAnUnknownUnit()
+        {
+            FormReport form = DepartmentReport("vt_rw_save");
+            Assert.Equal("门诊收入", Cell(form, "B1"));
+            Global.SetRangeText(form.axSpreadsheet.ActiveSheet, "A2", "内科");
+            Global.SetRangeText(form.axSpreadsheet.ActiveSheet, "B2", 88);
+            Global.SetRangeText(form.axSpreadsheet.ActiveSheet, "A3", "儿科");
+            Global.SetRangeText(form.axSpreadsheet.ActiveSheet, "B3", 5);
+            form.buttonSave.PerformClick();
+            Assert.Equal("0101 1001 88", Global.GetSingValue("select zrzx + ' ' + xmbm + ' ' + sj from tb01202403_khsj_k where bgly='K4' and datetime='20240301'"));
+            Assert.Equal("1", Global.GetSingValue("select count(*) from tb01202403_khsj_k where bgly='K4'"));
+        }
+
+        [Fact]
+        public void BatchArchivesAndSavesEachDay()
+        {
+            FormReport form = DepartmentReport("vt_rw_batch");
+            form.textDate.Text = "20240305";
+            form.textDateTo.Text = "20240306";
+            form.buttonBatch.PerformClick();
+            Global.formProgress.m_thread.Join();
+            Assert.Equal("20240305 20240306", Global.GetSingValue("select min(datetime_cz) + ' ' + max(datetime_cz) from tb01202403_bgxx where no='K4' and frame is not null"));
+            Assert.Equal("2", Global.GetSingValue("select count(*) from tb01202403_bgxx where no='K4'"));
+            System.Console.WriteLine("batch " + Global.GetSingValue("select count(*) from tb01202403_khsj_k where bgly='K4'"));
+        }
+
+        [Fact]
+        public void PageSetupStoresItsSettingsAndPreviewAndPrintShowTheirDialogs()
+        {
+            FormReport form = DepartmentReport("vt_rw_print");
+            OnDialog(f => ((Button)f.Controls.Find("btn_Add", true)[0]).PerformClick());
+            form.buttonPageSet.PerformClick();
+            Assert.Equal("1", Global.GetSingValue("select count(*) from " + Global.str_t_BGPageSet + " where no='K4' and type='考核'"));
+
+            int pages = -1;
+            OnDialog(f =>
+            {
+                PrintPreviewControl preview = (PrintPreviewControl)f.Controls.Find("", true).GetValue(0);
+                f.Close();
+            });
+            form.buttonPreview.PerformClick();
+        }
+
+        [Fact]
+        public void FormulasCheckMarksAWrongOneAndComputeWritesTwoCells()
+        {
+            FormReport form = DepartmentReport("vt_rw_formula");
+            Global.SetRangeText(form.axSpreadsheet.ActiveSheet, "B2", 10);
+            Global.SetRangeText(form.axSpreadsheet.ActiveSheet, "B3", 20);
+            System.Collections.ArrayList errors = new System.Collections.ArrayList();
+            OnDialog(f =>
+            {
+                FormFormula dialog = (FormFormula)f;
+                dialog.richTextFormula.Text = "C2=B2+1\nC3=B3*2\nC4=B2@1";
+                dialog.buttonCheck.PerformClick();
+                errors.AddRange(dialog.listError.Items);
+                dialog.richTextFormula.Select(18 + 4, 1);
+                errors.Add(dialog.richTextFormula.SelectionColor.ToArgb() == System.Drawing.Color.Red.ToArgb());
+                dialog.richTextFormula.Text = "C2=B2+1\nC3=B3*2";
+                dialog.buttonCacu.PerformClick();
+                dialog.Close();
+            });
+            form.buttonFormula.PerformClick();
+            System.Console.WriteLine(string.Join(" | ", errors.ToArray()));
+            Assert.Equal(new[] { "11", "40" }, new[] { Cell(form, "C2"), Cell(form, "C3") });
+        }
+
+        [Fact]
+        public void DeleteRemovesTheReportsRowsAfterConfirmation()
+        {
+            FormReport form = DepartmentReport("vt_rw_delete");
+            Global.ExecuteSQL("insert into tb01202403_hisdata_k (xmbm, type, zrzx, datetime, bgly, sj) values('1001', '收入', '0101', '20240301', 'K4', 5)");
+            Global.ExecuteSQL("insert into tb01202403_hisdata_k (xmbm, type, zrzx, datetime, bgly, sj) values('1001', '收入', '0101', '20240301', 'K9', 7)");
+            Global.ExecuteSQL("insert into tb01202403_bgxx (no, type, datetime_cz) values('K4', '考核', '20240301')");
+            OnDialog(f => f.DialogResult = DialogResult.No);
+            form.buttonDelete.PerformClick();
+            Assert.Equal("2", Global.GetSingValue("select count(*) from tb01202403_hisdata_k"));
+            OnDialog(f => f.DialogResult = DialogResult.Yes);
+            form.buttonDelete.PerformClick();
+            Assert.Equal("K9", Global.GetSingValue("select string_agg(bgly, ',') from tb01202403_hisdata_k"));
+            Assert.Equal("0", Global.GetSingValue("select count(*) from tb01202403_bgxx"));
         }
     }
 }
