@@ -750,6 +750,8 @@ namespace VELRETRO
                     m_strDateTimeCur = m_strDateTimeCur.Substring(0, 6);
 
                 PrcessSJCJ(strBH, m_arrayBGDYSX, formProgress, saGJGZ, strFPFS, "考核", axSpreadsheet, m_strDateTimeCur, gsfile);
+                // PrcessSJCJ（GetTempTable）把 m_strDateTimeCur 设回了 m_strDateD：这一天的表按这一天存
+                m_strDateTimeCur = dateT.ToString(strFSPL == "经常" ? "yyyyMM" : "yyyyMMdd");
 
                 CalExcel(strBH, m_arrayBGDYSX, axSpreadsheet, "考核", gsfile);
 

@@ -638,6 +638,8 @@ namespace VELRETRO
                 if (_fspl == "经常")
                     m_strDateTimeCur = m_strDateTimeCur.Substring(0, 6);
                 PrcessSJCJ(strBH, m_arrayBGDYSX, formProgress, saGJGZ_r, strFPFS, m_strType, axSpreadsheet, m_strDateTimeCur, temp_GSFile);
+                // PrcessSJCJ（GetTempTable）把 m_strDateTimeCur 设回了 m_strDateD：这一天的表按这一天存
+                m_strDateTimeCur = posTime.ToString(_fspl == "经常" ? "yyyyMM" : "yyyyMMdd");
                 CalExcel(strBH, m_arrayBGDYSX, axSpreadsheet, m_strType, temp_GSFile);
 
                 //把结果保存

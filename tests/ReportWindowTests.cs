@@ -38,8 +38,8 @@ namespace VELRETRO.Tests
             sheet.Export(frame, SheetExportActionEnum.ssExportActionNone, SheetExportFormat.ssExportHTML);
             File.WriteAllLines(qsgs, formulas);
             Global.ExecuteSQL("insert into " + tables + " (no, type, version) values('" + bh + "', '" + type + "', '20240101')");
-            Assert.True(Global.SaveFileToDB("update " + tables + " set frame=@image where no='" + bh + "'", "image", frame));
-            Assert.True(Global.SaveFileToDB("update " + tables + " set qsgs=@image where no='" + bh + "'", "image", qsgs));
+            Assert.True(Global.SaveFileToDB("update " + tables + " set frame=@image where no='" + bh + "' and type='" + type + "'", "image", frame));
+            Assert.True(Global.SaveFileToDB("update " + tables + " set qsgs=@image where no='" + bh + "' and type='" + type + "'", "image", qsgs));
             foreach (string a in attributes)
             {
                 string[] p = a.Split(' ');
@@ -124,18 +124,20 @@ namespace VELRETRO.Tests
                 new[] { "A1=科室代码", "B1=科室", "C1=门诊收入" }, new[] { "/X1001=/X1001/BY0" },
                 "1-0 责任中心代码 列 ", "2-0 责任中心名称 列 ", "3-0 项目代码 行 1001");
             Report(Global.str_ys_bggl, Global.str_ys_tables, Global.str_ys_bgdysx, "Y3", "考核查询", "账簿式",
-                new[] { "A1=日期", "B1=摘要", "C1=门诊收入" }, new[] { "/X1001=/X1001/BY0" },
+                new[] { "A1=日期", "B1=摘要", "C1=门诊收入" }, new[] { "/X1001=/X1001/BY0", "D5=C5+1" },
                 "1-0 日期 列 ", "2-0 摘要 列 ", "3-0 项目代码 行 1001");
 
-            // 账簿式 reads its formulas from the period's version table
+            // 账簿式 reads its collection formulas from the period's version table, its fixed ones from 预算查询
             Report(Global.str_ys_bggl, " tb01202403_Tables ", " tb01202403_bgdysx ", "Y3", "考核查询", "账簿式",
                 new[] { "A1=日期" }, new[] { "/X1001=/X1001/BY0" });
+            Report(Global.str_ys_bggl, Global.str_ys_tables, Global.str_ys_bgdysx, "Y3", "预算查询", "账簿式",
+                new[] { "A1=日期" }, new[] { "C5=/X1001/K0101" });
             FormReport form = Compute(main, true, "Y1");
             Assert.Equal(new[] { "内科", "150", "300" }, new[] { Cell(form, "A2"), Cell(form, "B2"), Cell(form, "C2") });
             form = Compute(main, true, "Y2");
             Assert.Equal(new[] { "0101", "内科", "30" }, new[] { Cell(form, "A2"), Cell(form, "B2"), Cell(form, "C2") });
-            form = Compute(main, true, "Y3");
-            System.Console.WriteLine("Y3 " + Cell(form, "A2") + " " + Cell(form, "B2") + " " + Cell(form, "C2") + " " + Cell(form, "A3"));
+            form = Compute(main, true, "Y3  考核查询");
+            Assert.Equal(new[] { "日期", "门诊收入", "150", "151" }, new[] { Cell(form, "A1"), Cell(form, "C1"), Cell(form, "C5"), Cell(form, "D5") });
         }
 
         [Fact]
@@ -192,7 +194,7 @@ namespace VELRETRO.Tests
             Global.formProgress.m_thread.Join();
             Assert.Equal("20240305 20240306", Global.GetSingValue("select min(datetime_cz) + ' ' + max(datetime_cz) from tb01202403_bgxx where no='K4' and frame is not null"));
             Assert.Equal("2", Global.GetSingValue("select count(*) from tb01202403_bgxx where no='K4'"));
-            System.Console.WriteLine("batch " + Global.GetSingValue("select count(*) from tb01202403_khsj_k where bgly='K4'"));
+            Assert.Equal("0101 20240305 150, 0101 20240306 150", Global.GetSingValue("select string_agg(zrzx + ' ' + datetime + ' ' + sj, ', ' order by datetime) from tb01202403_khsj_k where bgly='K4'"));
         }
 
         [Fact]
@@ -232,7 +234,7 @@ namespace VELRETRO.Tests
                 dialog.Close();
             });
             form.buttonFormula.PerformClick();
-            System.Console.WriteLine(string.Join(" | ", errors.ToArray()));
+            Assert.Equal(new object[] { "3行  非法字符串", true }, errors.ToArray());
             Assert.Equal(new[] { "11", "40" }, new[] { Cell(form, "C2"), Cell(form, "C3") });
         }
 
