@@ -198,20 +198,33 @@ namespace VELRETRO.Tests
         }
 
         [Fact]
-        public void PageSetupStoresItsSettingsAndPreviewAndPrintShowTheirDialogs()
+        public void PreviewPrintAndPageSetupRunOnTheWindowsSheet()
         {
             FormReport form = DepartmentReport("vt_rw_print");
-            OnDialog(f => ((Button)f.Controls.Find("btn_Add", true)[0]).PerformClick());
-            form.buttonPageSet.PerformClick();
-            Assert.Equal("1", Global.GetSingValue("select count(*) from " + Global.str_t_BGPageSet + " where no='K4' and type='考核'"));
-
-            int pages = -1;
+            int pages = 0;
             OnDialog(f =>
             {
-                PrintPreviewControl preview = (PrintPreviewControl)f.Controls.Find("", true).GetValue(0);
+                System.Drawing.Printing.PreviewPrintController preview = new System.Drawing.Printing.PreviewPrintController();
+                ((PrintPreviewDialog)f).Document.PrintController = preview;
+                ((PrintPreviewDialog)f).Document.Print();
+                pages = preview.GetPreviewPageInfo().Length;
                 f.Close();
             });
             form.buttonPreview.PerformClick();
+            Assert.Equal(1, pages);
+
+            string printer = null;
+            OnDialog(f =>
+            {
+                printer = f.Text;
+                ((IButtonControl)f.AcceptButton).PerformClick();
+            });
+            form.buttonPrint.PerformClick();
+            Assert.Equal("Print", printer);
+
+            OnDialog(f => ((Button)f.Controls.Find("btn_Add", true)[0]).PerformClick());
+            form.buttonPageSet.PerformClick();
+            Assert.Equal("1", Global.GetSingValue("select count(*) from " + Global.str_t_BGPageSet + " where no='K4' and type='考核' and pleft=25 and dybl=100"));
         }
 
         [Fact]
