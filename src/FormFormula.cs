@@ -38,7 +38,6 @@ namespace VELRETRO
 		private void buttonCheck_Click(object sender, EventArgs e)
 		{
 			ArrayList alSelection = new ArrayList(), alError = new ArrayList();
-			Global.m_wk = axSpreadsheet.ActiveSheet;
 			Global.Check(richTextFormula.Text, new Hashtable(), alSelection, alError);
 			foreach (CSelection cs in alSelection)
 			{
