@@ -18,9 +18,10 @@ namespace System.Data.OleDb
         {
             List<string> literals = new List<string>();
             string s = Mask(sql, literals);
+            Match proc = Regex.Match(s, @"^\s*create\s+proc(edure)?\s+(" + Name + @")\s+as\s+(.*)$", I);
+            if (proc.Success)
+                return Procedure(proc.Groups[2].Value, proc.Groups[3].Value, literals);
 
-            if (Regex.IsMatch(s, @"^\s*(exec(ute)?\s+)?(master\.dbo\.)?sp_(addlinkedserver|addlinkedsrvlogin)\b", I))
-                return "select 1";
             s = Regex.Replace(s, @"\[([^\]\r\n]+)\]", m => Regex.IsMatch(m.Groups[1].Value, @"^\w+$") ? m.Groups[1].Value : "\"" + m.Groups[1].Value + "\"");
             s = Regex.Replace(s, @"\bwith\s*\(\s*nolock\s*\)", " ", I);
             // [server].db.dbo.T, db.dbo.T, db..T, dbo.T
@@ -30,15 +31,47 @@ namespace System.Data.OleDb
             s = Regex.Replace(s, @"\b(?:master\.)?sysdatabases\b", "public.tsql_sysdatabases", I);
             s = Regex.Replace(s, @"\binformation_schema\.tables\b", "public.tsql_tables", I);
             s = Regex.Replace(s, @"^(\s*)insert\s+(?!into\b)", "$1insert into ", I);
-            s = Regex.Replace(s, @"^\s*create\s+proc(edure)?\s+(" + Name + @")\s+as\s+", "create or replace view $2 as ", I);
-            s = Regex.Replace(s, @"^\s*drop\s+proc(edure)?\s+", "drop view if exists ", I);
-            s = Regex.Replace(s, @"^\s*exec(ute)?\s+(?!sp_)(" + Name + @")\s*$", "select * from $2", I);
+            s = Regex.Replace(s, @"^\s*exec(ute)?\s+(?!sp_)(" + Name + @")\s*$", "call $2()", I);
             if (Regex.IsMatch(s, @"^\s*create\s+table\b", I))
                 s = Regex.Replace(s, @"([^\s,(])(\s+)(primary\s+key\s*(clustered\s*)?\()", "$1,$2$3", I);
             s = UpdateFrom(s);
             s = Top(s);
             s = Parameters(s);
             return Unmask(s, literals);
+        }
+
+        /// <summary>
+        /// create procedure P as ...: a PostgreSQL procedure that runs the body's statements one by one, each translated
+        /// like any other (select ... into T becomes create table T as select, which PL/pgSQL can run). T-SQL needs
+        /// nothing between statements: the body is cut before each word that starts one, outside brackets.
+        /// </summary>
+        static string Procedure(string name, string body, List<string> literals)
+        {
+            StringBuilder b = new StringBuilder("create procedure " + name + "() language plpgsql as $tsql$ begin ");
+            int depth = 0, start = 0;
+            List<string> statements = new List<string>();
+            foreach (Match m in Regex.Matches(body, @"[()]|\b(insert|update|delete|create|drop|truncate|exec|execute|select|declare)\b", I))
+            {
+                if (m.Value == "(") depth++;
+                else if (m.Value == ")") depth--;
+                else if (depth == 0)
+                {
+                    string before = body.Substring(start, m.Index - start);
+                    bool select = m.Value.Equals("select", StringComparison.OrdinalIgnoreCase);
+                    if (before.Trim() == "" || select && (Regex.IsMatch(before, @"\b(union(\s+all)?|except|intersect|as)\s*$", I)
+                        || Regex.IsMatch(before, @"^\s*insert\b", I) && !Regex.IsMatch(before, @"\b(select|values)\b", I)))
+                        continue;
+                    statements.Add(before);
+                    start = m.Index;
+                }
+            }
+            statements.Add(body.Substring(start));
+            foreach (string statement in statements)
+            {
+                string s = Regex.Replace(statement.Trim().TrimEnd(';'), @"^select\s+(.*?)\s+into\s+(" + Name + @"(?:\.\w+)?)\s+(from\b.*)$", "create table $2 as select $1 $3", I);
+                if (s != "") b.Append("execute $stmt$").Append(Translate(Unmask(s, literals))).Append("$stmt$; ");
+            }
+            return b.Append("end $tsql$").ToString();
         }
 
         /// <summary>Hides string literals behind \u0001n\u0001 so rewrites can't touch them.</summary>
