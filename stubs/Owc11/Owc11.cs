@@ -455,10 +455,8 @@ namespace Microsoft.Office.Interop.Owc11
         {
             bool ra = Convert.ToBoolean(rowAbsolute ?? true), ca = Convert.ToBoolean(columnAbsolute ?? true);
             Func<int, int, string> a = (r, c) => (ca ? "$" : "") + Worksheet.ColumnName(c) + (ra ? "$" : "") + r;
-            Range m = MergeArea;
-            bool single = (Row == LastRow && Column == LastColumn) && !(m.Row != m.LastRow || m.Column != m.LastColumn);
-            if (Row == LastRow && Column == LastColumn && !single) return a(m.Row, m.Column) + ":" + a(m.LastRow, m.LastColumn);
-            return single ? a(Row, Column) : a(Row, Column) + ":" + a(LastRow, LastColumn);
+            // one cell gives its own address, also inside a merged area (the area is MergeArea's)
+            return Row == LastRow && Column == LastColumn ? a(Row, Column) : a(Row, Column) + ":" + a(LastRow, LastColumn);
         }
 
         public object Delete(object shift)
@@ -545,6 +543,7 @@ namespace Microsoft.Office.Interop.Owc11
 
         public static Worksheet Read(string html)
         {
+            if (html.IndexOf("data-cell=", StringComparison.Ordinal) == -1) return ReadTable(html);
             Worksheet sheet = new Worksheet();
             Match t = Regex.Match(html, "<table data-sheet=\"([^\"]*)\"");
             if (t.Success) sheet.Name = System.Net.WebUtility.HtmlDecode(t.Groups[1].Value);
@@ -581,6 +580,52 @@ namespace Microsoft.Office.Interop.Owc11
                 {
                     int[] end = Worksheet.ParseArea(a["merge"]);
                     sheet.merges.Add(new[] { at[0], at[1], end[0], end[1] });
+                }
+            }
+            sheet.version++;
+            return sheet;
+        }
+
+        /// <summary>
+        /// A plain HTML table, as OWC's own HTML export or a spreadsheet's "save as web page" writes it: the text of
+        /// each td/th (a number when it reads as one), colspan/rowspan as merged cells, and column widths where a col
+        /// or a one-column cell gives them (width:..pt, or width=.. in pixels).
+        /// </summary>
+        static Worksheet ReadTable(string html)
+        {
+            const RegexOptions I = RegexOptions.IgnoreCase | RegexOptions.Singleline;
+            Worksheet sheet = new Worksheet();
+            Match table = Regex.Match(html, @"<table\b.*?(</table>|$)", I);
+            Func<string, string, int> span = (attrs, name) => { Match m = Regex.Match(attrs, @"\b" + name + @"\s*=\s*[""']?(\d+)", I); return m.Success ? Math.Max(1, int.Parse(m.Groups[1].Value)) : 1; };
+            Func<string, double> width = attrs =>
+            {
+                Match pt = Regex.Match(attrs, @"\bwidth\s*:\s*([\d.]+)\s*pt", I), px = Regex.Match(attrs, @"\bwidth\s*=\s*[""']?([\d.]+)(?![\d.]*%)", I);
+                return pt.Success ? double.Parse(pt.Groups[1].Value, CultureInfo.InvariantCulture) : px.Success ? double.Parse(px.Groups[1].Value, CultureInfo.InvariantCulture) * 0.75 : 0;
+            };
+            int col = 1;
+            foreach (Match m in Regex.Matches(table.Value, @"<col\b([^>]*)>", I))
+                for (int n = span(m.Groups[1].Value, "span"); n > 0; n--, col++)
+                    if (width(m.Groups[1].Value) > 0) sheet.colWidths[col] = width(m.Groups[1].Value);
+            HashSet<long> taken = new HashSet<long>();
+            int r = 0;
+            foreach (Match tr in Regex.Matches(table.Value, @"<tr\b[^>]*>(.*?)(?=<tr\b|</table>|$)", I))
+            {
+                r++;
+                int c = 1;
+                foreach (Match td in Regex.Matches(tr.Groups[1].Value, @"<t[dh]\b([^>]*)>(.*?)(?=</t[dh]>|<t[dh]\b|</tr>|$)", I))
+                {
+                    while (taken.Contains(Worksheet.Key(r, c))) c++;
+                    int cs = span(td.Groups[1].Value, "colspan"), rs = span(td.Groups[1].Value, "rowspan");
+                    for (int i = r; i < r + rs; i++)
+                        for (int j = c; j < c + cs; j++) taken.Add(Worksheet.Key(i, j));
+                    string text = Regex.Replace(Regex.Replace(td.Groups[2].Value, @"<br\s*/?>", "\u0002", I), @"<[^>]*>|\s+", m => m.Value[0] == '<' ? "" : " ");
+                    text = System.Net.WebUtility.HtmlDecode(text).Replace('\u00a0', ' ').Replace(" \u0002", "\u0002").Replace("\u0002 ", "\u0002").Replace('\u0002', '\n').Trim();
+                    double number;
+                    if (text != "")
+                        sheet.Make(r, c).Value = double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out number) ? (object)number : text;
+                    if (cs > 1 || rs > 1) sheet.merges.Add(new[] { r, c, r + rs - 1, c + cs - 1 });
+                    if (cs == 1 && width(td.Groups[1].Value) > 0) sheet.colWidths[c] = width(td.Groups[1].Value);
+                    c += cs;
                 }
             }
             sheet.version++;
