@@ -60,7 +60,7 @@ namespace VELRETRO
         internal static void ConstructTable(string tbResult, AxMicrosoft.Office.Interop.Owc11.AxSpreadsheet axSpreadsheet, ArrayList bgdysx, string fpfs, string type, string bh, string zrzxsel)
         {
             ReportLayout.Construct(tbResult, axSpreadsheet != null ? axSpreadsheet.ActiveSheet : g_WebSpreadsheet.ActiveSheet,
-                bgdysx, fpfs.IndexOf("科室") == -1, false, type, Global.GetCodeFromText(zrzxsel ?? ""));
+                bgdysx, fpfs.IndexOf("科室") == -1, false, Global.str_t_khdy, Global.str_t_khry, Global.GetCodeFromText(zrzxsel ?? ""));
         }
 
         /// <summary>
@@ -69,7 +69,7 @@ namespace VELRETRO
         internal static void ConstructTable_zb(string tbResult, AxMicrosoft.Office.Interop.Owc11.AxSpreadsheet axSpreadsheet, ArrayList bgdysx, string fpfs, string type, string bh, bool bks)
         {
             ReportLayout.Construct(tbResult, axSpreadsheet != null ? axSpreadsheet.ActiveSheet : g_WebSpreadsheet.ActiveSheet,
-                bgdysx, !bks, true, type, "");
+                bgdysx, !bks, true, Global.str_t_khdy, Global.str_t_khry, "");
         }
 
         #region 过账簿处理程序

@@ -70,9 +70,9 @@ namespace VELRETRO
 		/// 把结果表 tbResult（xmbm,zrzx,rygh,sj，账簿式另有 tdatetime,zy）排进表格（SaveDB_K/SaveDB_R 的反向）：
 		/// 表头最后一行之下，每个责任中心（按个人时每个责任中心和人员，账簿式再按日期和摘要）一行，
 		/// 纵向属性定位的列填责任中心代码/名称、人员代码/姓名、日期、摘要，横向属性为项目或依据的列填该项目的合计。
-		/// zrzx 不空时只排这个责任中心
+		/// 名称取排表引擎自己的责任中心表 zrzxTable、人员表 ryTable；zrzx 不空时只排这个责任中心
 		/// </summary>
-		public static void Construct(string tbResult, Worksheet sheet, ArrayList bgdysx, bool byPerson, bool ledger, string type, string zrzx)
+		public static void Construct(string tbResult, Worksheet sheet, ArrayList bgdysx, bool byPerson, bool ledger, string zrzxTable, string ryTable, string zrzx)
 		{
 			long headRow = 0, colZrzx = 0, colZrzxMc = 0, colRy = 0, colRyMc = 0, colDate = 0, colZy = 0;
 			Hashtable itemCols = new Hashtable();
@@ -97,9 +97,8 @@ namespace VELRETRO
 
 			Hashtable zrzxNames = new Hashtable();
 			Hashtable ryNames = new Hashtable();
-			bool kh = type.StartsWith("考核");
-			Global.FillHashTable(zrzxNames, " select bm, mc from " + (kh ? Global.str_t_khdy : Global.str_t_zrzx));
-			Global.FillHashTable(ryNames, " select gh, xm from " + (kh ? Global.str_t_khry : Global.str_t_rydy));
+			Global.FillHashTable(zrzxNames, " select bm, mc from " + zrzxTable);
+			Global.FillHashTable(ryNames, " select gh, xm from " + ryTable);
 
 			string keys = "zrzx" + (byPerson ? ",rygh" : "") + (ledger ? ",tdatetime,zy" : "");
 			OleDbConnection conn = Global.ConnectDB();
