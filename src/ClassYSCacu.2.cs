@@ -34,7 +34,7 @@ namespace VELRETRO
 		/// 创建零时项目数据表
 		/// </summary>
 		/// <returns></returns>
-		internal static string   CreateTB_xm()
+		static string   CreateTB_xm()
 		{
               m_random++;
               string stb=Global.GetTempTableName()+m_random.ToString();

@@ -27,7 +27,7 @@ namespace VELRETRO
             gs = ClassYSCacu.RepalceVar(gs, htVar);
 
             //建临时表
-            m_str_tbResult = ClassYSCacu.CreateTB_xm();
+            m_str_tbResult = CreateTB_xm();
 
             string strSQL;
             string gsL = gs.Substring(0, gs.IndexOf("="));
@@ -121,7 +121,7 @@ namespace VELRETRO
         {
             gs = ClassYSCacu.RepalceVar(gs, htVar);
             //建临时表
-            m_str_tbResult = ClassYSCacu.CreateTB_xm();
+            m_str_tbResult = CreateTB_xm();
             string strOperator = "+-*()/";
             if (gs.IndexOf("#") == 0)
             {
