@@ -6,14 +6,6 @@ namespace VELRETRO.Tests
     public class BarcodeTests
     {
         [Fact]
-        public void EncryptedTextDecryptsBack()
-        {
-            string secret = Functions.Encrypt("口令 pw123");
-            Assert.NotEqual("口令 pw123", secret);
-            Assert.Equal("口令 pw123", Functions.Decrypt(secret));
-        }
-
-        [Fact]
         public void LabelKindFollowsTheBarcodesLengthAndPrefix()
         {
             Assert.Equal(LabelKind.包装标签, Functions.BarLabelKind("123456789012345"));

@@ -13,16 +13,16 @@ namespace VELRETRO.Tests
         static readonly string Dir = Path.GetTempPath();
 
         /// <summary>
-        /// Report R1 in the version table `tables`: an old layout (20240101) and a later one (20240501), each an
-        /// exported sheet; its print attributes put department code and name in columns 1-2 (or date and memo),
+        /// Report R1 in the version table `tables`: layouts of 20240101, 20240201 and 20240501, each an exported sheet;
+        /// only 20240201, the newest not after the period's day 20240301, heads column 1 with codeColumn. Its print attributes put department code and name in columns 1-2 (or date and memo),
         /// items 1001 and 1002 in columns 3-4, all in header row 1.
         /// </summary>
         static void StoreLayout(string tables, string bgdysx, string type, string codeColumn, string nameColumn)
         {
-            foreach (string version in new[] { "20240101", "20240501" })
+            foreach (string version in new[] { "20240101", "20240201", "20240501" })
             {
                 SpreadsheetClass sheet = new SpreadsheetClass();
-                Global.SetRangeText(sheet.ActiveSheet, "A1", version == "20240101" ? codeColumn : "新表样");
+                Global.SetRangeText(sheet.ActiveSheet, "A1", version == "20240201" ? codeColumn : "其他版本");
                 Global.SetRangeText(sheet.ActiveSheet, "C1", "门诊收入");
                 string file = Path.Combine(Dir, "layout" + version + ".htm");
                 sheet.Export(file, SheetExportActionEnum.ssExportActionNone, SheetExportFormat.ssExportHTML);
@@ -73,6 +73,7 @@ namespace VELRETRO.Tests
             Database.WithPeriodTables("vt_ys");
             Global.ExecuteSQL("select * into " + Global.str_ys_tables + " from tb01202403_Tables where 1=0");
             Global.ExecuteSQL("select * into " + Global.str_ys_bgdysx + " from tb01202403_bgdysx where 1=0");
+            Global.ExecuteSQL("create table " + Global.str_ys_zrzx + " (bm varchar(50), mc varchar(50))");
             StoreLayout(Global.str_ys_tables, Global.str_ys_bgdysx, "考核", "日期", "摘要");
             ClassYSCacu.GetTempTable();
             AxSpreadsheet ax = new AxSpreadsheet();
