@@ -395,7 +395,8 @@ namespace Microsoft.Office.Interop.Owc11
             }
         }
 
-        public object Locked { get { return (Sheet.Get(Row, Column) ?? new CellData()).Locked; } set { Each(c => c.Locked = Convert.ToBoolean(value)); } }
+        // set on the cells that hold anything (Cells.Locked = false would otherwise make every cell of the sheet)
+        public object Locked { get { return (Sheet.Get(Row, Column) ?? new CellData()).Locked; } set { Range used = Sheet.UsedRange; new Range(Sheet, Row, Column, Math.Min(LastRow, used.LastRow), Math.Min(LastColumn, used.LastColumn)).Each(c => c.Locked = Convert.ToBoolean(value)); } }
         public object HorizontalAlignment { get { return (Sheet.Get(Row, Column) ?? new CellData()).HAlign; } set { Each(c => c.HAlign = Convert.ToInt32(value)); } }
         public object VerticalAlignment { get { return (Sheet.Get(Row, Column) ?? new CellData()).VAlign; } set { Each(c => c.VAlign = Convert.ToInt32(value)); } }
         public RangeFont Font { get { return new RangeFont(this); } }
