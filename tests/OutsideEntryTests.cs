@@ -1,0 +1,84 @@
+using System.Collections;
+using System.IO;
+using Microsoft.Office.Interop.Owc11;
+using VELRETRO;
+using Xunit;
+
+namespace VELRETRO.Tests
+{
+    /// <summary>The entries an outside program calls (examples/OutsideProgram.cs), on layouts kept as plain HTML tables.</summary>
+    public class OutsideEntryTests
+    {
+        static readonly string Dir = Path.Combine(Path.GetTempPath(), "outside");
+
+        /// <summary>Stores text as the image column `column` of the rows `where` selects in `table`.</summary>
+        static void Store(string table, string column, string where, string text)
+        {
+            string file = Path.Combine(Dir, "store.txt");
+            File.WriteAllText(file, text);
+            Assert.True(Global.SaveFileToDB("update " + table + " set " + column + "=@image where " + where, "image", file));
+        }
+
+        /// <summary>The exported sheet with only each cell's address, merge and text.</summary>
+        static string Page(string file)
+        {
+            return System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(file), " data-(type|formula|format|font|fill|align|border|locked)=\"[^\"]*\"", "");
+        }
+
+        [Fact]
+        public void AssessmentWebPageHoldsTheComputedFigure()
+        {
+            Database.WithPeriodTables("vt_web_kh");
+            Directory.CreateDirectory(Dir);
+            Global.ExecuteSQL("create table tb01202403_khsj_k (xmbm varchar(50), type varchar(50), zrzx varchar(50), datetime varchar(50), bgly varchar(50), sj varchar(50), sfcl int default 0)");
+            Global.ExecuteSQL("create table tb01202403_khsj_r (xmbm varchar(50), type varchar(50), zrzx varchar(50), rygh varchar(50), datetime varchar(50), bgly varchar(50), sj varchar(50), sfcl int default 0)");
+            Global.ExecuteSQL("insert into tb01202403_khdy (bm, mc) values('0101', '内科')");
+            Global.ExecuteSQL("insert into tb01202403_khsj_k values('1001', '考核', '0101', '202403', 'K0', '120', 0)");
+            Global.ExecuteSQL("insert into tb01202403_khsj_k values('1001', '考核', '0101', '202403', 'K1', '30', 0)");
+            Global.ExecuteSQL("insert into tb01202403_bggl (no, type, mc, fpfs) values('K1', '考核查询', '门诊考核', '固定式')");
+            Global.ExecuteSQL("insert into tb01202403_tables (no, type, version) values('K1', '考核查询', '20240101')");
+            Store("tb01202403_tables", "frame", "no='K1'", "<table><col width=96><tr><td colspan=2>门诊考核</td></tr><tr><td>科室</td><td>门诊收入</td></tr><tr><td>内科</td><td></td></tr></table>");
+            Store("tb01202403_tables", "qsgs", "no='K1'", "B3=/X1001/K0101");
+
+            Assert.Equal("Temp1.htm", ClassKHCacu.WebGetPage("K1", "", "202403", "考核查询", Dir, new SpreadsheetClass()));
+            string page = Page(Path.Combine(Dir, "Temp.htm"));
+            Assert.Contains("data-cell=\"A1\" data-merge=\"B1\">&#38376;&#35786;&#32771;&#26680;", page);
+            Assert.Contains("<col data-col=\"1\" width=\"72\">", page);
+            Assert.Contains("data-cell=\"B3\" data-merge=\"\">150</td>", page);
+            Assert.Contains("<PARAM NAME=\"HTMLURL\" VALUE=\"Temp.htm\">", File.ReadAllText(Path.Combine(Dir, "Temp1.htm")));
+        }
+
+        [Fact]
+        public void ScriptReportsExportTheFiguresTheirProcedurePartLeft()
+        {
+            Database.WithPeriodTables("vt_web_gs");
+            Directory.CreateDirectory(Dir);
+            Global.ExecuteSQL("create table tbks_hz (zrzx varchar(50), xmbm varchar(50), sj float)");
+            Global.ExecuteSQL("insert into tb01202403_sr_k (xmbm, zrzx, datetime, bgly, sj) values('1001', '0101', '20240305', 'B1', 200)");
+            Global.ExecuteSQL("insert into tb01202403_sr_k (xmbm, zrzx, datetime, bgly, sj) values('1001', '0101', '20240306', 'B2', 50)");
+            Global.ExecuteSQL("insert into tb01202403_sr_k (xmbm, zrzx, datetime, bgly, sj) values('1001', '0102', '20240306', 'B2', 9)");
+            string script = "VAR #KS 科室 0101\n@过程\nDELETE FROM TBKS_HZ WHERE ZRZX='#KS'\n"
+                + "INSERT INTO TBKS_HZ SELECT ZRZX, XMBM, SUM(SJ) FROM TB01202403_SR_K WHERE ZRZX='#KS' GROUP BY ZRZX, XMBM\n"
+                + "@起始单元格\nA3\n@数据显示\nSELECT XMBM, SJ FROM TBKS_HZ WHERE ZRZX='#KS' ORDER BY XMBM";
+            string layout = "<table><tr><td colspan=2>科室收入</td></tr><tr><td>项目</td><td>金额</td></tr></table>";
+            Global.ExecuteSQL("insert into tb01_bbsj (reportno) values('S1')");
+            Store("tb01_bbsj", "formdata", "reportno='S1'", layout);
+            Store("tb01_bbsj", "formuladata", "reportno='S1'", script);
+            Global.ExecuteSQL("insert into tb01202403_tables (no, type, version) values('S1', '报表', '20240101')");
+            Store("tb01202403_tables", "frame", "no='S1'", layout);
+            Store("tb01202403_tables", "qsgs", "no='S1'", script);
+
+            foreach (string file in new[] {
+                ClassFormulaVer2.GetTableData("S1", "202403", "01", new ArrayList { "0101" }, "报表", Dir, true, true),
+                ClassFormulaVer2.GetTableData_gys("S1", "202403", "01", new ArrayList { "0101" }, "报表", Dir, true, true) })
+            {
+                string page = Page(file);
+                Assert.Contains("data-cell=\"A1\" data-merge=\"B1\">", page);
+                Assert.Contains("data-cell=\"A3\" data-merge=\"\">1001</td><td data-cell=\"B3\" data-merge=\"\">250</td>", page);
+            }
+            Assert.Equal("250", Global.GetSingValue("select cast(sj as varchar) from tbks_hz where zrzx='0101'"));
+            Assert.Equal("", ClassFormulaVer2.GetTableData("NONE", "202403", "01", new ArrayList { "0101" }, "报表", Dir, true, true));
+            Assert.Equal("", ClassFormulaVer2.GetTableData_gys("NONE", "202403", "01", new ArrayList { "0101" }, "报表", Dir, true, true));
+        }
+    }
+}
