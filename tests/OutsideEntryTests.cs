@@ -1,8 +1,10 @@
+extern alias app;
 using System.Collections;
 using System.IO;
 using Microsoft.Office.Interop.Owc11;
 using VELRETRO;
 using Xunit;
+using OleDbConnection = app::System.Data.OleDb.OleDbConnection;
 
 namespace VELRETRO.Tests
 {
@@ -40,12 +42,21 @@ namespace VELRETRO.Tests
             Store("tb01202403_tables", "frame", "no='K1'", "<table><col width=96><tr><td colspan=2>门诊考核</td></tr><tr><td>科室</td><td>门诊收入</td></tr><tr><td>内科</td><td></td></tr></table>");
             Store("tb01202403_tables", "qsgs", "no='K1'", "B3=/X1001/K0101");
 
-            Assert.Equal("Temp1.htm", ClassKHCacu.WebGetPage("K1", "", "202403", "考核查询", Dir, new SpreadsheetClass()));
+            SpreadsheetClass sheet = new SpreadsheetClass();
+            Assert.Equal("Temp1.htm", ClassKHCacu.WebGetPage("K1", "", "202403", "考核查询", Dir, sheet));
             string page = Page(Path.Combine(Dir, "Temp.htm"));
             Assert.Contains("data-cell=\"A1\" data-merge=\"B1\">&#38376;&#35786;&#32771;&#26680;", page);
             Assert.Contains("<col data-col=\"1\" width=\"72\">", page);
             Assert.Contains("data-cell=\"B3\" data-merge=\"\">150</td>", page);
             Assert.Contains("<PARAM NAME=\"HTMLURL\" VALUE=\"Temp.htm\">", File.ReadAllText(Path.Combine(Dir, "Temp1.htm")));
+
+            // the layout's merged title prints as the page header
+            Global.ExecuteSQL("insert into " + Global.str_t_BGPageSet + " values('K1','考核查询',1,0,0,0,0,0,100,'A1:B1',9,0,'')");
+            OleDbConnection conn = Global.ConnectDB();
+            string cell = Global.GetTempTableName(), line = Global.GetTempTableName();
+            ClassPrint.CreatePrintCellInfo(sheet.ActiveSheet, Global.str_t_BGPageSet, "K1", "考核查询", cell, line, conn);
+            conn.Close();
+            Assert.Equal("1 门诊考核", Global.GetSingValue("select cast(celltype as varchar) + ' ' + celltext from " + cell + " where cell='A1:B1'"));
         }
 
         [Fact]
