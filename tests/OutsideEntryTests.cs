@@ -59,6 +59,24 @@ namespace VELRETRO.Tests
             Assert.Equal("1 门诊考核", Global.GetSingValue("select cast(celltype as varchar) + ' ' + celltext from " + cell + " where cell='A1:B1'"));
         }
 
+        /// <summary>The budget engine reads the layout under 考核查询 and the formulas under 预算查询, from the year's tables.</summary>
+        [Fact]
+        public void BudgetWebPageHoldsTheComputedFigure()
+        {
+            Database.WithPeriodTables("vt_web_ys");
+            Directory.CreateDirectory(Dir);
+            Global.ExecuteSQL("insert into " + Global.str_ys_zrzx + " (bm, mc) values('0101', '内科')");
+            Global.ExecuteSQL("insert into " + Global.str_ys_data_k + " (xmbm, type, zrzx, datetime, bgly, sjsx, sj) values('1001', '预算', '0101', '202403', 'Y0', '', 500)");
+            Global.ExecuteSQL("insert into " + Global.str_ys_bggl + " (no, type, mc, fpfs) values('Y1', '考核查询', '门诊预算', '固定式')");
+            Global.ExecuteSQL("insert into " + Global.str_ys_tables + " (no, type, version) values('Y1', '考核查询', '20240101')");
+            Global.ExecuteSQL("insert into " + Global.str_ys_tables + " (no, type, version) values('Y1', '预算查询', '20240101')");
+            Store(Global.str_ys_tables, "frame", "no='Y1' and type='考核查询'", "<table><tr><td colspan=2>门诊预算</td></tr><tr><td>科室</td><td>预算</td></tr><tr><td>内科</td><td></td></tr></table>");
+            Store(Global.str_ys_tables, "qsgs", "no='Y1' and type='预算查询'", "B3=/X1001/K0101");
+
+            Assert.Equal("Temp1.htm", ClassYSCacu.WebGetPage("Y1", "", "202403", "考核查询", Dir, new SpreadsheetClass()));
+            Assert.Contains("data-cell=\"B3\" data-merge=\"\">500</td>", Page(Path.Combine(Dir, "Temp.htm")));
+        }
+
         [Fact]
         public void ScriptReportsExportTheFiguresTheirProcedurePartLeft()
         {
