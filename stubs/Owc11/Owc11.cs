@@ -2,7 +2,8 @@
 // reads and prints. OWC is a Windows ActiveX control that can't be had here; this is a working sheet kept in
 // memory: cell values, formulas (their results computed by NPOI's evaluator), text and number format, font, fill,
 // borders, alignment, merges, row heights and column widths, used range, inserting and deleting rows and columns,
-// Export to an HTML file and HTMLURL loading such a file back. Only the members the program calls are here.
+// Export to an HTML file and HTMLURL loading such a file, or a plain HTML table, back. Only the members the program
+// calls are here.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -492,7 +493,7 @@ namespace Microsoft.Office.Interop.Owc11
         public bool DisplayColumnHeadings { get; set; }
         public Range get_Range(object cell1, object cell2) { return ActiveSheet.get_Range(cell1, cell2); }
 
-        /// <summary>Setting it loads a sheet that Export wrote (a path, or a file: URL).</summary>
+        /// <summary>Setting it loads a sheet that Export wrote, or a plain HTML table (a path, or a file: URL).</summary>
         public string HTMLURL
         {
             get { return htmlUrl; }
