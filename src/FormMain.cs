@@ -17,6 +17,13 @@ namespace VELRETRO
 		public BarSubItem barSubItemSystem;
 		public BarButtonItem barButtonItemCreateZT;
 		public BarButtonItem barButtonItemUpdateDB;
+		public BarSubItem barSubItemCost;
+		public BarButtonItem barButtonItemXMCB;
+		public BarButtonItem barButtonItemYPCB;
+		public BarButtonItem barButtonItemWLCB;
+		public BarButtonItem barButtonItemBZCB;
+		public BarButtonItem barButtonItemSRDZB;
+		public BarButtonItem barButtonItemKH;
 
 		public FormMain()
 		{
@@ -49,6 +56,19 @@ namespace VELRETRO
 				new LinkPersistInfo(barButtonItemCreateZT),
 				new LinkPersistInfo(barButtonItemUpdateDB)});
 
+			// 成本核算：项目、药品、物料、病种成本，收入定义表，绩效考核部门及人员
+			barSubItemCost = new BarSubItem();
+			barSubItemCost.Caption = "成本核算";
+			barSubItemCost.Name = "barSubItemCost";
+			barButtonItemXMCB = CostItem("项目成本分配", "barButtonItemXMCB", pro => Global.PrcessXMCB(pro));
+			barButtonItemYPCB = CostItem("药品成本分配", "barButtonItemYPCB", pro => Global.PrcessYPCB(pro));
+			barButtonItemWLCB = CostItem("物料成本分配", "barButtonItemWLCB", pro => Global.PrcessWLCB(pro));
+			barButtonItemBZCB = CostItem("病种成本分配", "barButtonItemBZCB", pro => Global.PrcessBZCB(pro));
+			barButtonItemSRDZB = CostItem("处理收入定义表", "barButtonItemSRDZB", pro => Global.ChangeSRDZB());
+			barButtonItemKH = CostItem("处理绩效考核部门及人员相关表", "barButtonItemKH", pro => Global.RefreshXT_KH(Global.m_strDate, Global.m_strZT));
+			menuBar.LinksPersistInfo.Add(new LinkPersistInfo(barSubItemCost));
+			barManager.Items.Add(barSubItemCost);
+
 			menuBar.BarName = "menuBar";
 			menuBar.LinksPersistInfo.AddRange(new LinkPersistInfo[] {
 				new LinkPersistInfo(barSubItemSystem)});
@@ -74,6 +94,20 @@ namespace VELRETRO
 			Thread t = new Thread(delegate() { job(pro); pro.m_bClose = true; });
 			pro.m_thread = t;
 			t.Start();
+		}
+
+		/// <summary>
+		/// 成本核算下的一个菜单项：点击后在工作线程上运行任务
+		/// </summary>
+		private BarButtonItem CostItem(string caption, string name, Action<FormProgressNew> job)
+		{
+			BarButtonItem item = new BarButtonItem();
+			item.Caption = caption;
+			item.Name = name;
+			item.ItemClick += delegate { RunJob(caption, job); };
+			barSubItemCost.LinksPersistInfo.Add(new LinkPersistInfo(item));
+			barManager.Items.Add(item);
+			return item;
 		}
 
 		private void barButtonItemCreateZT_ItemClick(object sender, ItemClickEventArgs e)

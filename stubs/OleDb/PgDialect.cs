@@ -24,12 +24,12 @@ namespace System.Data.OleDb
             s = Regex.Replace(s, @"\[([^\]\r\n]+)\]", m => Regex.IsMatch(m.Groups[1].Value, @"^\w+$") ? m.Groups[1].Value : "\"" + m.Groups[1].Value + "\"");
             s = Regex.Replace(s, @"\bwith\s*\(\s*nolock\s*\)", " ", I);
             // [server].db.dbo.T, db.dbo.T, db..T, dbo.T
-            s = Regex.Replace(s, @"\b(?:\w+\.)?(\w+)\.dbo\.(" + Name + ")", "$1.$2", I);
+            s = Regex.Replace(s, @"(?:""[^""\r\n]+""\.|\b\w+\.)?\b(\w+)\.dbo\.(" + Name + ")", "$1.$2", I);
             s = Regex.Replace(s, @"\b(\w+)\.\.(" + Name + ")", "$1.$2", I);
             s = Regex.Replace(s, @"(?<![\w.])dbo\.(" + Name + ")", "$1", I);
             s = Regex.Replace(s, @"\b(?:master\.)?sysdatabases\b", "public.tsql_sysdatabases", I);
             s = Regex.Replace(s, @"\binformation_schema\.tables\b", "public.tsql_tables", I);
-            s = Regex.Replace(s, @"^(\s*)insert\s+(?!into\b)", "$1insert into ", I);
+            s = Regex.Replace(s, @"^(\s*)insert(?!\s+into\b)\s+", "$1insert into ", I);
             s = Regex.Replace(s, @"^\s*create\s+proc(edure)?\s+(" + Name + @")\s+as\s+", "create or replace view $2 as ", I);
             s = Regex.Replace(s, @"^\s*drop\s+proc(edure)?\s+", "drop view if exists ", I);
             s = Regex.Replace(s, @"^\s*exec(ute)?\s+(?!sp_)(" + Name + @")\s*$", "select * from $2", I);
