@@ -25,7 +25,6 @@ namespace VELRETRO
             string str_zrzx2 = "";
             string  str_zcxm_where = "";//支出项目
             string not = "";
-            CXMCBFormula XMCBFormula = new CXMCBFormula();
             string str_t_zrzx = Global.GetTempTableName() + "_zrzx";
             sql = " create table " + str_t_zrzx + " ( zrzx varchar(250))";
             ExecuteSQL(sql);
@@ -143,6 +142,7 @@ namespace VELRETRO
                 for (j = 0; j < saKD.Count; j++)
                 {
                     zrzx = saKD[j].ToString();
+                    CXMCBFormula XMCBFormula = new CXMCBFormula();
                     //处理责任中心
                     CheckGS_XMCB(zrzx, ref str_zrzx2, XMCBFormula);
                     sql = " truncate table  " + str_t_zrzx;
@@ -152,7 +152,7 @@ namespace VELRETRO
                     progress.ShowText("正在处理公式: " + zrzx + " ......\n");
                     //1.----解析责任中心
                     progress.ShowText("1.分解责任中心  ......\n");
-                    zrzx = XMCBFormula.zrzx.Trim();
+                    zrzx = ("" + XMCBFormula.zrzx).Trim();
                     if (zrzx == "")
                     {
                         sql = " insert into " + str_t_zrzx + " select bm from " + Global.str_t_zrzx;

@@ -21,7 +21,6 @@ namespace VELRETRO
 			string tempks;
 			string hod = "";
 			string gslx = "";
-			CXMCBFormula XMCB=new CXMCBFormula();
 			
 			tempzrzx = Global.GetTempTableName()+"_zrzx";
 			sql= " create table "+tempzrzx+" ( zrzx varchar(250))";
@@ -75,6 +74,7 @@ namespace VELRETRO
             for (int i = 0; i < saKD.Count; i++)
             {
                 a = saKD[i].ToString();
+                CXMCBFormula XMCB=new CXMCBFormula();
                 if (a.IndexOf("(NSR)") == -1)
                 {
                     sql = " insert into tb" + m_strZT + m_strDate.Substring(0, 6) + "_xmcb_sr select ProviceItemCode,'0','"
@@ -97,7 +97,7 @@ namespace VELRETRO
 				//分解责任中心
 				progress.ShowText("1.分解责任中心  ......\n");
 
-				a = zrzxfrom.Trim();
+				a = ("" + zrzxfrom).Trim();
 
 				if (a=="" )
 				{

@@ -20,7 +20,6 @@ namespace VELRETRO
             string zcxmTable = GetTempTableName() + "_zcxm";
             sql = " create table " + zcxmTable + " ( zcxm varchar(250))";
             ExecuteSQL(sql);           
-            CXMCBFormula Formula=new CXMCBFormula();
             string i_str_constr_his = "";
 
             i_str_constr_his = m_constr_his + "InsIncomeInterFace_doc";
@@ -54,6 +53,7 @@ namespace VELRETRO
             while (i < saKD.Count)
             {
                 gs = saKD[i].ToString();
+                CXMCBFormula Formula=new CXMCBFormula();
 
                 CheckGS_XMCB(gs, ref ksorxm, Formula);
                 sql = " truncate table  " + zrzxTable;

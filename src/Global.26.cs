@@ -302,10 +302,9 @@ namespace VELRETRO
 
                         // The estimate is the summed cost of costed sibling items divided by the
                         // number of all sibling codes. For example, 3 of 4 siblings costing 30 in
-                        // total give 7.5. The estimate is written into the begintime table, which
-                        // differs from the table used for this period when mode "1" looks back to
-                        // another period.
-                        strSql = " insert into " + hXmcb[begintime] + " select '" + SqlText(strXm) + "' , zrzx_from,mzsx,jjcbzx,fyys, sum(cb)/(" + subcount + ")  from " + hXmcb[begintime] + " where srxm like '" + SqlText(sjbm) + "%' group by zrzx_from,fyys,mzsx,jjcbzx";
+                        // total give 7.5. The estimate goes into this period's table, which prices
+                        // the bills below.
+                        strSql = " insert into " + hXmcb[strdate] + " select '" + SqlText(strXm) + "' , zrzx_from,mzsx,jjcbzx,fyys, sum(cb)/(" + subcount + ")  from " + hXmcb[begintime] + " where srxm like '" + SqlText(sjbm) + "%' group by zrzx_from,fyys,mzsx,jjcbzx";
                         ExecuteSQL(strSql);
                         break;        //处理完成
                     }

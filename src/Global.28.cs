@@ -180,7 +180,7 @@ namespace VELRETRO
 			sql = sql + "[RSFL] [varchar] (50) ,";
 			sql = sql + "[ZYFL] [varchar] (50) ,";
 			sql = sql + "[JSZJFL] [varchar] (50) ,";
-			sql = sql + "[BZ] [varchar] ,PRIMARY KEY ([GH],[ZRZX]) )";
+			sql = sql + "[BZ] [varchar] (200) ,PRIMARY KEY ([GH],[ZRZX]) )";
 
 			ExecuteSQL(sql);
 			sql = " select * from "+t_ry;

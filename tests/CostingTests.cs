@@ -66,7 +66,7 @@ namespace VELRETRO.Tests
         static void Departments()
         {
             Sql("insert into tb01202403_zrzx (bm, mc, nbbm, mzsx, jjcbzx) values('0101', '内科', 'NK', '门诊', 0)",
-                "insert into tb01202403_zrzx (bm, mc, nbbm, mzsx, jjcbzx) values('0201', '外科', 'WK', '门诊', 0)",
+                "insert into tb01202403_zrzx (bm, mc, nbbm, mzsx, jjcbzx) values('0201', '外科', 'WK', '住院', 0)",
                 "insert into tb01202403_zrzx (bm, mc, nbbm, mzsx, jjcbzx) values('0301', '检验科', 'JYK', '医技', 0)",
                 "insert into tb01202403_zrzx (bm, mc, nbbm, mzsx, jjcbzx) values('0401', '药房', 'YF', '药品', 0)",
                 "insert into tb01202403_zrzxbmdz values('H11', '0101')",
@@ -90,7 +90,7 @@ namespace VELRETRO.Tests
                 "insert into tb01202403_zc_r (xmbm, xmlx, zrzx, rygh, datetime, bgly, sj) values('Z01', '支出', '0201', '', '202403', 'ZC', 500)",
                 "insert into tb01202403_zc_r (xmbm, xmlx, zrzx, rygh, datetime, bgly, sj) values('Z02', '支出', '0301', '', '202403', 'ZC', 300)",
                 "insert into tb01202403_xmcb_gs values('1', 1, '/KD0;/K/L业务分类/V门诊={/ZH}*0.6')",
-                "insert into tb01202403_xmcb_gs values('1', 2, '/KD0;/K/L业务分类/V门诊={/K0301}*0.5')",
+                "insert into tb01202403_xmcb_gs values('1', 2, '/KD0={/ZH}*0.2')",
                 "insert into vt_xmcb_his.his_srxm values('1001', '普通门诊诊查费', '1', '', 'X001')",
                 "insert into vt_xmcb_his.his_srxm values('1002', '血常规', '1', '', 'X002')",
                 "insert into vt_xmcb_his.InsIncomeInterFace_Doc values('20240305', '0', '1', '', 'X001', '1001', 'H11', 'D01', '', 3, 300)",
@@ -102,9 +102,10 @@ namespace VELRETRO.Tests
 
             Assert.Equal("X001|0101|3|300;X001|0201|2|200;X002|0101|1|100",
                 Rows("select srxm, zrzx, sl, je from tb01202403_xmcb_sr where srlx='1' order by srxm, zrzx"));
-            // 60 % of each clinic's own cost by its items' income, 50 % of the laboratory's over all clinic income
-            Assert.Equal("X001|门诊|F01|750;X001|医技|F02|125;X002|门诊|F01|150;X002|医技|F02|25",
-                Rows("select srxm, mzsx, fyys, cb from tb01202403_xmcb_fyys order by srxm, fyys"));
+            // 60 % of the outpatient department's cost, then 20 % of every department's, each by its items' income
+            Assert.Equal("X001|门诊|600;X001|住院|100;X002|门诊|200",
+                Rows("select srxm, mzsx, cb from tb01202403_xmcb_fyys where fyys='F01' order by srxm, mzsx desc"));
+            Assert.Equal("0", Global.GetSingValue("select count(*) from tb01202403_xmcb_fyys where fyys<>'F01'"));
             Assert.Equal("X001|普通门诊诊查费;X002|血常规", Rows("select bm, mc from tbylxmbmdy order by bm"));
             Assert.Equal("001|0101;002|0201", Rows("select gh, zrzx_code from " + Global.m_strTT_mz + " order by gh"));
         }
@@ -114,7 +115,7 @@ namespace VELRETRO.Tests
         {
             FormMain form = WithHis("vt_ypcb");
             Departments();
-            Sql("insert into tb01202403_xmcb_gs values('0', 1, '/YP;/K/L业务分类/V药品=/CB')",
+            Sql("insert into tb01202403_xmcb_gs values('0', 1, '/YP=/CB')",
                 "insert into vt_ypcb_his.his_srxm values('Y001', '阿莫西林胶囊', '0', '01', '')",
                 "insert into vt_ypcb_his.InsIncomeInterFace_Med values('20240310', '0', '0', '', null, 'Y001', 'H41', '', '', 10, 130)");
 
