@@ -56,6 +56,13 @@ namespace VELRETRO
 				new LinkPersistInfo(barButtonItemCreateZT),
 				new LinkPersistInfo(barButtonItemUpdateDB)});
 
+			menuBar.BarName = "menuBar";
+			menuBar.LinksPersistInfo.AddRange(new LinkPersistInfo[] {
+				new LinkPersistInfo(barSubItemSystem)});
+			barManager.Bars.Add(menuBar);
+			barManager.Items.AddRange(new BarItem[] {
+				barSubItemSystem, barButtonItemCreateZT, barButtonItemUpdateDB});
+
 			// 成本核算：项目、药品、物料、病种成本，收入定义表，绩效考核部门及人员
 			barSubItemCost = new BarSubItem();
 			barSubItemCost.Caption = "成本核算";
@@ -68,13 +75,6 @@ namespace VELRETRO
 			barButtonItemKH = CostItem("处理绩效考核部门及人员相关表", "barButtonItemKH", pro => Global.RefreshXT_KH(Global.m_strDate, Global.m_strZT));
 			menuBar.LinksPersistInfo.Add(new LinkPersistInfo(barSubItemCost));
 			barManager.Items.Add(barSubItemCost);
-
-			menuBar.BarName = "menuBar";
-			menuBar.LinksPersistInfo.AddRange(new LinkPersistInfo[] {
-				new LinkPersistInfo(barSubItemSystem)});
-			barManager.Bars.Add(menuBar);
-			barManager.Items.AddRange(new BarItem[] {
-				barSubItemSystem, barButtonItemCreateZT, barButtonItemUpdateDB});
 
 			IsMdiContainer = true;
 			ClientSize = new Size(1024, 700);
