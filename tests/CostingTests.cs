@@ -110,34 +110,37 @@ namespace VELRETRO.Tests
             Assert.Equal("001|0101;002|0201", Rows("select gh, zrzx_code from " + Global.m_strTT_mz + " order by gh"));
         }
 
+        /// <summary>A purchase-cost job (formula /CB) on the given HIS rows: its income rows and unit purchase costs of type srlx.</summary>
+        static void PurchaseCost(string schema, Func<FormMain, BarButtonItem> job, string srlx, string income, string cost, params string[] rows)
+        {
+            FormMain form = WithHis(schema);
+            Departments();
+            Sql(rows);
+
+            Run(job(form));
+
+            Assert.Equal(income, Rows("select srxm, zrzx, sl, je from tb01202403_xmcb_sr where srlx='" + srlx + "' order by srxm"));
+            Assert.Equal(cost, Rows("select srxm, cb from tb01202403_ypwc_cb where srlx='" + srlx + "' order by srxm"));
+        }
+
         [Fact]
         public void DrugCostTakesThePurchasePriceAtTheDefaultMarkup()
         {
-            FormMain form = WithHis("vt_ypcb");
-            Departments();
-            Sql("insert into tb01202403_xmcb_gs values('0', 1, '/YP=/CB')",
+            // 药品成本价计算 and the markup rates unset: 130 / 10 / 1.30
+            PurchaseCost("vt_ypcb", form => form.barButtonItemYPCB, "0", "Y001|0401|10|130", "Y001|10",
+                "insert into tb01202403_xmcb_gs values('0', 1, '/YP=/CB')",
                 "insert into vt_ypcb_his.his_srxm values('Y001', '阿莫西林胶囊', '0', '01', '')",
                 "insert into vt_ypcb_his.InsIncomeInterFace_Med values('20240310', '0', '0', '', null, 'Y001', 'H41', '', '', 10, 130)");
-
-            Run(form.barButtonItemYPCB);
-
-            Assert.Equal("Y001|0401|10|130", Rows("select srxm, zrzx, sl, je from tb01202403_xmcb_sr where srlx='0'"));
-            Assert.Equal("Y001|10", Rows("select srxm, cb from tb01202403_ypwc_cb where srlx='0'"));
         }
 
         [Fact]
         public void MaterialCostTakesTheFixedPriceRule()
         {
-            FormMain form = WithHis("vt_wlcb");
-            Departments();
-            Sql("insert into tb01202403_xmcb_gs values('2', 1, '/WL=/CB')",
+            // 卫材成本价计算 unset: price / 1.05, or price - 100 above 2100
+            PurchaseCost("vt_wlcb", form => form.barButtonItemWLCB, "2", "M001|0101|2|210;M002|0101|1|2200", "M001|100;M002|2100",
+                "insert into tb01202403_xmcb_gs values('2', 1, '/WL=/CB')",
                 "insert into vt_wlcb_his.InsIncomeInterFace_Doc values('20240311', '0', '2', '', null, 'M001', 'H11', 'D01', '', 2, 210)",
                 "insert into vt_wlcb_his.InsIncomeInterFace_Doc values('20240312', '0', '2', '', null, 'M002', 'H11', 'D01', '', 1, 2200)");
-
-            Run(form.barButtonItemWLCB);
-
-            Assert.Equal("M001|0101|2|210;M002|0101|1|2200", Rows("select srxm, zrzx, sl, je from tb01202403_xmcb_sr where srlx='2' order by srxm"));
-            Assert.Equal("M001|100;M002|2100", Rows("select srxm, cb from tb01202403_ypwc_cb where srlx='2' order by srxm"));
         }
 
         [Fact]
