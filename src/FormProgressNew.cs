@@ -228,6 +228,8 @@ namespace VELRETRO
 
         public void ShowText(string s)
         {
+            // 工作线程的输出交给窗口自己的线程（Mono 的 X11 窗口在别的线程上滚动文本框时会卡住）
+            if (textBox.InvokeRequired) { textBox.BeginInvoke(new Action<string>(ShowText), s); return; }
             // The log is cleared once it passes 1000 lines, so long runs keep only recent output
             // instead of growing without bound.
             if (textBox.Lines.GetLength(0) > 1000)
@@ -243,6 +245,7 @@ namespace VELRETRO
 
         public void ShowTextNoRetrun(string s)
         {
+            if (textBox.InvokeRequired) { textBox.BeginInvoke(new Action<string>(ShowTextNoRetrun), s); return; }
             if (textBox.Lines.GetLength(0) > 1000)
                 textBox.Text = "";
             textBox.AppendText(s);
