@@ -22,17 +22,21 @@ namespace VELRETRO
 		}
 
 		/// <summary>
-		/// 读登录设置、表结构配置、当前账套和会计期，建主窗口；连不上数据库时提示并返回 null
+		/// 读登录设置、表结构配置、当前账套和会计期，建主窗口；连不上数据库时提示并打开登录设置，取消时返回 null
 		/// </summary>
 		public static FormMain Start()
 		{
 			Global.m_strPrograme = "syvenex";
 			Global.GetConnStringFromReg();
 			OleDbConnection conn = Global.ConnectDB();
-			if (conn == null)
+			// 连不上时提示，再打开登录设置：确定后按新设置重连，取消则结束
+			while (conn == null)
 			{
 				MessageBox.Show("不能连接数据库，请检查数据库登录设置：" + Global.m_strServer + " / " + Global.m_strDataBase);
-				return null;
+				if (new FormDBLogin().ShowDialog() != DialogResult.OK)
+					return null;
+				Global.GetConnStringFromReg();
+				conn = Global.ConnectDB();
 			}
 			conn.Close();
 			if (!Global.GetDateTable())
