@@ -228,6 +228,8 @@ namespace VELRETRO
 
         public void ShowText(string s)
         {
+            // 工作线程的输出交给界面线程写：Mono 下从工作线程滚动文本框会一直等界面线程的重绘
+            if (InvokeRequired) { BeginInvoke(new Action<string>(ShowText), s); return; }
             // The log is cleared once it passes 1000 lines, so long runs keep only recent output
             // instead of growing without bound.
             if (textBox.Lines.GetLength(0) > 1000)
@@ -243,6 +245,7 @@ namespace VELRETRO
 
         public void ShowTextNoRetrun(string s)
         {
+            if (InvokeRequired) { BeginInvoke(new Action<string>(ShowTextNoRetrun), s); return; }
             if (textBox.Lines.GetLength(0) > 1000)
                 textBox.Text = "";
             textBox.AppendText(s);
