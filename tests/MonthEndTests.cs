@@ -32,6 +32,7 @@ namespace VELRETRO.Tests
                     }
                 Thread.Sleep(50);
             }
+            Application.DoEvents();
             return boxes;
         }
 
