@@ -266,7 +266,7 @@ namespace VELRETRO
 				ExecuteSQL(strSQL);
 
 				strSQL = " insert into " + str_rt_zc_R 
-					+ " ( xmbm,xmnm,xmlx,zrzx,zrzxnm,rygh,rynm,datetime,bgly,knzr_fpyjbl, knzr_sj,CL_knzr )" 
+					+ " ( xmbm,xmnm,xmlx,zrzx,zrzxnm,rygh,rynm,datetime,bgly,knzr_fpyjbl, knzr_sj,CL_knzy )" 
 					+ " select xmbm,xmnm,'科内辅助',zrzx,zrzxnm,rygh,rynm,datetime,bgly,fpyjbl, sj,1 from " + str_rt_R;
 				ExecuteSQL(strSQL);
 				

@@ -212,7 +212,7 @@ namespace VELRETRO
                 // The per-person ratios are saved after ProcessZC_JJXY_R succeeds, using the month
                 // taken from the first six characters of m_strDate.
                 strSql = " insert into " + str_rt_fpxs_R + " ( xmbm,xmlx,zrzx,rygh,fpyj,fpyjbl,bgly,datetime) " +
-                " select xmbm,'间接效益',zrzx,rygh,fpyj,fpyjbl ,bgly,'" + m_strDate.Substring(0, 6) + "' from " + str_rt_fpR_FZ;
+                " select xmbm,'间接效益',zrzx,rygh,fpyj,fpyjbl ,sjly,'" + m_strDate.Substring(0, 6) + "' from " + str_rt_fpR_FZ;
                  ExecuteSQL(strSql);
                  strSql = " delete from " + str_rt_zc_R + " where xmlx='间接效益' and " + strrt_zc_r_temp;
                  ExecuteSQL(strSql);

@@ -52,7 +52,7 @@ namespace VELRETRO.Tests
         public void PersonRowsAreSavedWithTheirDepartment()
         {
             Departments();
-            Global.ExecuteSQL("insert into " + Global.str_t_rydy + " (gh, xm, bm, zrzx, nbbm) values('007', '张三', '0101', '内科', 'Z7')");
+            Global.ExecuteSQL("insert into " + Global.str_t_rydy + " (gh, xm, zrzx, nbbm) values('007', '张三', '内科', 'Z7')");
             SpreadsheetClass sheet = Sheet(new object[] { "科室", "姓名", "挂号", "药费" }, new object[] { "'0101", "张三", 3, 4 });
 
             Assert.True(ClassBBSave.SaveSpreadToTable("20240315", "R1", "收入", "个人", "", Layout("责任中心代码", "人员姓名"), sheet));

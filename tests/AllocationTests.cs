@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Windows.Forms;
+using VELRETRO;
+using Xunit;
+
+namespace VELRETRO.Tests
+{
+    /// <summary>
+    /// The allocation jobs of the 成本核算 menu, run through the menu item and the batch chooser's OK path on a
+    /// period made by 创建本期数据表 plus the rows below.
+    /// </summary>
+    public class AllocationTests
+    {
+        static readonly string[] Items = {
+            "支出成本处理", "处理已经归集成本", "辅助成本", "间接效益成本", "科内转移",
+            "撤销支出分配数据", "撤销辅助分配数据", "撤销间接效益分配数据", "撤销科内转移数据",
+            "处理收入数据", "清除收入分配数据", "清除分配依据中的作废项", "清除分配依据中的不存在项" };
+
+        /// <summary>
+        /// Account set 01, period 202403: departments 0101 内科 and 0102 外科, staff 001 and 003 in 内科 and 002 in
+        /// 外科; scheme F1 with fixed ratios and workload bases; the hospital's name and organisation code.
+        /// </summary>
+        internal static FormMain Period(string schema)
+        {
+            Database.WithPeriodTables(schema);
+            foreach (string item in Items)
+                Sql("insert into tbQX_zt (zt, gh, qx) values('01', 'postgres', 'syvenex|成本核算|" + item + "')");
+            Sql("insert into tbyyjbxx (mc, sj) values('医院名称', '测试医院')");
+            Sql("insert into tbyyjbxx (mc, sj) values('组织机构代码', '12345678-9')");
+            string t = "tb01202403";
+            Sql("insert into " + t + "_zrzx (bm, mc, nbbm, jjcbzx) values('0101', '内科', '0101', 0)");
+            Sql("insert into " + t + "_zrzx (bm, mc, nbbm, jjcbzx) values('0102', '外科', '0102', 0)");
+            Sql("insert into " + t + "_rydy (gh, xm, zrzx, nbbm, zrzx_code) values('001', '张三', '内科', '001', '0101')");
+            Sql("insert into " + t + "_rydy (gh, xm, zrzx, nbbm, zrzx_code) values('003', '王五', '内科', '003', '0101')");
+            Sql("insert into " + t + "_rydy (gh, xm, zrzx, nbbm, zrzx_code) values('002', '李四', '外科', '002', '0102')");
+            Sql("insert into " + t + "_zcxm (dm, mc) values('Z01', '水电费')");
+            Sql("insert into " + t + "_zcxm (dm, mc) values('Z02', '物业费')");
+            Sql("insert into " + t + "_bggl (no, type, mc) values('B1', '支出', '院级支出')");
+            // bases: department workload 1:1, staff workload 1:1 inside each department
+            Sql("insert into " + t + "_ftyj (bm, mc, lx, sjly) values('YJ1', '科室工作量', '科室分配依据', '按工作(受益)量分配')");
+            Sql("insert into " + t + "_ftyj (bm, mc, lx, sjly) values('YJ2', '个人工作量', '个人分配依据', '按工作(受益)量分配')");
+            Sql("insert into " + t + "_hssj_k (xmbm, type, zrzx, datetime, bgly, sj) values('YJ1', '支出分配依据', '0101', '20240301', 'G1', 1)");
+            Sql("insert into " + t + "_hssj_k (xmbm, type, zrzx, datetime, bgly, sj) values('YJ1', '支出分配依据', '0102', '20240301', 'G1', 1)");
+            foreach (string[] ry in new[] { new[] { "0101", "001" }, new[] { "0101", "003" }, new[] { "0102", "002" } })
+                Sql("insert into " + t + "_hssj_r (xmbm, type, zrzx, rygh, datetime, bgly, sj) values('YJ2', '支出分配依据', '" + ry[0] + "', '" + ry[1] + "', '20240301', 'G1', 1)");
+            foreach (string xm in new[] { "Z01", "Z02" })
+            {
+                Sql("insert into " + t + "_fpyjbl (zc_bh, zc_lx, fpfw, xm_bm, zrzx_bm, fpyj_bm, bl) values('F1', '支出', '科室', '" + xm + "', '##', 'YJ1', 100)");
+                foreach (string ks in new[] { "0101", "0102" })
+                    Sql("insert into " + t + "_fpyjbl (zc_bh, zc_lx, fpfw, xm_bm, zrzx_bm, fpyj_bm, bl) values('F1', '支出', '个人', '" + xm + "', '" + ks + "', 'YJ2', 100)");
+            }
+            // fixed ratios: Z01 120% of an even share to 内科 and 80% to 外科, Z02 even
+            Sql("insert into " + t + "_fpbl (zc_bh, zc_lx, fpfw, xm_bm, zrzx_bm, bl) values('F1', '支出', '个人', 'Z01', '0101', 120)");
+            Sql("insert into " + t + "_fpbl (zc_bh, zc_lx, fpfw, xm_bm, zrzx_bm, bl) values('F1', '支出', '个人', 'Z01', '0102', 80)");
+            // the hospital-level expense batch B1
+            Sql("insert into " + t + "_hssj_y (xmbm, xmnm, type, datetime, bgly, sj) values('Z01', 'Z01', '支出', '20240301', 'B1', 1000)");
+            Sql("insert into " + t + "_hssj_y (xmbm, xmnm, type, datetime, bgly, sj) values('Z02', 'Z02', '支出', '20240301', 'B1', 300)");
+            return Program.Start();
+        }
+
+        internal static void Sql(string sql)
+        {
+            Assert.NotEqual(-1, Global.ExecuteSQL(sql));
+        }
+
+        /// <summary>
+        /// Clicks the menu item; in the chooser it opens, picks the scheme, ticks the batches whose text contains one
+        /// of tick and presses OK; waits for the job. Returns the texts of the message boxes shown, which it closes.
+        /// </summary>
+        internal static List<string> Run(FormMain form, string caption, string scheme, params string[] tick)
+        {
+            List<string> boxes = new List<string>();
+            FormProgressNew before = Global.formProgress;
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+            timer.Interval = 50;
+            timer.Tick += delegate
+            {
+                CloseBoxes(boxes);
+                foreach (Form f in OpenForms())
+                {
+                    FormChooseBG chooser = f as FormChooseBG;
+                    if (chooser == null || !chooser.Visible || chooser.Tag != null)
+                        continue;
+                    chooser.Tag = "done";
+                    chooser.comboZC.SelectedItem = scheme;
+                    for (int i = 0; i < chooser.listBG.Items.Count; i++)
+                        foreach (string t in tick)
+                            if (chooser.listBG.Items[i].ToString().Contains(t))
+                                chooser.listBG.SetItemChecked(i, true);
+                    chooser.buttonOK_Click(null, EventArgs.Empty);
+                    if (chooser.DialogResult != DialogResult.OK)
+                        chooser.Close();
+                }
+            };
+            timer.Start();
+            DevExpress.XtraBars.BarItem menu = form.barManager.Items.Find(b => b.Caption == caption);
+            Assert.True(menu.Enabled);
+            menu.PerformClick();
+            if (Global.formProgress != before)
+                while (!Global.formProgress.m_thread.Join(100))
+                    CloseBoxes(boxes);
+            timer.Dispose();
+            return boxes;
+        }
+
+        static Form[] OpenForms()
+        {
+            Form[] forms = new Form[Application.OpenForms.Count];
+            ((System.Collections.ICollection)Application.OpenForms).CopyTo(forms, 0);
+            return forms;
+        }
+
+        /// <summary>Closes the message boxes open on any thread, keeping their texts.</summary>
+        static void CloseBoxes(List<string> boxes)
+        {
+            foreach (Form f in OpenForms())
+                if (f.GetType().Name == "MessageBoxForm" && f.IsHandleCreated && f.Tag == null)
+                {
+                    f.Tag = "closed";
+                    System.Reflection.FieldInfo text = f.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                    boxes.Add(text == null ? f.Text : (string)text.GetValue(f));
+                    f.BeginInvoke(new MethodInvoker(f.Close));
+                }
+        }
+
+        [Fact]
+        public void WholeExpenseRunSharesTheBatchByFixedRatiosAndBases()
+        {
+            FormMain form = Period("vt_alloc_zc");
+            List<string> boxes = Run(form, "支出成本处理", "F1", "B1");
+            Assert.Empty(boxes);
+            Assert.Equal("1300", Global.GetSingValue("select sum(sj) from tb01202403_zc_r where xmlx='支出'"));
+        }
+    }
+}
