@@ -201,7 +201,7 @@ namespace VELRETRO
                 // when no box is shown.
                 m_strLastErr = e.Message + "&&" + sql;
 				if (!m_bShowError)   // 要求不弹框框
-					return -1 ;
+					{ conn.Close(); return -1 ; }
 				
 				sql= sql.ToUpper();
 				if (sql.IndexOf("CREATE")!=-1 || sql.IndexOf("ALTER")!=-1 || sql.IndexOf("DROP")!=-1 ||
@@ -470,7 +470,7 @@ namespace VELRETRO
 			catch (OleDbException e) 
 			{
 				if (!m_bShowError)   // 要求不弹框框
-					return "" ;
+					{ conn.Close(); return "" ; }
 
 				sql= sql.ToUpper();
 				if (sql.IndexOf("CREATE")!=-1 || sql.IndexOf("ALTER")!=-1 || sql.IndexOf("DROP")!=-1 ||
@@ -515,7 +515,7 @@ namespace VELRETRO
 			catch (OleDbException e) 
 			{
 				if (!m_bShowError)   // 要求不弹框框
-					return 0 ;
+					{ conn.Close(); return 0 ; }
 
 				sql= sql.ToUpper();
 				if (sql.IndexOf("CREATE")!=-1 || sql.IndexOf("ALTER")!=-1 || sql.IndexOf("DROP")!=-1 ||
@@ -601,7 +601,7 @@ namespace VELRETRO
 			catch (OleDbException e) 
 			{
 				if (!m_bShowError)   // 要求不弹框框
-					return 0 ;
+					{ conn.Close(); return 0 ; }
 
 				sql= sql.ToUpper();
 				if (sql.IndexOf("CREATE")!=-1 || sql.IndexOf("ALTER")!=-1 || sql.IndexOf("DROP")!=-1 ||

@@ -125,13 +125,29 @@ namespace VELRETRO.Tests
                 }
         }
 
+        /// <summary>The rows of a query, each as its columns joined by spaces, numbers rounded to cents.</summary>
+        internal static List<string> Rows(string sql)
+        {
+            List<string> rows = new List<string>();
+            foreach (System.Data.DataRow r in Global.GetTable(sql).Rows)
+            {
+                List<string> cells = new List<string>();
+                foreach (object o in r.ItemArray)
+                    cells.Add(o is double ? Math.Round((double)o, 2).ToString(System.Globalization.CultureInfo.InvariantCulture) : Global.o2s(o).Trim());
+                rows.Add(string.Join(" ", cells));
+            }
+            return rows;
+        }
+
         [Fact]
         public void WholeExpenseRunSharesTheBatchByFixedRatiosAndBases()
         {
             FormMain form = Period("vt_alloc_zc");
-            List<string> boxes = Run(form, "支出成本处理", "F1", "B1");
-            Assert.Empty(boxes);
-            Assert.Equal("1300", Global.GetSingValue("select sum(sj) from tb01202403_zc_r where xmlx='支出'"));
+            Assert.Empty(Run(form, "支出成本处理", "F1", "B1"));
+            // Z01 1000: 内科 120% and 外科 80% of an even share, 600/400; Z02 300: 150/150; then even over each department's staff
+            Assert.Equal(new[] { "Z01 0101 001 300", "Z01 0101 003 300", "Z01 0102 002 400", "Z02 0101 001 75", "Z02 0101 003 75", "Z02 0102 002 150" },
+                Rows("select xmbm, zrzx, rygh, sj from tb01202403_zc_r where xmlx='支出' and bgly='B1' and sj<>0 order by 1, 2, 3"));
+            Assert.Equal(new[] { "1" }, Rows("select distinct sfcl from tb01202403_hssj_y where bgly='B1'"));
         }
     }
 }
