@@ -54,6 +54,33 @@ namespace VELRETRO.Tests
             // fixed ratios: Z01 120% of an even share to 内科 and 80% to 外科, Z02 even
             Sql("insert into " + t + "_fpbl (zc_bh, zc_lx, fpfw, xm_bm, zrzx_bm, bl) values('F1', '支出', '个人', 'Z01', '0101', 120)");
             Sql("insert into " + t + "_fpbl (zc_bh, zc_lx, fpfw, xm_bm, zrzx_bm, bl) values('F1', '支出', '个人', 'Z01', '0102', 80)");
+            // auxiliary centre 0201 (jjcbzx 1) and indirect-benefit centre 0301 (jjcbzx 2), each with one staff member
+            // and a department-level batch (B2, B3); both spread to 内科 and 外科 by department workload YJ3 (3:1), then
+            // to their staff by YJ2
+            Sql("insert into " + t + "_zrzx (bm, mc, nbbm, jjcbzx) values('0201', '供应室', '0201', 1)");
+            Sql("insert into " + t + "_zrzx (bm, mc, nbbm, jjcbzx) values('0301', '检验科', '0301', 2)");
+            Sql("insert into " + t + "_rydy (gh, xm, zrzx, nbbm, zrzx_code) values('004', '赵六', '供应室', '004', '0201')");
+            Sql("insert into " + t + "_rydy (gh, xm, zrzx, nbbm, zrzx_code) values('005', '钱七', '检验科', '005', '0301')");
+            Sql("insert into " + t + "_bggl (no, type, mc) values('B2', '支出', '供应室支出')");
+            Sql("insert into " + t + "_bggl (no, type, mc) values('B3', '支出', '检验科支出')");
+            Sql("insert into " + t + "_ftyj (bm, mc, lx, sjly) values('YJ3', '服务量', '科室分配依据', '按工作(受益)量分配')");
+            Sql("insert into " + t + "_hssj_k (xmbm, type, zrzx, datetime, bgly, sj) values('YJ3', '支出分配依据', '0101', '20240301', 'G1', 3)");
+            Sql("insert into " + t + "_hssj_k (xmbm, type, zrzx, datetime, bgly, sj) values('YJ3', '支出分配依据', '0102', '20240301', 'G1', 1)");
+            foreach (string[] ks in new[] { new[] { "0201", "004", "Z03", "辅助", "间接成本", "fz" }, new[] { "0301", "005", "Z04", "理论协同成本", "间接效益", "llxtcb" } })
+            {
+                Sql("insert into " + t + "_hssj_r (xmbm, type, zrzx, rygh, datetime, bgly, sj) values('YJ2', '支出分配依据', '" + ks[0] + "', '" + ks[1] + "', '20240301', 'G1', 1)");
+                Sql("insert into " + t + "_fpyjbl (zc_bh, zc_lx, fpfw, xm_bm, zrzx_bm, fpyj_bm, bl) values('F1', '支出', '个人', '" + ks[2] + "', '" + ks[0] + "', 'YJ2', 100)");
+                Sql("insert into " + t + "_fpyjbl (zc_bh, zc_lx, fpfw, xm_bm, zrzx_bm, fpyj_bm, bl) values('F1', '" + ks[3] + "', '科室', '" + ks[0] + "', '##', 'YJ3', 100)");
+                foreach (string[] ry in new[] { new[] { "0101", "001" }, new[] { "0101", "003" }, new[] { "0102", "002" } })
+                    Sql("insert into " + t + "_cyry_" + ks[5] + " (fzks_bm, zrzx_bm, ry_gh, rynm, sfcy, jsxs) values('" + ks[0] + "', '" + ry[0] + "', '" + ry[1] + "', '" + ry[1] + "', 1, 1)");
+                foreach (string ks2 in new[] { "0101", "0102" })
+                {
+                    Sql("insert into " + t + "_cyks (xm, zrzx, lx) values('" + ks[0] + "', '" + ks2 + "', '" + ks[4] + "')");
+                    Sql("insert into " + t + "_fpyjbl (zc_bh, zc_lx, fpfw, xm_bm, zrzx_bm, fpyj_bm, bl) values('F1', '" + ks[3] + "', '个人', '" + ks[0] + "', '" + ks2 + "', 'YJ2', 100)");
+                }
+            }
+            Sql("insert into " + t + "_hssj_k (xmbm, xmnm, type, zrzx, zrzxnm, datetime, bgly, sj) values('Z03', 'Z03', '支出', '0201', '0201', '20240301', 'B2', 200)");
+            Sql("insert into " + t + "_hssj_k (xmbm, xmnm, type, zrzx, zrzxnm, datetime, bgly, sj) values('Z04', 'Z04', '支出', '0301', '0301', '20240301', 'B3', 400)");
             // the hospital-level expense batch B1
             Sql("insert into " + t + "_hssj_y (xmbm, xmnm, type, datetime, bgly, sj) values('Z01', 'Z01', '支出', '20240301', 'B1', 1000)");
             Sql("insert into " + t + "_hssj_y (xmbm, xmnm, type, datetime, bgly, sj) values('Z02', 'Z02', '支出', '20240301', 'B1', 300)");
@@ -148,6 +175,29 @@ namespace VELRETRO.Tests
             Assert.Equal(new[] { "Z01 0101 001 300", "Z01 0101 003 300", "Z01 0102 002 400", "Z02 0101 001 75", "Z02 0101 003 75", "Z02 0102 002 150" },
                 Rows("select xmbm, zrzx, rygh, sj from tb01202403_zc_r where xmlx='支出' and bgly='B1' and sj<>0 order by 1, 2, 3"));
             Assert.Equal(new[] { "1" }, Rows("select distinct sfcl from tb01202403_hssj_y where bgly='B1'"));
+        }
+    
+        [Fact]
+        public void AuxiliaryStepSpreadsTheCentresCostByItsBasis()
+        {
+            FormMain form = Period("vt_alloc_fz");
+            Assert.Empty(Run(form, "处理已经归集成本", "F1", "B2"));
+            Assert.Equal(new[] { "0201 004 200" }, Rows("select zrzx, rygh, sj from tb01202403_zc_r where bgly='B2'"));
+            Assert.Empty(Run(form, "辅助成本", "F1", "B2"));
+            // 200 to 内科 and 外科 at 3:1, then evenly over 内科's staff
+            Assert.Equal(new[] { "0101 001 75", "0101 003 75", "0102 002 50" },
+                Rows("select zrzx, rygh, fzcb_zr_sj from tb01202403_zc_r where bgly='B2' and xmlx='辅助' order by 1, 2"));
+            Assert.Equal(new[] { "200 1" }, Rows("select fzcb_zc_sj, cl_fzcb from tb01202403_zc_r where bgly='B2' and xmlx='支出'"));
+        }
+
+        [Fact]
+        public void IndirectBenefitStepSpreadsTheCentresCostByItsBasis()
+        {
+            FormMain form = Period("vt_alloc_jj");
+            Assert.Empty(Run(form, "处理已经归集成本", "F1", "B3"));
+            Assert.Empty(Run(form, "间接效益成本", "F1", "B3"));
+            Assert.Equal(new[] { "0101 001 150", "0101 003 150", "0102 002 100" },
+                Rows("select zrzx, rygh, jjcb_zr_sj from tb01202403_zc_r where bgly='B3' and xmlx='间接效益' order by 1, 2"));
         }
     }
 }
