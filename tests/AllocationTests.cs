@@ -81,6 +81,10 @@ namespace VELRETRO.Tests
             }
             Sql("insert into " + t + "_hssj_k (xmbm, xmnm, type, zrzx, zrzxnm, datetime, bgly, sj) values('Z03', 'Z03', '支出', '0201', '0201', '20240301', 'B2', 200)");
             Sql("insert into " + t + "_hssj_k (xmbm, xmnm, type, zrzx, zrzxnm, datetime, bgly, sj) values('Z04', 'Z04', '支出', '0301', '0301', '20240301', 'B3', 400)");
+            // in-department transfer: 001 hands Z01 over (knzy 2) to 003 (knzy 1) in 内科, by YJ2
+            Sql("insert into " + t + "_cyry_zc (xm_bm, zrzx_bm, ry_gh, rynm, knzy) values('Z01', '0101', '001', '001', 2)");
+            Sql("insert into " + t + "_cyry_zc (xm_bm, zrzx_bm, ry_gh, rynm, knzy) values('Z01', '0101', '003', '003', 1)");
+            Sql("insert into " + t + "_knzy (zc_bh, zc_lx, xm_lx, zrzx_bm, fpyj_bm, bl) values('F1', '支出', '支出项目', '0101', 'YJ2', 100)");
             // the hospital-level expense batch B1
             Sql("insert into " + t + "_hssj_y (xmbm, xmnm, type, datetime, bgly, sj) values('Z01', 'Z01', '支出', '20240301', 'B1', 1000)");
             Sql("insert into " + t + "_hssj_y (xmbm, xmnm, type, datetime, bgly, sj) values('Z02', 'Z02', '支出', '20240301', 'B1', 300)");
@@ -198,6 +202,16 @@ namespace VELRETRO.Tests
             Assert.Empty(Run(form, "间接效益成本", "F1", "B3"));
             Assert.Equal(new[] { "0101 001 150", "0101 003 150", "0102 002 100" },
                 Rows("select zrzx, rygh, jjcb_zr_sj from tb01202403_zc_r where bgly='B3' and xmlx='间接效益' order by 1, 2"));
+        }
+    
+        [Fact]
+        public void InDepartmentStepMovesTheTransferorsCostToTheReceiver()
+        {
+            FormMain form = Period("vt_alloc_kn");
+            Assert.Empty(Run(form, "处理已经归集成本", "F1", "B1"));
+            Assert.Empty(Run(form, "科内转移", "F1", "B1"));
+            Assert.Equal(new[] { "Z01 001 300 0" }, Rows("select xmbm, rygh, knzc_sj, knzr_sj from tb01202403_zc_r where bgly='B1' and xmlx='支出' and knzc_sj<>0"));
+            Assert.Equal(new[] { "Z01 0101 003 300 1" }, Rows("select xmbm, zrzx, rygh, knzr_sj, cl_knzy from tb01202403_zc_r where bgly='B1' and xmlx='科内转入'"));
         }
     }
 }
