@@ -476,6 +476,7 @@ namespace VELRETRO
 				// Errors are shown to the user instead of being thrown.
 				MessageBox.Show(Ex.Message);
 			}
+			conn.Close();
 				
 			return dset.Tables["table"];		
 		}

@@ -112,7 +112,7 @@ namespace VELRETRO
 
 
             strSql = " insert into " + str_rt_fpxs_K + " ( xmbm,xmlx,zrzx,fpyj,fpyjbl,bgly,datetime) " +
-                " select xmbm,'间接效益',zrzx,fpyj,fpyjbl ,sjly,'" + m_strDate.Substring(0, 6) + "' from " + str_rt_fpK_FZ;
+                " select a.xmbm,'间接效益',zrzx,fpyj,fpyjbl ,b.bgly,'" + m_strDate.Substring(0, 6) + "' from " + str_rt_fpK_FZ + " a, (select distinct xmbm, bgly from " + str_rt_K_FZ + ") b where a.xmbm=b.xmbm";
             ExecuteSQL(strSql);
             //处理人员
             if (m_strHSType == "科室")
@@ -212,7 +212,7 @@ namespace VELRETRO
                 // The per-person ratios are saved after ProcessZC_JJXY_R succeeds, using the month
                 // taken from the first six characters of m_strDate.
                 strSql = " insert into " + str_rt_fpxs_R + " ( xmbm,xmlx,zrzx,rygh,fpyj,fpyjbl,bgly,datetime) " +
-                " select xmbm,'间接效益',zrzx,rygh,fpyj,fpyjbl ,sjly,'" + m_strDate.Substring(0, 6) + "' from " + str_rt_fpR_FZ;
+                " select a.xmbm,'间接效益',zrzx,rygh,fpyj,fpyjbl ,b.bgly,'" + m_strDate.Substring(0, 6) + "' from " + str_rt_fpR_FZ + " a, (select distinct xmbm, bgly from " + str_rt_R_FZ + ") b where a.xmbm=b.xmbm";
                  ExecuteSQL(strSql);
                  strSql = " delete from " + str_rt_zc_R + " where xmlx='间接效益' and " + strrt_zc_r_temp;
                  ExecuteSQL(strSql);

@@ -611,7 +611,7 @@ namespace VELRETRO
 			{
 				dPro.ShowTextNoRetrun("撤销科内转移数据......");  
 
-				strsqlz =" update " +str_t_zc_R+" set cl_knzy=0 where bgly in "+ bgly+" ";
+				strsqlz =" update " +str_t_zc_R+" set cl_knzy=0, knzc_sj=0 where bgly in "+ bgly+" ";
 				ExecuteSQL(strsqlz);
 
 				strsqlz =" delete from " +str_t_zc_R+" where bgly in "+ bgly+"  and  (xmlx = '科内辅助' or xmlx = '科内转入')  ";

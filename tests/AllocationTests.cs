@@ -213,5 +213,36 @@ namespace VELRETRO.Tests
             Assert.Equal(new[] { "Z01 001 300 0" }, Rows("select xmbm, rygh, knzc_sj, knzr_sj from tb01202403_zc_r where bgly='B1' and xmlx='支出' and knzc_sj<>0"));
             Assert.Equal(new[] { "Z01 0101 003 300 1" }, Rows("select xmbm, zrzx, rygh, knzr_sj, cl_knzy from tb01202403_zc_r where bgly='B1' and xmlx='科内转入'"));
         }
+    
+        /// <summary>What the allocation steps write: _zc_R (unset indirect-benefit columns read as 0), the ratio tables, sfcl.</summary>
+        static List<string> State()
+        {
+            List<string> rows = Rows("select xmbm, xmlx, zrzx, rygh, bgly, sj, fzcb_zc_sj, fzcb_zr_sj, knzc_sj, knzr_sj, coalesce(jjcb_zc_sj, 0),"
+                + " coalesce(jjcb_zr_sj, 0), cl_fzcb, cl_knzy, coalesce(cl_jjcb, 0) from tb01202403_zc_r order by 1, 2, 3, 4, 5");
+            rows.AddRange(Rows("select * from tb01202403_fpxs_k order by 1, 2, 3, 4, 6"));
+            rows.AddRange(Rows("select * from tb01202403_fpxs_r order by 1, 2, 3, 4, 5, 7"));
+            rows.AddRange(Rows("select * from tb01202403_zc_r_fz order by 1, 2, 3, 4, 5, 7"));
+            rows.AddRange(Rows("select 'Y', bgly, sfcl from tb01202403_hssj_y union all select 'K', bgly, sfcl from tb01202403_hssj_k order by 1, 2, 3"));
+            return rows;
+        }
+
+        [Fact]
+        public void EachUndoReturnsTheTablesToTheirStateBeforeItsStep()
+        {
+            FormMain form = Period("vt_alloc_undo");
+            List<string> before = State();
+            Assert.Empty(Run(form, "处理已经归集成本", "F1", "B1", "B2", "B3"));
+            List<string> collected = State();
+            Assert.NotEqual(before, collected);
+            foreach (string[] step in new[] { new[] { "辅助成本", "撤销辅助分配数据", "B2" }, new[] { "间接效益成本", "撤销间接效益分配数据", "B3" }, new[] { "科内转移", "撤销科内转移数据", "B1" } })
+            {
+                Assert.Empty(Run(form, step[0], "F1", step[2]));
+                Assert.NotEqual(collected, State());
+                Assert.Empty(Run(form, step[1], "F1", step[2]));
+                Assert.Equal(collected, State());
+            }
+            Assert.Empty(Run(form, "撤销支出分配数据", "F1", "B1", "B2", "B3"));
+            Assert.Equal(before, State());
+        }
     }
 }
