@@ -85,6 +85,14 @@ namespace VELRETRO.Tests
             Sql("insert into " + t + "_cyry_zc (xm_bm, zrzx_bm, ry_gh, rynm, knzy) values('Z01', '0101', '001', '001', 2)");
             Sql("insert into " + t + "_cyry_zc (xm_bm, zrzx_bm, ry_gh, rynm, knzy) values('Z01', '0101', '003', '003', 1)");
             Sql("insert into " + t + "_knzy (zc_bh, zc_lx, xm_lx, zrzx_bm, fpyj_bm, bl) values('F1', '支出', '支出项目', '0101', 'YJ2', 100)");
+            // income batch S1: S01 900 at 内科, shared over its staff by income workload YJ5 (001: 2, 003: 1)
+            Sql("insert into " + t + "_bggl (no, type, mc) values('S1', '收入', '科室收入')");
+            Sql("insert into " + t + "_ftyj (bm, mc, lx, sjly) values('YJ5', '收入工作量', '个人分配依据', '按工作(受益)量分配')");
+            Sql("insert into " + t + "_hssj_r (xmbm, type, zrzx, rygh, datetime, bgly, sj) values('YJ5', '收入分配依据', '0101', '001', '20240301', 'G1', 2)");
+            Sql("insert into " + t + "_hssj_r (xmbm, type, zrzx, rygh, datetime, bgly, sj) values('YJ5', '收入分配依据', '0101', '003', '20240301', 'G1', 1)");
+            Sql("insert into " + t + "_fpyjbl (zc_bh, zc_lx, fpfw, xm_bm, zrzx_bm, fpyj_bm, bl) values('F1', '收入', '个人', 'S01', '0101', 'YJ5', 100)");
+            Sql("insert into " + t + "_fpbl (zc_bh, zc_lx, fpfw, xm_bm, zrzx_bm, bl) values('F1', '收入', '个人', 'S01', '0101', 100)");
+            Sql("insert into " + t + "_hssj_k (xmbm, xmnm, type, zrzx, zrzxnm, datetime, bgly, sj) values('S01', 'S01', '收入', '0101', '0101', '20240301', 'S1', 900)");
             // the hospital-level expense batch B1
             Sql("insert into " + t + "_hssj_y (xmbm, xmnm, type, datetime, bgly, sj) values('Z01', 'Z01', '支出', '20240301', 'B1', 1000)");
             Sql("insert into " + t + "_hssj_y (xmbm, xmnm, type, datetime, bgly, sj) values('Z02', 'Z02', '支出', '20240301', 'B1', 300)");
@@ -243,6 +251,18 @@ namespace VELRETRO.Tests
             }
             Assert.Empty(Run(form, "撤销支出分配数据", "F1", "B1", "B2", "B3"));
             Assert.Equal(before, State());
+        }
+    
+        [Fact]
+        public void IncomeIsSharedOverStaffByItsRatiosAndItsUndoRemovesIt()
+        {
+            FormMain form = Period("vt_alloc_sr");
+            Assert.Equal(new[] { "处理完毕" }, Run(form, "处理收入数据", "F1", "S1"));
+            Assert.Equal(new[] { "S01 0101 001 600", "S01 0101 003 300" }, Rows("select xmbm, zrzx, rygh, sj from tb01202403_sr_r where bgly='S1' order by 3"));
+            Assert.Equal(new[] { "1" }, Rows("select sfcl from tb01202403_hssj_k where bgly='S1'"));
+            Assert.Empty(Run(form, "清除收入分配数据", "F1", "S1"));
+            Assert.Empty(Rows("select * from tb01202403_sr_r"));
+            Assert.Equal(new[] { "0" }, Rows("select sfcl from tb01202403_hssj_k where bgly='S1'"));
         }
     }
 }
