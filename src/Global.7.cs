@@ -148,11 +148,11 @@ namespace VELRETRO
                 {
                     string str_ry = " select bm ,gh,a.cbfl from " + str_t_rydy + " a left outer join " + str_t_zrzx + " b on a.zrzx=b.mc ";
                     strsql = " select zrzx,rygh, sum(sj) as sumsj from " + str_t_sr_R + " group by zrzx,rygh ";
-                    string str_xm = "fkzs_bm";
+                    string str_xm = "fzks_bm";
                     if (tb_cyry == str_t_cyry_zc)
                         str_xm = "xm_bm";
                     strsql = "select zrzx,rygh,sumsj,cbfl,sfcy,jsxs," + str_xm + " xm_bm from (" + strsql +
-                        ") as c left outer join (" + str_ry + ") as d  on d.bm =c.zrzx and d.gh = c.rygh left join (" +
+                        ") as c left outer join (" + str_ry + ") as d  on d.bm =c.zrzx and d.gh = c.rygh left join (select * from " +
                         tb_cyry + ") as cc on cc.zrzx_bm =c.zrzx and cc.ry_gh = c.rygh ";
                     // Net revenue weights each staff member's revenue by the participation flag
                     // and the coefficient. For example, 1000 * 1 * 0.8 counts as 800. Staff with

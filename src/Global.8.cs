@@ -86,8 +86,8 @@ namespace VELRETRO
 
 						strSql = " select zrzx,rygh, sum(sj) as sumsj from " + str_t_sr_R + " group by zrzx,rygh ";
 
-						string sql3 = str_t_cyry_zc;
-						strSql = "select zrzx,rygh,sumsj,cbfl,sfcy,jsxs from (" + strSql + ") as c left outer join (" + sql1 + ") as d  on d.bm =c.zrzx and d.gh = c.rygh " 
+						string sql3 = " select * from " + str_t_cyry_zc;
+						strSql = "select zrzx,rygh,sumsj,cbfl,sfcy,jsxs,xm_bm from (" + strSql + ") as c left outer join (" + sql1 + ") as d  on d.bm =c.zrzx and d.gh = c.rygh " 
 							+ "left join (" + sql3 + ") as cc on cc.zrzx_bm =c.zrzx and cc.ry_gh = c.rygh ";
 	
 						// Net income scales each person's total by sfcy*jsxs from str_t_cyry_zc; a
@@ -128,8 +128,8 @@ namespace VELRETRO
 						
 						strSql = " select zrzx,rygh, sum(sj) as sumsj from " + str_t_sr_R + " group by zrzx,rygh ";
 
-						string sql3 = str_t_cyry_zc;
-						strSql = "select zrzx,rygh,sumsj,cbfl,sfcy,jsxs,knzy from (" + strSql + ") as c left outer join (" + sql1 + ") as d  on d.bm =c.zrzx and d.gh = c.rygh " 
+						string sql3 = " select * from " + str_t_cyry_zc;
+						strSql = "select zrzx,rygh,sumsj,cbfl,sfcy,jsxs,knzy,xm_bm from (" + strSql + ") as c left outer join (" + sql1 + ") as d  on d.bm =c.zrzx and d.gh = c.rygh " 
 							+ "left join (" + sql3 + ") as cc on cc.zrzx_bm =c.zrzx and cc.ry_gh = c.rygh ";
 	
 						strSql = "select rygh,sumsj*sfcy*jsxs as sumsj,xm_bm,zrzx from (" + strSql + ") as e " + strWhere
@@ -143,8 +143,8 @@ namespace VELRETRO
 						
 						strSql = " select zrzx,rygh, sum(sj) as sumsj from " + str_t_sr_R + " group by zrzx,rygh ";
 
-						string sql3 = str_t_cyry_zc;
-						strSql = "select zrzx,rygh,sumsj,cbfl,sfcy,jsxs,knzy from (" + strSql + ") as c left outer join (" + sql1 + ") as d  on d.bm =c.zrzx and d.gh = c.rygh " 
+						string sql3 = " select * from " + str_t_cyry_zc;
+						strSql = "select zrzx,rygh,sumsj,cbfl,sfcy,jsxs,knzy,xm_bm from (" + strSql + ") as c left outer join (" + sql1 + ") as d  on d.bm =c.zrzx and d.gh = c.rygh " 
 							+ "left join (" + sql3 + ") as cc on cc.zrzx_bm =c.zrzx and cc.ry_gh = c.rygh ";
 	
 						strSql = "select rygh,sumsj*sfcy*jsxs as sumsj,xm_bm,zrzx from (" + strSql + ") as e " + strWhere
@@ -165,8 +165,8 @@ namespace VELRETRO
 						string sql1 =" select bm ,gh,a.cbfl from " + str_t_rydy +  " a left outer join " + str_t_zrzx + " b on a.zrzx=b.mc " ;
 						
 						strSql = " select zrzx,rygh, sum(sj) as sumsj from " + str_t_hssj_R + " where xmbm in " + tt + " and type='收入' group by zrzx,rygh ";
-						string sql3 = str_t_cyry_zc;
-						strSql = "select zrzx,rygh,sumsj,cbfl,sfcy,jsxs,knzy from (" + strSql + ") as c left outer join (" + sql1 + ") as d  on d.bm =c.zrzx and d.gh = c.rygh " 
+						string sql3 = " select * from " + str_t_cyry_zc;
+						strSql = "select zrzx,rygh,sumsj,cbfl,sfcy,jsxs,knzy,xm_bm from (" + strSql + ") as c left outer join (" + sql1 + ") as d  on d.bm =c.zrzx and d.gh = c.rygh " 
 							+ "left join (" + sql3 + ") as cc on cc.zrzx_bm =c.zrzx and cc.ry_gh = c.rygh ";
 	
 						strSql = "select rygh,sumsj*sfcy*jsxs as sumsj,xm_bm,zrzx from (" + strSql + ") as e " + strWhere

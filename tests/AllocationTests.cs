@@ -264,5 +264,26 @@ namespace VELRETRO.Tests
             Assert.Empty(Rows("select * from tb01202403_sr_r"));
             Assert.Equal(new[] { "0" }, Rows("select sfcl from tb01202403_hssj_k where bgly='S1'"));
         }
+    
+        [Fact]
+        public void AuxiliaryStepTakesANetIncomeBasisFromTheCentresParticipants()
+        {
+            FormMain form = Period("vt_alloc_fzsr");
+            string t = "tb01202403";
+            // scheme F2: 供应室 spread by the net income of its participants (cyry_fz), staff of cost class 01 医生
+            Sql("insert into " + t + "_sxdy (dxlx, sxlx, dm, mc) values('员工角色', '成本分类', '01', '医生')");
+            Sql("update " + t + "_rydy set cbfl='医生'");
+            Sql("insert into " + t + "_ftyj (bm, mc, lx, sjly, ryfl, tj) values('YJ6', '净收入', '科室分配依据', '按收入分配', '01', '参与分配的净收入')");
+            Sql("insert into " + t + "_fpyjbl (zc_bh, zc_lx, fpfw, xm_bm, zrzx_bm, fpyj_bm, bl) values('F2', '辅助', '科室', '0201', '##', 'YJ6', 100)");
+            foreach (string ks in new[] { "0101", "0102" })
+                Sql("insert into " + t + "_fpyjbl (zc_bh, zc_lx, fpfw, xm_bm, zrzx_bm, fpyj_bm, bl) values('F2', '辅助', '个人', '0201', '" + ks + "', 'YJ2', 100)");
+            foreach (string[] sr in new[] { new[] { "0101", "001", "500" }, new[] { "0101", "003", "300" }, new[] { "0102", "002", "200" } })
+                Sql("insert into " + t + "_sr_r (xmbm, zrzx, rygh, datetime, bgly, sj) values('S01', '" + sr[0] + "', '" + sr[1] + "', '202403', 'S1', " + sr[2] + ")");
+            Assert.Empty(Run(form, "处理已经归集成本", "F1", "B2"));
+            Assert.Empty(Run(form, "辅助成本", "F2", "B2"));
+            // 200 at 800:200, then evenly over 内科's staff
+            Assert.Equal(new[] { "0101 001 80", "0101 003 80", "0102 002 40" },
+                Rows("select zrzx, rygh, fzcb_zr_sj from tb01202403_zc_r where bgly='B2' and xmlx='辅助' order by 1, 2"));
+        }
     }
 }
