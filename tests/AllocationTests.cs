@@ -285,5 +285,37 @@ namespace VELRETRO.Tests
             Assert.Equal(new[] { "0101 001 80", "0101 003 80", "0102 002 40" },
                 Rows("select zrzx, rygh, fzcb_zr_sj from tb01202403_zc_r where bgly='B2' and xmlx='辅助' order by 1, 2"));
         }
+    
+        [Fact]
+        public void TickingNothingRunsNothing()
+        {
+            FormMain form = Period("vt_alloc_none");
+            FormProgressNew before = Global.formProgress;
+            Assert.Equal(new[] { "没有选择要处理的报表" }, Run(form, "支出成本处理", "F1"));
+            Assert.Same(before, Global.formProgress);
+            Assert.Equal(new[] { "0" }, Rows("select distinct sfcl from tb01202403_hssj_y"));
+        }
+
+        [Fact]
+        public void ClearingASchemeRemovesAllItsSettings()
+        {
+            FormMain form = Period("vt_alloc_clear");
+            Sql("insert into tb01202403_fpbl (zc_bh, zc_lx, fpfw, xm_bm, zrzx_bm, bl) values('F2', '支出', '个人', 'Z01', '0101', 100)");
+            Assert.Empty(Run(form, "清除分配依据中的作废项", "F1"));
+            Assert.Equal(new[] { "F2" }, Rows("select zc_bh from tb01202403_fpbl union all select zc_bh from tb01202403_fpyjbl"));
+            Assert.Equal(new[] { "0 0 0 0" }, Rows("select (select count(*) from tb01202403_cyks), (select count(*) from tb01202403_cyry_fz),"
+                + " (select count(*) from tb01202403_cyry_llxtcb), (select count(*) from tb01202403_cyry_zc)"));
+        }
+
+        [Fact]
+        public void CleaningASchemeRemovesTheRowsOfADeletedDepartmentOnly()
+        {
+            FormMain form = Period("vt_alloc_clean");
+            Sql("delete from tb01202403_zrzx where bm='0102'");
+            Assert.Empty(Run(form, "清除分配依据中的不存在项", "F1"));
+            Assert.Equal(new[] { "Z01 0101" }, Rows("select xm_bm, zrzx_bm from tb01202403_fpbl"));
+            Assert.Equal(new[] { "Z01 0101", "Z02 0101" }, Rows("select xm_bm, zrzx_bm from tb01202403_fpyjbl where zc_lx='支出' and fpfw='个人' and xm_bm in ('Z01', 'Z02') order by 1"));
+            Assert.Equal(new[] { "0201 0101", "0301 0101" }, Rows("select xm, zrzx from tb01202403_cyks order by 1"));
+        }
     }
 }
