@@ -317,5 +317,32 @@ namespace VELRETRO.Tests
             Assert.Equal(new[] { "Z01 0101", "Z02 0101" }, Rows("select xm_bm, zrzx_bm from tb01202403_fpyjbl where zc_lx='支出' and fpfw='个人' and xm_bm in ('Z01', 'Z02') order by 1"));
             Assert.Equal(new[] { "0201 0101", "0301 0101" }, Rows("select xm, zrzx from tb01202403_cyks order by 1"));
         }
+    
+        [Fact]
+        public void IndirectBenefitStepSpreadsTheDrugBatchesSuppliesCostOverIncome()
+        {
+            FormMain form = Period("vt_alloc_yp");
+            string t = "tb01202403";
+            // batch *3: supplies W01 100 at the pharmacy 0401 (药品, jjcbzx 2); spread by the staff's income S02 of a
+            // main sheet S2 (001: 300, 002: 100), as tbyyjbxx_zt pairs them (ypft_cbxm_wc / ypft_srxm_wc)
+            Sql("insert into " + t + "_zrzx (bm, mc, nbbm, jjcbzx, mzsx) values('0401', '药房', '0401', 2, '药品')");
+            Sql("insert into " + t + "_rydy (gh, xm, zrzx, nbbm, zrzx_code) values('006', '孙八', '药房', '006', '0401')");
+            Sql("insert into " + t + "_hssj_r (xmbm, type, zrzx, rygh, datetime, bgly, sj) values('YJ2', '支出分配依据', '0401', '006', '20240301', 'G1', 1)");
+            Sql("insert into " + t + "_fpyjbl (zc_bh, zc_lx, fpfw, xm_bm, zrzx_bm, fpyj_bm, bl) values('F1', '支出', '个人', 'W01', '0401', 'YJ2', 100)");
+            Sql("insert into " + t + "_hssj_k (xmbm, xmnm, type, zrzx, zrzxnm, datetime, bgly, sj) values('W01', 'W01', '支出', '0401', '0401', '20240301', '*3', 100)");
+            Sql("insert into tbyyjbxx_zt (zt, mc, sj) values('01', 'ypft_cbxm_wc1', 'W01')");
+            Sql("insert into tbyyjbxx_zt (zt, mc, sj) values('01', 'ypft_srxm_wc1', 'S02')");
+            Sql("insert into " + t + "_bggl (no, type, zcfl, mc) values('S2', '收入', '主表', '门诊收入')");
+            Sql("insert into " + t + "_hssj_r (xmbm, type, zrzx, rygh, datetime, bgly, sj) values('S02', '收入', '0101', '001', '20240301', 'S2', 300)");
+            Sql("insert into " + t + "_hssj_r (xmbm, type, zrzx, rygh, datetime, bgly, sj) values('S02', '收入', '0102', '002', '20240301', 'S2', 100)");
+            Assert.Empty(Run(form, "处理已经归集成本", "F1", "*3"));
+            Assert.Empty(Run(form, "间接效益成本", "F1", "*3"));
+            Assert.Equal(new[] { "W01 间接效益 0401 0101 001 75", "W01 间接效益 0401 0102 002 25" },
+                Rows("select xmbm, xmlx, zrzx_from, zrzx, rygh, sj from " + t + "_zc_r_fz order by 4"));
+            Assert.Equal(new[] { "1" }, Rows("select sj from " + t + "_rwxx where mc='药品成本分摊'"));
+            Assert.Empty(Run(form, "撤销间接效益分配数据", "F1", "*3"));
+            Assert.Empty(Rows("select * from " + t + "_zc_r_fz"));
+            Assert.Empty(Rows("select sj from " + t + "_rwxx where mc='药品成本分摊'"));
+        }
     }
 }
