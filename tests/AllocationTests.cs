@@ -128,9 +128,13 @@ namespace VELRETRO.Tests
                         foreach (string t in tick)
                             if (chooser.listBG.Items[i].ToString().Contains(t))
                                 chooser.listBG.SetItemChecked(i, true);
-                    chooser.buttonOK_Click(null, EventArgs.Empty);
-                    if (chooser.DialogResult != DialogResult.OK)
-                        chooser.Close();
+                    // posted, so that a message box it shows leaves this tick and the timer free to close it
+                    chooser.BeginInvoke(new MethodInvoker(delegate
+                    {
+                        chooser.buttonOK_Click(null, EventArgs.Empty);
+                        if (chooser.DialogResult != DialogResult.OK)
+                            chooser.Close();
+                    }));
                 }
             };
             timer.Start();
@@ -151,15 +155,18 @@ namespace VELRETRO.Tests
             return forms;
         }
 
-        /// <summary>Closes the message boxes open on any thread, keeping their texts.</summary>
+        /// <summary>Closes the message boxes shown on any thread, keeping their texts.</summary>
         static void CloseBoxes(List<string> boxes)
         {
             foreach (Form f in OpenForms())
-                if (f.GetType().Name == "MessageBoxForm" && f.IsHandleCreated && f.Tag == null)
+                if (f.GetType().Name == "MessageBoxForm" && f.IsHandleCreated && f.Visible)
                 {
+                    if (f.Tag == null)
+                    {
+                        System.Reflection.FieldInfo text = f.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                        boxes.Add(text == null ? f.Text : (string)text.GetValue(f));
+                    }
                     f.Tag = "closed";
-                    System.Reflection.FieldInfo text = f.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-                    boxes.Add(text == null ? f.Text : (string)text.GetValue(f));
                     f.BeginInvoke(new MethodInvoker(f.Close));
                 }
         }
