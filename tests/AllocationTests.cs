@@ -171,6 +171,13 @@ namespace VELRETRO.Tests
                 }
         }
 
+        /// <summary>Collects the batch (处理已经归集成本), then runs the step on it with the scheme.</summary>
+        static void CollectAndRun(FormMain form, string step, string scheme, string batch)
+        {
+            Assert.Empty(Run(form, "处理已经归集成本", "F1", batch));
+            Assert.Empty(Run(form, step, scheme, batch));
+        }
+
         /// <summary>The rows of a query, each as its columns joined by spaces, numbers rounded to cents.</summary>
         internal static List<string> Rows(string sql)
         {
@@ -195,7 +202,7 @@ namespace VELRETRO.Tests
                 Rows("select xmbm, zrzx, rygh, sj from tb01202403_zc_r where xmlx='支出' and bgly='B1' and sj<>0 order by 1, 2, 3"));
             Assert.Equal(new[] { "1" }, Rows("select distinct sfcl from tb01202403_hssj_y where bgly='B1'"));
         }
-    
+
         [Fact]
         public void AuxiliaryStepSpreadsTheCentresCostByItsBasis()
         {
@@ -213,22 +220,20 @@ namespace VELRETRO.Tests
         public void IndirectBenefitStepSpreadsTheCentresCostByItsBasis()
         {
             FormMain form = Period("vt_alloc_jj");
-            Assert.Empty(Run(form, "处理已经归集成本", "F1", "B3"));
-            Assert.Empty(Run(form, "间接效益成本", "F1", "B3"));
+            CollectAndRun(form, "间接效益成本", "F1", "B3");
             Assert.Equal(new[] { "0101 001 150", "0101 003 150", "0102 002 100" },
                 Rows("select zrzx, rygh, jjcb_zr_sj from tb01202403_zc_r where bgly='B3' and xmlx='间接效益' order by 1, 2"));
         }
-    
+
         [Fact]
         public void InDepartmentStepMovesTheTransferorsCostToTheReceiver()
         {
             FormMain form = Period("vt_alloc_kn");
-            Assert.Empty(Run(form, "处理已经归集成本", "F1", "B1"));
-            Assert.Empty(Run(form, "科内转移", "F1", "B1"));
+            CollectAndRun(form, "科内转移", "F1", "B1");
             Assert.Equal(new[] { "Z01 001 300 0" }, Rows("select xmbm, rygh, knzc_sj, knzr_sj from tb01202403_zc_r where bgly='B1' and xmlx='支出' and knzc_sj<>0"));
             Assert.Equal(new[] { "Z01 0101 003 300 1" }, Rows("select xmbm, zrzx, rygh, knzr_sj, cl_knzy from tb01202403_zc_r where bgly='B1' and xmlx='科内转入'"));
         }
-    
+
         /// <summary>What the allocation steps write: _zc_R (unset indirect-benefit columns read as 0), the ratio tables, sfcl.</summary>
         static List<string> State()
         {
@@ -259,7 +264,7 @@ namespace VELRETRO.Tests
             Assert.Empty(Run(form, "撤销支出分配数据", "F1", "B1", "B2", "B3"));
             Assert.Equal(before, State());
         }
-    
+
         [Fact]
         public void IncomeIsSharedOverStaffByItsRatiosAndItsUndoRemovesIt()
         {
@@ -271,7 +276,7 @@ namespace VELRETRO.Tests
             Assert.Empty(Rows("select * from tb01202403_sr_r"));
             Assert.Equal(new[] { "0" }, Rows("select sfcl from tb01202403_hssj_k where bgly='S1'"));
         }
-    
+
         [Fact]
         public void AuxiliaryStepTakesANetIncomeBasisFromTheCentresParticipants()
         {
@@ -286,13 +291,12 @@ namespace VELRETRO.Tests
                 Sql("insert into " + t + "_fpyjbl (zc_bh, zc_lx, fpfw, xm_bm, zrzx_bm, fpyj_bm, bl) values('F2', '辅助', '个人', '0201', '" + ks + "', 'YJ2', 100)");
             foreach (string[] sr in new[] { new[] { "0101", "001", "500" }, new[] { "0101", "003", "300" }, new[] { "0102", "002", "200" } })
                 Sql("insert into " + t + "_sr_r (xmbm, zrzx, rygh, datetime, bgly, sj) values('S01', '" + sr[0] + "', '" + sr[1] + "', '202403', 'S1', " + sr[2] + ")");
-            Assert.Empty(Run(form, "处理已经归集成本", "F1", "B2"));
-            Assert.Empty(Run(form, "辅助成本", "F2", "B2"));
+            CollectAndRun(form, "辅助成本", "F2", "B2");
             // 200 at 800:200, then evenly over 内科's staff
             Assert.Equal(new[] { "0101 001 80", "0101 003 80", "0102 002 40" },
                 Rows("select zrzx, rygh, fzcb_zr_sj from tb01202403_zc_r where bgly='B2' and xmlx='辅助' order by 1, 2"));
         }
-    
+
         [Fact]
         public void TickingNothingRunsNothing()
         {
@@ -324,7 +328,7 @@ namespace VELRETRO.Tests
             Assert.Equal(new[] { "Z01 0101", "Z02 0101" }, Rows("select xm_bm, zrzx_bm from tb01202403_fpyjbl where zc_lx='支出' and fpfw='个人' and xm_bm in ('Z01', 'Z02') order by 1"));
             Assert.Equal(new[] { "0201 0101", "0301 0101" }, Rows("select xm, zrzx from tb01202403_cyks order by 1"));
         }
-    
+
         [Fact]
         public void IndirectBenefitStepSpreadsTheDrugBatchesSuppliesCostOverIncome()
         {
@@ -342,8 +346,7 @@ namespace VELRETRO.Tests
             Sql("insert into " + t + "_bggl (no, type, zcfl, mc) values('S2', '收入', '主表', '门诊收入')");
             Sql("insert into " + t + "_hssj_r (xmbm, type, zrzx, rygh, datetime, bgly, sj) values('S02', '收入', '0101', '001', '20240301', 'S2', 300)");
             Sql("insert into " + t + "_hssj_r (xmbm, type, zrzx, rygh, datetime, bgly, sj) values('S02', '收入', '0102', '002', '20240301', 'S2', 100)");
-            Assert.Empty(Run(form, "处理已经归集成本", "F1", "*3"));
-            Assert.Empty(Run(form, "间接效益成本", "F1", "*3"));
+            CollectAndRun(form, "间接效益成本", "F1", "*3");
             Assert.Equal(new[] { "W01 间接效益 0401 0101 001 75", "W01 间接效益 0401 0102 002 25" },
                 Rows("select xmbm, xmlx, zrzx_from, zrzx, rygh, sj from " + t + "_zc_r_fz order by 4"));
             Assert.Equal(new[] { "1" }, Rows("select sj from " + t + "_rwxx where mc='药品成本分摊'"));
