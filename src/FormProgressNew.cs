@@ -228,6 +228,12 @@ namespace VELRETRO
 
         public void ShowText(string s)
         {
+            // 工作线程的输出交给界面线程（Mono 下跨线程改 TextBox 会与界面线程互锁）
+            if (InvokeRequired && IsHandleCreated)
+            {
+                BeginInvoke(new Action<string>(ShowText), s);
+                return;
+            }
             // The log is cleared once it passes 1000 lines, so long runs keep only recent output
             // instead of growing without bound.
             if (textBox.Lines.GetLength(0) > 1000)
@@ -243,6 +249,11 @@ namespace VELRETRO
 
         public void ShowTextNoRetrun(string s)
         {
+            if (InvokeRequired && IsHandleCreated)
+            {
+                BeginInvoke(new Action<string>(ShowTextNoRetrun), s);
+                return;
+            }
             if (textBox.Lines.GetLength(0) > 1000)
                 textBox.Text = "";
             textBox.AppendText(s);
