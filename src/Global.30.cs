@@ -473,7 +473,7 @@ namespace VELRETRO
 			catch (OleDbException e) 
 			{
 				if (!m_bShowError)   // 要求不弹框框
-					return "" ;
+					{ conn.Close(); return "" ; }
 
 				sql= sql.ToUpper();
 				if (sql.IndexOf("CREATE")!=-1 || sql.IndexOf("ALTER")!=-1 || sql.IndexOf("DROP")!=-1 ||
@@ -518,7 +518,7 @@ namespace VELRETRO
 			catch (OleDbException e) 
 			{
 				if (!m_bShowError)   // 要求不弹框框
-					return 0 ;
+					{ conn.Close(); return 0 ; }
 
 				sql= sql.ToUpper();
 				if (sql.IndexOf("CREATE")!=-1 || sql.IndexOf("ALTER")!=-1 || sql.IndexOf("DROP")!=-1 ||
@@ -604,7 +604,7 @@ namespace VELRETRO
 			catch (OleDbException e) 
 			{
 				if (!m_bShowError)   // 要求不弹框框
-					return 0 ;
+					{ conn.Close(); return 0 ; }
 
 				sql= sql.ToUpper();
 				if (sql.IndexOf("CREATE")!=-1 || sql.IndexOf("ALTER")!=-1 || sql.IndexOf("DROP")!=-1 ||

@@ -78,8 +78,8 @@ namespace VELRETRO.Tests
         {
             FormMain form = WithHis("vt_xmcb");
             Departments();
-            Sql("insert into tb01202403_rydy (gh, xm, bm, zrzx, nbbm, jssx) values('001', '张医生', '0101', '内科', 'R001', '0')",
-                "insert into tb01202403_rydy (gh, xm, bm, zrzx, nbbm, jssx) values('002', '李医生', '0201', '外科', 'R002', '0')",
+            Sql("insert into tb01202403_rydy (gh, xm, zrzx, nbbm, jssx) values('001', '张医生', '内科', 'R001', '0')",
+                "insert into tb01202403_rydy (gh, xm, zrzx, nbbm, jssx) values('002', '李医生', '外科', 'R002', '0')",
                 "insert into tb01202403_ryjsbmdz values('D01', '001')",
                 "insert into tb01202403_ryjsbmdz values('D02', '002')",
                 "insert into tb01202403_zcxm (dm, mc, tjfl) values('Z01', '人员经费', '人员经费')",
@@ -199,8 +199,8 @@ namespace VELRETRO.Tests
                 "insert into tb01202403_zrzxall (bm, mc, sjbm, mzsx, jjcbzx, khdy, xnks, mj) values('010101', '内科门诊', '0101', '门诊', 0, '0', '0', '1')",
                 "insert into tb01202403_zrzxall (bm, mc, sjbm, mzsx, jjcbzx, khdy, xnks, mj) values('02', '药剂科', '', '', 1, '0', '0', '0')",
                 "insert into tb01202403_zrzxall (bm, mc, sjbm, mzsx, jjcbzx, khdy, xnks, mj) values('0201', '药房', '02', '药品', 1, '0', '0', '1')",
-                "insert into tb01202403_rydy (gh, xm, bm, zrzx, jssx, zrzx_code, bz) values('001', '张医生', '010101', '内科门诊', '0', '010101', '门诊坐诊')",
-                "insert into tb01202403_rydy (gh, xm, bm, zrzx, jssx, zrzx_code, bz) values('002', '王护士', '0101', '内科', '1', '0101', '')");
+                "insert into tb01202403_rydy (gh, xm, zrzx, jssx, zrzx_code, bz) values('001', '张医生', '内科门诊', '0', '010101', '门诊坐诊')",
+                "insert into tb01202403_rydy (gh, xm, zrzx, jssx, zrzx_code, bz) values('002', '王护士', '内科', '1', '0101', '')");
 
             Assert.True(form.barButtonItemKH.Enabled);
             form.barButtonItemKH.PerformClick();
