@@ -307,7 +307,7 @@ namespace VELRETRO
 		/// </summary>
 		private BarButtonItem CostItem(string caption, string name, Action<FormProgressNew> job)
 		{
-			return CostItem(caption, name, delegate { RunJob(caption, job); });
+			return CostItem(caption, name, (s, e) => RunJob(caption, job));
 		}
 
 		/// <summary>
@@ -315,7 +315,7 @@ namespace VELRETRO
 		/// </summary>
 		private BarButtonItem CostItem(string caption, string name, Func<FormChooseBG> chooser)
 		{
-			return CostItem(caption, name, delegate { chooser().ShowDialog(this); });
+			return CostItem(caption, name, (s, e) => chooser().ShowDialog(this));
 		}
 
 		private BarButtonItem CostItem(string caption, string name, ItemClickEventHandler click)
