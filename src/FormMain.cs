@@ -272,6 +272,7 @@ namespace VELRETRO
 			code.Text = Global.GetEncodeName();
 			TextBox regCode = new TextBox();
 			regCode.Name = "textBoxRegCode";
+			regCode.Text = Global.GetProfileValue("注册信息", "注册码", "").ToString();
 			Label label = new Label();
 			label.Text = "注册码";
 			Label labelCode = new Label();

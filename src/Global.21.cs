@@ -358,18 +358,16 @@ namespace VELRETRO
                 if (strHis == "")
                 {
                     // CreateSubKey opens the key and creates it when it is missing, so this read
-                    // never fails because the path is absent.
+                    // never fails because the path is absent; an absent value gives "".
                     Microsoft.Win32.RegistryKey hklm = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Talretix\XGGetHisData\StoreConnectionString");
-                    // The cast yields null when the value is absent, and the following ToUpper
-                    // then throws.
-                    strHis = (string)hklm.GetValue("HisConnStr");
+                    strHis = (string)hklm.GetValue("HisConnStr", "");
                     hklm.Close();
                 }
 
                 String strHisUp = strHis.ToUpper();
                 // Only a value without a provider keyword is rewritten into an SQLOLEDB string. A
-                // value that already names a provider is returned unchanged.
-                if (strHisUp.IndexOf("PROVIDER") == -1)
+                // value that already names a provider, or no value, is returned unchanged.
+                if (strHis != "" && strHisUp.IndexOf("PROVIDER") == -1)
                 {
                     string[] temp = strHis.Split(';');
                     // The registry form is taken as positional "key=value" pairs: server,

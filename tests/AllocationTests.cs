@@ -138,13 +138,19 @@ namespace VELRETRO.Tests
                 }
             };
             timer.Start();
-            DevExpress.XtraBars.BarItem menu = form.barManager.Items.Find(b => b.Caption == caption);
-            Assert.True(menu.Enabled);
-            menu.PerformClick();
-            if (Global.formProgress != before)
-                while (!Global.formProgress.m_thread.Join(100))
-                    CloseBoxes(boxes);
-            timer.Dispose();
+            try
+            {
+                DevExpress.XtraBars.BarItem menu = form.barManager.Items.Find(b => b.Caption == caption);
+                Assert.True(menu.Enabled);
+                menu.PerformClick();
+                if (Global.formProgress != before)
+                    while (!Global.formProgress.m_thread.Join(100))
+                        CloseBoxes(boxes);
+            }
+            finally
+            {
+                timer.Dispose();
+            }
             return boxes;
         }
 

@@ -98,6 +98,15 @@ namespace VELRETRO.Tests
                 "insert into vt_xmcb_his.InsIncomeInterFace_Doc values('20240307', '0', '1', '', 'X001', '1001', 'H21', 'D02', '', 2, 200)",
                 "insert into vt_xmcb_his.InsIncomeInterFace_Doc values('20240405', '0', '1', '', 'X001', '1001', 'H11', 'D01', '', 5, 500)");
 
+            // without the HIS setting (nor a registry value) the job says so and writes nothing
+            string his = Global.GetSingValue("select sj from tbyyjbxx_zt where mc='HIS服务器'");
+            Sql("delete from tbyyjbxx_zt where mc='HIS服务器'");
+            Run(form.barButtonItemXMCB);
+            Application.DoEvents();
+            Assert.EndsWith("错误:不能连接到HIS中间库", Global.formProgress.textBox.Text.TrimEnd());
+            Assert.Equal("0", Global.GetSingValue("select count(*) from tb01202403_xmcb_sr"));
+            Sql("insert into tbyyjbxx_zt (zt, mc, sj) values('01', 'HIS服务器', '" + his + "')");
+
             Run(form.barButtonItemXMCB);
 
             Assert.Equal("X001|0101|3|300;X001|0201|2|200;X002|0101|1|100",

@@ -14,16 +14,23 @@ namespace VELRETRO.Tests
             Database.Started("vt_login");
             Database.Login("vt_lgoin");
             string box = null;
-            bool emptyServerListed = true;
+            bool emptyServerListed = true, listed = false, handled = false;
             object storedAfterEmptyServer = null;
             Timer timer = new Timer { Interval = 200 };
             timer.Tick += delegate
             {
-                Form open = Application.OpenForms.Cast<Form>().LastOrDefault();
-                if (open is FormDBLogin)
+                FormDBLogin dialog = Application.OpenForms.OfType<FormDBLogin>().FirstOrDefault(f => f.Visible);
+                Form message = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
+                if (message != null)
                 {
-                    timer.Stop();
-                    FormDBLogin dialog = (FormDBLogin)open;
+                    box = box ?? (string)message.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(message);
+                    message.Close();
+                }
+                else if (dialog != null && handled)
+                    dialog.Close();
+                else if (dialog != null)
+                {
+                    handled = true;
                     dialog.textPWD.Text = "postgres";
                     dialog.textServer.Text = "";
                     dialog.comboDB_DropDown(null, null);
@@ -33,23 +40,28 @@ namespace VELRETRO.Tests
 
                     dialog.textServer.Text = "127.0.0.1";
                     dialog.comboDB_DropDown(null, null);
-                    dialog.comboDB.SelectedItem = "vt_login";
-                    dialog.buttonOK.PerformClick();
+                    listed = dialog.comboDB.Items.Contains("vt_login");
+                    if (listed)
+                    {
+                        dialog.comboDB.SelectedItem = "vt_login";
+                        dialog.buttonOK.PerformClick();
+                    }
                     if (dialog.DialogResult != DialogResult.OK)
                         dialog.Close();
-                }
-                else if (open != null && box == null)
-                {
-                    // the message box: its text is one of its string fields
-                    box = open.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
-                        .Select(f => f.GetValue(open) as string).FirstOrDefault(s => s != null && s.Contains("不能连接数据库"));
-                    open.Close();
                 }
             };
             timer.Start();
 
-            FormMain form = Program.Start();
-            timer.Dispose();
+            FormMain form;
+            try
+            {
+                form = Program.Start();
+            }
+            finally
+            {
+                timer.Dispose();
+            }
+            Assert.True(listed);
             Assert.Contains("vt_lgoin", box);
             Assert.False(emptyServerListed);
             Assert.Equal("vt_lgoin", storedAfterEmptyServer);

@@ -14,8 +14,17 @@ using Xunit;
 namespace VELRETRO.Tests
 {
     /// <summary>The month-end and maintenance jobs under 系统维护, and the plug-ins under 二次开发.</summary>
-    public class MonthEndTests
+    public class MonthEndTests : IDisposable
     {
+        static readonly List<System.Windows.Forms.Timer> timers = new List<System.Windows.Forms.Timer>();
+
+        /// <summary>After each test: its dialog timers disposed.</summary>
+        public void Dispose()
+        {
+            timers.ForEach(t => t.Dispose());
+            timers.Clear();
+        }
+
         /// <summary>Waits for the running job; closes the message boxes it shows meanwhile and returns their texts.</summary>
         static List<string> Wait()
         {
@@ -40,6 +49,7 @@ namespace VELRETRO.Tests
         static void OnDialog(string title, Action<Form> act)
         {
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+            timers.Add(timer);
             timer.Interval = 100;
             timer.Tick += delegate
             {
@@ -183,6 +193,10 @@ namespace VELRETRO.Tests
             {
                 Assert.Equal(Global.GetEncodeName(), shown);
                 Assert.Equal(16, shown.Length);
+                Assert.Equal("ABCDEFGH12345678", Global.GetProfileValue("注册信息", "注册码", ""));
+                // opened again only to read the machine code: 确定 keeps the stored code
+                OnDialog("注册", f => { });
+                form.barButtonItemRegister.PerformClick();
                 Assert.Equal("ABCDEFGH12345678", Global.GetProfileValue("注册信息", "注册码", ""));
 
                 // a second period ends the trial; the made-up code doesn't pass: the job stops before its first step

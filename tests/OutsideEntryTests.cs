@@ -41,7 +41,7 @@ namespace VELRETRO.Tests
             Global.ExecuteSQL("insert into tb01202403_bggl (no, type, mc, fpfs) values('K1', '考核查询', '门诊考核', '固定式')");
             Global.ExecuteSQL("insert into tb01202403_tables (no, type, version) values('K1', '考核查询', '20240101')");
             Store("tb01202403_tables", "frame", "no='K1'", "<table><col width=96><tr><td colspan=2>门诊考核</td></tr><tr><td>科室</td><td>门诊收入</td></tr><tr><td>内科</td><td></td></tr></table>");
-            Store("tb01202403_tables", "qsgs", "no='K1'", "B3=/X1001/K0101");
+            Store("tb01202403_tables", "qsgs", "no='K1'", "B3=/X1001/K0101\nB4=B3*2");
 
             SpreadsheetClass sheet = new SpreadsheetClass();
             Assert.Equal("Temp1.htm", ClassKHCacu.WebGetPage("K1", "", "202403", "考核查询", Dir, sheet));
@@ -49,6 +49,7 @@ namespace VELRETRO.Tests
             Assert.Contains("data-cell=\"A1\" data-merge=\"B1\">&#38376;&#35786;&#32771;&#26680;", page);
             Assert.Contains("<col data-col=\"1\" width=\"72\">", page);
             Assert.Contains("data-cell=\"B3\" data-merge=\"\">150</td>", page);
+            Assert.Contains("data-cell=\"B4\" data-merge=\"\">300</td>", page);
             Assert.Contains("<PARAM NAME=\"HTMLURL\" VALUE=\"Temp.htm\">", File.ReadAllText(Path.Combine(Dir, "Temp1.htm")));
 
             // the layout's merged title prints as the page header
@@ -71,11 +72,18 @@ namespace VELRETRO.Tests
             Global.ExecuteSQL("insert into " + Global.str_ys_bggl + " (no, type, mc, fpfs) values('Y1', '考核查询', '门诊预算', '固定式')");
             Global.ExecuteSQL("insert into " + Global.str_ys_tables + " (no, type, version) values('Y1', '考核查询', '20240101')");
             Global.ExecuteSQL("insert into " + Global.str_ys_tables + " (no, type, version) values('Y1', '预算查询', '20240101')");
-            Store(Global.str_ys_tables, "frame", "no='Y1' and type='考核查询'", "<table><tr><td colspan=2>门诊预算</td></tr><tr><td>科室</td><td>预算</td></tr><tr><td>内科</td><td></td></tr></table>");
+            // a layout saved with a formula under the figure
+            SpreadsheetClass frame = new SpreadsheetClass();
+            frame.get_Range("A3", "A3").Formula = "内科";
+            frame.get_Range("B4", "B4").Formula = "=B3+300";
+            frame.Export(Path.Combine(Dir, "frame.htm"), SheetExportActionEnum.ssExportActionNone, SheetExportFormat.ssExportHTML);
+            Store(Global.str_ys_tables, "frame", "no='Y1' and type='考核查询'", File.ReadAllText(Path.Combine(Dir, "frame.htm")));
             Store(Global.str_ys_tables, "qsgs", "no='Y1' and type='预算查询'", "B3=/X1001/K0101");
 
             Assert.Equal("Temp1.htm", ClassYSCacu.WebGetPage("Y1", "", "202403", "考核查询", Dir, new SpreadsheetClass()));
-            Assert.Contains("data-cell=\"B3\" data-merge=\"\">500</td>", Page(Path.Combine(Dir, "Temp.htm")));
+            string page = Page(Path.Combine(Dir, "Temp.htm"));
+            Assert.Contains("data-cell=\"B3\" data-merge=\"\">500</td>", page);
+            Assert.Contains("data-cell=\"B4\" data-merge=\"\">800</td>", page);
         }
 
         [Fact]
@@ -89,7 +97,7 @@ namespace VELRETRO.Tests
             Global.ExecuteSQL("insert into tb01202403_sr_k (xmbm, zrzx, datetime, bgly, sj) values('1001', '0102', '20240306', 'B2', 9)");
             string script = "VAR #KS 科室 0101\n@过程\nDELETE FROM TBKS_HZ WHERE ZRZX='#KS'\n"
                 + "INSERT INTO TBKS_HZ SELECT ZRZX, XMBM, SUM(SJ) FROM TB01202403_SR_K WHERE ZRZX='#KS' GROUP BY ZRZX, XMBM\n"
-                + "@起始单元格\nA3\n@数据显示\nSELECT XMBM, SJ FROM TBKS_HZ WHERE ZRZX='#KS' ORDER BY XMBM";
+                + "@起始单元格\nA3\n@数据显示\nSELECT XMBM, SJ FROM TBKS_HZ WHERE ZRZX='#KS' ORDER BY XMBM\nC3=B3*2";
             string layout = "<table><tr><td colspan=2>科室收入</td></tr><tr><td>项目</td><td>金额</td></tr></table>";
             Global.ExecuteSQL("insert into tb01_bbsj (reportno) values('S1')");
             Store("tb01_bbsj", "formdata", "reportno='S1'", layout);
@@ -104,7 +112,7 @@ namespace VELRETRO.Tests
             {
                 string page = Page(file);
                 Assert.Contains("data-cell=\"A1\" data-merge=\"B1\">", page);
-                Assert.Contains("data-cell=\"A3\" data-merge=\"\">1001</td><td data-cell=\"B3\" data-merge=\"\">250</td>", page);
+                Assert.Contains("data-cell=\"A3\" data-merge=\"\">1001</td><td data-cell=\"B3\" data-merge=\"\">250</td><td data-cell=\"C3\" data-merge=\"\">500</td>", page);
             }
             Assert.Equal("250", Global.GetSingValue("select cast(sj as varchar) from tbks_hz where zrzx='0101'"));
             Assert.Equal("", ClassFormulaVer2.GetTableData("NONE", "202403", "01", new ArrayList { "0101" }, "报表", Dir, true, true));

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace VELRETRO.Tests
 {
-    /// <summary>Each engine loads a stored report layout and lays a result table onto it.</summary>
+    /// <summary>The assessment engine loads the layout version of the period and lays a result table onto it by person, which no report window test lays out.</summary>
     public class ReportEngineTests
     {
         static readonly string Dir = Path.GetTempPath();
@@ -65,43 +65,6 @@ namespace VELRETRO.Tests
                 ax, bgdysx, "个人", "考核", "R1", "");
             Assert.Equal(new[] { "007", "张三", "2", "1.5" }, new[] { Cell(ax, "A2"), Cell(ax, "B2"), Cell(ax, "C2"), Cell(ax, "D2") });
             Assert.Equal(new[] { "008", "", "3", "" }, new[] { Cell(ax, "A3"), Cell(ax, "B3"), Cell(ax, "C3"), Cell(ax, "D3") });
-        }
-
-        [Fact]
-        public void BudgetLedgerLaysOneRowPerDateAndMemo()
-        {
-            Database.WithPeriodTables("vt_ys");
-            StoreLayout(Global.str_ys_tables, Global.str_ys_bgdysx, "考核", "日期", "摘要");
-            ClassYSCacu.GetTempTable();
-            AxSpreadsheet ax = new AxSpreadsheet();
-            ArrayList bgdysx = new ArrayList();
-
-            ClassYSCacu.LoadTable("R1", Dir, "考核", ax, bgdysx);
-            Assert.Equal("日期", Cell(ax, "A1"));
-            ClassYSCacu.ConstructTable_zb(Result("('1001','0101','',2,'20240305','挂号'),('1002','0101','',4,'20240305','挂号'),('1001','0102','',7,'20240301','药费')"),
-                ax, bgdysx, "", "考核", "R1", true);
-            Assert.Equal(new[] { "20240305", "挂号", "2", "4" }, new[] { Cell(ax, "A2"), Cell(ax, "B2"), Cell(ax, "C2"), Cell(ax, "D2") });
-            Assert.Equal(new[] { "20240301", "药费", "7" }, new[] { Cell(ax, "A3"), Cell(ax, "B3"), Cell(ax, "C3") });
-        }
-
-        [Fact]
-        public void HospitalReportLaysTheSelectedDepartment()
-        {
-            Database.WithPeriodTables("vt_yybb");
-            StoreLayout(" tb01_Tables ", " tb01_BGDYSX ", "收入", "责任中心代码", "责任中心名称");
-            Global.ExecuteSQL("insert into " + Global.str_t_zrzx + " (bm, mc) values('0101', '内科')");
-            ClassYYBB.GetTempTable();
-            ClassYYBB.m_strTableName = " tb01_Tables ";
-            ClassYYBB.m_strBGDYSX = " tb01_BGDYSX ";
-            AxSpreadsheet ax = new AxSpreadsheet();
-            ArrayList bgdysx = new ArrayList();
-
-            ClassYYBB.LoadTable("R1", Dir, "收入", ax, bgdysx);
-            Assert.Equal("门诊收入", Cell(ax, "C1"));
-            ClassYYBB.ConstructTable(Result("('1001','0101','007',2,'',''),('1001','0101','008',3,'',''),('1002','0102','',9,'','')"),
-                ax, bgdysx, "科室级", "收入", "R1", "0101  内科");
-            Assert.Equal(new[] { "0101", "内科", "5", "" }, new[] { Cell(ax, "A2"), Cell(ax, "B2"), Cell(ax, "C2"), Cell(ax, "D2") });
-            Assert.Equal("", Cell(ax, "A3"));
         }
     }
 }

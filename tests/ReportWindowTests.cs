@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
 using Microsoft.Office.Interop.Owc11;
@@ -7,9 +8,20 @@ using Xunit;
 namespace VELRETRO.Tests
 {
     /// <summary>The report window (报表 menu), each job through its button.</summary>
-    public class ReportWindowTests
+    public class ReportWindowTests : System.IDisposable
     {
         static readonly string Dir = Path.GetTempPath();
+        static readonly List<Timer> timers = new List<Timer>();
+        static readonly List<Form> shown = new List<Form>();
+
+        /// <summary>After each test: its dialog timers disposed and its main window closed.</summary>
+        public void Dispose()
+        {
+            timers.ForEach(t => t.Dispose());
+            timers.Clear();
+            shown.ForEach(f => f.Close());
+            shown.Clear();
+        }
 
         /// <summary>Started on period 202403 with the 报表 items allowed; unit 0101 内科 in _KHDY and the budget's unit table.</summary>
         static FormMain Start(string schema)
@@ -21,6 +33,7 @@ namespace VELRETRO.Tests
             Global.ExecuteSQL("insert into " + Global.str_ys_zrzx + " (bm, mc) values('0101', '内科')");
             FormMain main = Program.Start();
             main.Show();
+            shown.Add(main);
             return main;
         }
 
@@ -68,6 +81,7 @@ namespace VELRETRO.Tests
         static void OnDialog(System.Action<Form> act)
         {
             Timer timer = new Timer { Interval = 300 };
+            timers.Add(timer);
             timer.Tick += delegate
             {
                 foreach (Form f in Application.OpenForms)

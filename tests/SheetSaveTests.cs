@@ -36,19 +36,6 @@ namespace VELRETRO.Tests
         }
 
         [Fact]
-        public void DepartmentRowsAreSavedByNameAndAnUnknownOneIsReported()
-        {
-            Departments();
-            SpreadsheetClass sheet = Sheet(new object[] { "科室", "挂号", "药费" }, new object[] { "内科", 10, 20 },
-                new object[] { "儿科", 1, 1 }, new object[] { "外科", 5, "" }, new object[] { "合计", 16, 21 });
-
-            Assert.False(ClassBBSave.SaveSpreadToTable("20240315", "R1", "收入", "科室", "", Layout("责任中心名称"), sheet));
-            ArrayList rows = new ArrayList();
-            Global.FillArrayList1(rows, "select zrzx + ' ' + xmbm + ' ' + cast(sj as varchar) from tb01202403_hisdata_k where bgly='R1' and datetime='20240315' order by 1");
-            Assert.Equal(new object[] { "0101 1001 10", "0101 1002 20", "0102 1001 5" }, rows.ToArray());
-        }
-
-        [Fact]
         public void PersonRowsAreSavedWithTheirDepartment()
         {
             Departments();

@@ -531,13 +531,15 @@ namespace Microsoft.Office.Interop.Owc11
                     row = r;
                 }
                 int[] m = sheet.MergeAt(r, c);
-                string type = d.Value is string ? "s" : d.Value is bool ? "b" : d.Value == null ? "" : "n";
+                // a formula cell's text is its computed value, as a page shows it; the formula stays beside it
+                object v = d.Formula != null ? sheet.Evaluate(r, c) : d.Value;
+                string type = v is string ? "s" : v is bool ? "b" : v == null ? "" : "n";
                 b.AppendFormat(CultureInfo.InvariantCulture,
                     "<td data-cell=\"{0}\" data-type=\"{1}\" data-formula=\"{2}\" data-format=\"{3}\" data-font=\"{4}|{5}|{6}|{7}|{8}|{9}\" data-fill=\"{10}\" data-align=\"{11}|{12}\" data-border=\"{13}|{14}|{15}\" data-locked=\"{16}\" data-merge=\"{17}\">{18}</td>",
                     Worksheet.ColumnName(c) + r, type, A(d.Formula), A(d.NumberFormat), A(d.FontName), d.FontSize, d.Bold ? 1 : 0, d.Italic ? 1 : 0, d.Underline ? 1 : 0, d.FontColor,
                     d.FillColor, d.HAlign, d.VAlign, string.Join(",", d.BorderStyle), string.Join(",", d.BorderWeight), string.Join(",", d.BorderColor), d.Locked ? 1 : 0,
                     m != null && m[0] == r && m[1] == c ? Worksheet.ColumnName(m[3]) + m[2] : "",
-                    A(d.Value is double ? ((double)d.Value).ToString("R", CultureInfo.InvariantCulture) : Convert.ToString(d.Value, CultureInfo.InvariantCulture)));
+                    A(v is double ? ((double)v).ToString("R", CultureInfo.InvariantCulture) : Convert.ToString(v, CultureInfo.InvariantCulture)));
             }
             b.Append(row == 0 ? "" : "</tr>\n").Append("</table></body></html>\n");
             return b.ToString();
