@@ -95,6 +95,7 @@ namespace System.Data.OleDb
                     using (StreamReader r = new StreamReader(s))
                     using (NpgsqlCommand c = new NpgsqlCommand(r.ReadToEnd(), Pg))
                         c.ExecuteNonQuery();
+                    Pg.ReloadTypes();  // Npgsql read the types when this connection opened, before tsql.sql made citext
                     installed.Add(db);
                 }
             }
