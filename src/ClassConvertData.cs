@@ -411,7 +411,15 @@ namespace VELRETRO
                     rs.Close();
                     conn.Close();
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    formProgress.ShowText("★★★★错误：" + ex.Message);
+                    if (rs != null)
+                        rs.Close();
+                    if (conn != null)
+                        conn.Close();
+                    return false;
+                }
                 return true;
             }
             else
