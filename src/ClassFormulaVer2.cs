@@ -386,8 +386,10 @@ namespace VELRETRO
                         continue;
                     }
                 }
-                // An empty line here would throw; blank lines are removed by GetFormulaArrays but
-                // can reappear after variable substitution.
+                // Blank lines are removed by GetFormulaArrays but can reappear after variable
+                // substitution; such lines are skipped here.
+                if (strTemp == "")
+                    continue;
                 if (strTemp[0] == '!')
                 {
                     if (formProgress != null)
@@ -457,7 +459,7 @@ namespace VELRETRO
             //获取表头
             string strOperator_orig = Global.m_strOperator;
             // The operator name is swapped for a temporary name so that temporary tables and the
-            // export file get a name of their own. On the early "" return it is not put back.
+            // export file get a name of their own; every return puts it back.
             Global.m_strOperator = Global.GetTempTableName() + "1";
             string path1 = path + "aaa.htm";
             if (System.IO.File.Exists(path1))
@@ -471,6 +473,8 @@ namespace VELRETRO
             string gsName = path + kjq + strBH + ".gs";
             if (!Global.SaveFileFromDB("Select formuladata from " + sTable + " where  reportNo = '" + EscapeSql(strBH) + "' ", gsName))
             {
+                Global.DropTempTables();
+                Global.m_strOperator = strOperator_orig;
                 return "";
             }
             string strTempTable = Global.GetTempTableName() + "temp";
@@ -539,6 +543,8 @@ namespace VELRETRO
                 sVERSION = Global.GetSingValue(" Select Version from " + sTable + " where Type ='" + EscapeSql(m_strType) + "' and No = '" + EscapeSql(strBH) + "' and version >'" + EscapeSql(sTempValue) + "' order by version asc");
             if (sVERSION == "")
             {
+                Global.DropTempTables();
+                Global.m_strOperator = strOperator_orig;
                 return "";
             }
             //获取参数       
@@ -546,6 +552,8 @@ namespace VELRETRO
             string gsName = path + kjq + strBH + ".gs";
             if (!Global.SaveFileFromDB("Select QSGS from " + sTable + " where  No = '" + EscapeSql(strBH) + "' and type ='" + EscapeSql(m_strType) + "' and version = '" + EscapeSql(sVERSION) + "'", gsName))
             {
+                Global.DropTempTables();
+                Global.m_strOperator = strOperator_orig;
                 return "";
             }
             string strTempTable = Global.GetTempTableName() + "temp";

@@ -115,8 +115,11 @@ namespace VELRETRO.Tests
                 Assert.Contains("data-cell=\"A3\" data-merge=\"\">1001</td><td data-cell=\"B3\" data-merge=\"\">250</td><td data-cell=\"C3\" data-merge=\"\">500</td>", page);
             }
             Assert.Equal("250", Global.GetSingValue("select cast(sj as varchar) from tbks_hz where zrzx='0101'"));
+            string user = Global.m_strOperator;
             Assert.Equal("", ClassFormulaVer2.GetTableData("NONE", "202403", "01", new ArrayList { "0101" }, "报表", Dir, true, true));
             Assert.Equal("", ClassFormulaVer2.GetTableData_gys("NONE", "202403", "01", new ArrayList { "0101" }, "报表", Dir, true, true));
+            // a report that is not there leaves the operator's name as it was
+            Assert.Equal(user, Global.m_strOperator);
         }
 
         /// <summary>
