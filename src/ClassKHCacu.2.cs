@@ -797,6 +797,7 @@ namespace VELRETRO
                 {
                     sf = Global.o2s(astr[1]);
                     System.Collections.ArrayList aal = new System.Collections.ArrayList();
+                    bool bFirst = true;
                     string[] aas = sf.Split(',');
                     for (int j = 0; j < aas.GetLength(0); j++)
                     {
@@ -809,8 +810,9 @@ namespace VELRETRO
                                 strsql = " select cell from " + t + " where bgly='" + ls + "' and datetime like '" + t2 + "%' and cell like '" + c1 + "%' and ltrim(rtrim(sj))='" + v1 + "' ";
                             System.Collections.ArrayList alCell = new System.Collections.ArrayList();
                             Global.FillArrayList1(alCell, strsql);
-                            if (aal.Count <= 0)
+                            if (bFirst)
                             {
+                                bFirst = false;
                                 for (int i = 0; i < alCell.Count; i++)
                                 {
                                     string ss0 = Global.o2s(alCell[i]);
