@@ -262,7 +262,7 @@ namespace VELRETRO
 
                 string[] arr_ry;
 
-                arr_ry = ry.Split(',');
+                arr_ry = ry.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
                 string S_csfs;
                 S_csfs = Global.GetSXItem_reverse("责任个人",typefp);
@@ -440,7 +440,7 @@ namespace VELRETRO
                 }
                 else
                 {
-                    sql = " insert into " + stbr + " select a.zrzx, a.sj" + theta + "b.sj from " + stb1 +
+                    sql = " insert into " + stbr + " select a.zrzx, a.sj" + theta + "b.sj " + (g_bzb ? ",a.tdatetime,a.zy " : "") + " from " + stb1 +
                           " a , " + stb2 + " b where a.zrzx=b.zrzx ";
                     Global.ExecuteSQL(sql);
                 }
@@ -464,7 +464,7 @@ namespace VELRETRO
                 }
                 else
                 {
-                    sql = " insert into " + stbr + " select a.zrzx, a.rygh,a.sj" + theta + "b.sj from " + stb1 +
+                    sql = " insert into " + stbr + " select a.zrzx, a.rygh,a.sj" + theta + "b.sj " + (g_bzb ? ",a.tdatetime,a.zy " : "") + " from " + stb1 +
                           " a , " + stb2 + " b where a.zrzx=b.zrzx and a.rygh=b.rygh";
                     Global.ExecuteSQL(sql);
                 }
