@@ -160,10 +160,10 @@ namespace VELRETRO
 				// A /H list in a rule belonging to another item removes those HIS codes from this
 				// item's collection set, so they are left for that item. Removal uses a prefix
 				// LIKE, so "A1" also drops "A10".
-				if( v.IndexOf( "/H")!=-1 && v.IndexOf( "/X"+xmbm )==-1)
+				if( Global.IndexOfHList( v )!=-1 && ((string)sa2[ 0]).Trim()!=xmbm )
 				{
 					// 其他规则中 /H 指定的项目从本项目的归集范围中剔除
-					v=v.Substring( v.IndexOf( "/H")+2 );
+					v=v.Substring( Global.IndexOfHList( v )+2 );
 					if( v.IndexOf(";")!=-1)v=v.Substring( 0,v.IndexOf(";"));
 					v=v.Trim();if( v=="")continue;
 					string[] sc=v.Split( ',');
@@ -180,7 +180,7 @@ namespace VELRETRO
 					}
 					continue;
 				}
-				if( v.IndexOf( "/X"+xmbm )==-1)continue;
+				if( ((string)sa2[ 0]).Trim()!=xmbm )continue;
 				if( progress != null )progress.ShowText( "    正在归集HIS数据...");
 				if( !GetHISData( v,date )) // 按照规则归集数据
 				{
@@ -441,9 +441,9 @@ namespace VELRETRO
 				// --->his项目描述
 				string xmbm_mshj="";
 				string lv2=formulaRight;
-				if( lv2.IndexOf( "/H")!=-1)
+				if( Global.IndexOfHList( lv2 )!=-1)
 				{
-					lv2=lv2.Substring( lv2.IndexOf( "/H")+2 );
+					lv2=lv2.Substring( Global.IndexOfHList( lv2 )+2 );
 					if( lv2.IndexOf(";")!=-1)lv2=lv2.Substring( 0,lv2.IndexOf(";"));
 					lv2=lv2.Trim();
 					if( lv2!="")

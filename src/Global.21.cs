@@ -139,6 +139,26 @@ namespace VELRETRO
             sa.Add(s);
         }
 
+        /// <summary>
+        /// Position of the "/H" item list tag in a rule, skipping the "/HL" source tag, or -1.
+        /// </summary>
+        public static int IndexOfHList(string rule)
+        {
+            int p = rule.IndexOf("/H");
+            while (p != -1 && p + 2 < rule.Length && rule[p + 2] == 'L') p = rule.IndexOf("/H", p + 2);
+            return p;
+        }
+
+        /// <summary>
+        /// True when the rule's /X part (up to ";") is exactly code, so code "1" does not take the rules of "10".
+        /// </summary>
+        public static bool IsRuleFor(string rule, string code)
+        {
+            ArrayList sa = new ArrayList();
+            GetFormulaPart(rule, "/X", ";", sa);
+            return sa.Count == 1 && sa[0].ToString().Trim() == code;
+        }
+
          /// <summary>
         /// 取出类型s中的/L和/V后面的内容
         /// </summary>
