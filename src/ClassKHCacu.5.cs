@@ -74,6 +74,7 @@ namespace VELRETRO
 							cmdText=Global.GetSubSql("收入项目",classtype,classvalue,"");
 						else if (stype=="5")
 							cmdText=Global.GetSubSql("分配依据",classtype,classvalue,"");
+						else continue;
 						// GetSubSql returns this text when the class type is not supported for
 						// that target, and the line is then rejected.
 						if (cmdText.Trim()=="(1=1") 
@@ -113,13 +114,14 @@ namespace VELRETRO
 				}
 			}
 			string tbkd=Global.GetTempTableName()+"_tbkd";
+			bool resultCleared=false;
 			
 			//校验公式行
 			bool existXM=false;
 			for (int i=0;i<saGJGZ.Count;i++) 
 			{
 				sj=saGJGZ[i].ToString();
-				if (sj.IndexOf("/X"+xmbm)!=-1) 
+				if (Global.IsRuleFor(sj,xmbm)) 
 					existXM=true;
 			}
 			// With no line for this item, a bare "/X<item>;=" is appended so the totalling still
@@ -141,7 +143,7 @@ namespace VELRETRO
 				// Lines belonging to other items of the same type remove the entries they claim
 				// through /H prefixes, so this item does not take amounts those lines already
 				// group.
-				if (sj.IndexOf("/H")!=-1 && sj.IndexOf("/X"+xmbm)==-1) 
+				if (sj.IndexOf("/H")!=-1 && saClass[0].ToString().Trim()!=xmbm) 
 				{
 					sj=sj.Substring(sj.IndexOf("/H")+2);
 					if (sj.IndexOf(";")!=-1) 
@@ -167,7 +169,7 @@ namespace VELRETRO
 				}
 				// Only the line for this item goes on to the totalling steps; other lines only
 				// trim the entry set above.
-				if (sj.IndexOf("/X"+xmbm)==-1) 
+				if (saClass[0].ToString().Trim()!=xmbm) 
 					continue;
 				string bgly=" 1=1 ";
 				if (sj.IndexOf("/B")!=-1) 
@@ -473,10 +475,14 @@ namespace VELRETRO
 				else 
 				{
 					// The result table is shared across items, so only this item's earlier rows
-					// are cleared; each formula line of the item clears them again first.
-					cmdText=" delete from "+m_str_tbResult+" where xmbm ='"+EscapeSqlLiteral(xmbm)+"'";
-					Global.ExecuteSQL(cmdText);
+					// are cleared, once before the item's first formula line.
+					if (!resultCleared) 
+					{
+						cmdText=" delete from "+m_str_tbResult+" where xmbm ='"+EscapeSqlLiteral(xmbm)+"'";
+						Global.ExecuteSQL(cmdText);
+					}
 				}
+				resultCleared=true;
 				if (hisfrom=="") 
 				{
 					// In per-person mode, rows of staff still on the staff list but outside the
@@ -488,7 +494,7 @@ namespace VELRETRO
 							" and zrzx+' '+rygh not in (select zrzx +' '+rygh from "+tbry+") " ;
 						Global.ExecuteSQL(cmdText);
 						//收款不变，月份变,分到现在的归属，以部门为主
-						cmdText=" update "+tbkd +" set zrzx=b.zrzx from "+tbkd+" a, "+tbry +" b where a.rygh=b.rygh ";
+						cmdText=" update "+tbkd +" set zrzx=b.zrzx from "+tbkd+" a, "+tbry +" b where a.rygh=b.rygh and a.rygh<>'  ' ";
 						Global.ExecuteSQL(cmdText);
 						//按部门，人员的主线拆分
 						cmdText=" insert into "+m_str_tbResult+
@@ -526,7 +532,7 @@ namespace VELRETRO
 							" and zrzx+' '+rygh not in (select zrzx +' '+rygh from "+tbry+") " ;
 						Global.ExecuteSQL(cmdText);
 						//收款不变，月份变,分到现在的归属，以部门为主
-						cmdText=" update "+tbkd +" set zrzx=b.zrzx from "+tbkd+" a, "+tbry +" b where a.rygh=b.rygh ";
+						cmdText=" update "+tbkd +" set zrzx=b.zrzx from "+tbkd+" a, "+tbry +" b where a.rygh=b.rygh and a.rygh<>'  ' ";
 						Global.ExecuteSQL(cmdText);
 						//按部门，人员的主线拆分
 						cmdText=" insert into "+m_str_tbResult+
