@@ -248,12 +248,12 @@ namespace VELRETRO
                     {
                         // Drug rows are forced to flag '0'. That lets the unit-cost update below
                         // fill jj for them, matched on hisxm = MediCode.
-                        strSQL = " insert into " + temptablename2 + " select MediCode ,'0' MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode ,sum(ActualAmount  ),0,0,0 ,qrks" +
+                        strSQL = " insert into " + temptablename2 + " select MediCode ,'0' MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode ,sum(ActualAmount  ),0,0,0 ,qrks" + file3 +
                             " from " + tempsrctablename + " where " + date3 + " and qrks is not null and qrks <> '' group by  MediCode , MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode,qrks " + "";
                     }
                     else
                     {
-                        strSQL = " insert into " + temptablename2 + " select MediCode ,'0' MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode ,sum(ActualAmount  ),0,0,0,qrks" +
+                        strSQL = " insert into " + temptablename2 + " select MediCode ,'0' MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode ,sum(ActualAmount  ),0,0,0,qrks" + file3 +
                             " from " + tempsrctablename + " where " + date3 + " and qrks is not null and qrks <> '' group by   MediCode , MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode,qrks " + "";
                     }
                     Global.ExecuteSQL(strSQL);
@@ -262,12 +262,12 @@ namespace VELRETRO
                         // The offset row goes to the pseudo-staff 'YP'+qrks. Its group-by keeps
                         // MedOprCode and CheckDepCode, so one negative row is produced per
                         // original group rather than per department.
-                        strSQL = " insert into " + temptablename2 + " select MediCode ,'0'   ,InnerOuterFlag ,FeeCode  ,'YP'+QRKS  ,qrks ,-sum(ActualAmount  ),0,0,0 ,qrks from " + m_constr_his + srctablename +
+                        strSQL = " insert into " + temptablename2 + " select MediCode ,'0'   ,InnerOuterFlag ,FeeCode  ,'YP'+QRKS  ,qrks ,-sum(ActualAmount  ),0,0,0 ,qrks " + file3 + " from " + m_constr_his + srctablename +
                         " where " + date3 + " and qrks is not null and qrks <> '' group by  MediCode , MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode,qrks " + "";
                     }
                     else
                     {
-                        strSQL = " insert into " + temptablename2 + " select MediCode ,'0'   ,InnerOuterFlag ,FeeCode  ,'YP'+QRKS  ,qrks ,-sum(ActualAmount  ),0,0,0,qrks from " + m_constr_his + srctablename +
+                        strSQL = " insert into " + temptablename2 + " select MediCode ,'0'   ,InnerOuterFlag ,FeeCode  ,'YP'+QRKS  ,qrks ,-sum(ActualAmount  ),0,0,0,qrks " + file3 + " from " + m_constr_his + srctablename +
                       " where " + date3 + " and qrks is not null and qrks <> '' group by  MediCode , MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode,qrks " + "";
                     }
                     tempdocflag = "YP";
@@ -305,12 +305,12 @@ namespace VELRETRO
             {
                 if (tempbrzw)           //判断是适用于哪个表
                 {
-                    strSQL = " insert into " + temptablename2 + " select MediCode ,'0'   ,InnerOuterFlag ,FeeCode  ,'YP'+QRKS  ,qrks ,sum(ActualAmount  ),0,0,0 ,qrks from " + m_constr_his + srctablename +
+                    strSQL = " insert into " + temptablename2 + " select MediCode ,'0'   ,InnerOuterFlag ,FeeCode  ,'YP'+QRKS  ,qrks ,sum(ActualAmount  ),0,0,0 " + file3 + " from " + m_constr_his + srctablename +
                     " where " + date3 + " and qrks is not null and qrks <> '' group by  MediCode , MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode,qrks " + "";
                 }
                 else
                 {
-                    strSQL = " insert into " + temptablename2 + " select MediCode ,'0'   ,InnerOuterFlag ,FeeCode  ,'YP'+QRKS  ,qrks ,sum(ActualAmount  ),0,0,0,qrks from " + m_constr_his + srctablename +
+                    strSQL = " insert into " + temptablename2 + " select MediCode ,'0'   ,InnerOuterFlag ,FeeCode  ,'YP'+QRKS  ,qrks ,sum(ActualAmount  ),0,0,0 " + file3 + " from " + m_constr_his + srctablename +
                     " where " + date3 + " and qrks is not null and qrks <> '' group by  MediCode , MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode,qrks " + "";
                 }
                 tempdocflag = "YP";
