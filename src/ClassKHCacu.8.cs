@@ -189,7 +189,7 @@ namespace VELRETRO
                                     }
                                 }
                             }
-                            sLine = CacuGS(sLine, m_str_tbResult, VELRETRO.Global.m_strDate.Substring(0, 6), bKSJCL, formProgress);
+                            sLine = CacuGS(sLine, m_str_tbResult, date.Substring(0, 6), bKSJCL, formProgress);
                             if (sLine.IndexOf("tb_") == -1)
                                 oHTRYBM[Global.GetNameFromText(sLine)] = Global.GetCodeFromText(sLine);
                         }
@@ -665,7 +665,7 @@ namespace VELRETRO
                     ArrayList zrzx = new ArrayList();
                     sql = " select distinct zrzx from " + leftpart;
                     sql = " select zrzx+'  '+mc from (" + sql + ") as a left outer join tb"
-                        + Global.m_strZT + kjq + "_khdy b on a.zrzx=b.bm order by zrzx";
+                        + Global.m_strZT + kjq.Substring(0, 6) + "_khdy b on a.zrzx=b.bm order by zrzx";
                     Global.FillArrayList1(zrzx, sql);
 
                     for (int i = 0; i < startcol.Count; i++)
