@@ -39,6 +39,7 @@ namespace VELRETRO
         private static  int g_bbgs = 0;
         private static Microsoft.Office.Interop.Owc11.SpreadsheetClass g_WebSpreadsheet = null;
         private static string g_path = "";
+        private static Hashtable g_shZb = null;
 
         /// <summary>
         /// 读取报表 bh 的表样到表格，打印属性读进 bgdysx（见 ReportLayout.Load）
@@ -96,7 +97,7 @@ namespace VELRETRO
                     arrayZRZX.Add(yDYSX.BM);
             }
             Hashtable saKey = new Hashtable();
-            Hashtable m_sh = new Hashtable();
+            Hashtable m_sh = g_shZb != null ? g_shZb : new Hashtable();
             string gsfilezb = gsfile;
 
           
@@ -183,7 +184,7 @@ namespace VELRETRO
                 mgs = CacuGS(mgs, m_str_tbResult, date.Substring(0, 6), bks, formProgress, true, zrzx);
 
                 // A result that contains no "tb_" is kept in m_sh by name and code. This m_sh is
-                // local to this method.
+                // the caller's table when called from PrcessSJCJ_zb.
                 if (mgs.IndexOf("tb_") == -1)
                     m_sh[Global.GetNameFromText(mgs)] = Global.GetCodeFromText(mgs);
             }
@@ -266,7 +267,9 @@ namespace VELRETRO
                     string strKjq = dateT.ToString("yyyyMM");
                     string strTableKHDY = "tb" + Global.m_strZT + strKjq + "_KHDY";
                     string strSubZRZX = Global.GetSubZRZX(zrzx, strTableKHDY);
+                    g_shZb = m_sh;
                     PrcessSJCJ_zb_kjq(strBH, m_arrayBGDYSX, formProgress, saGJGZ, m_strFPFS, m_strType, bks, strKjq, gsfile, strSubZRZX);
+                    g_shZb = null;
                     g_kjq = strKjq;
                 }
             }
@@ -278,8 +281,8 @@ namespace VELRETRO
                 if (formProgress != null)
                     formProgress.ShowText("正在组织报表...");
 
-                // m_sh is created empty in this method and is not filled here. It is not the one
-                // filled inside PrcessSJCJ_zb_kjq.
+                // m_sh is created empty in this method and is filled by PrcessSJCJ_zb_kjq for
+                // each month.
                 if (m_sh.Count > 0)
                 {
                     foreach (DictionaryEntry entry in m_sh)
