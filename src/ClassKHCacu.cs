@@ -355,6 +355,8 @@ namespace VELRETRO
                 zrzx_where = sqlWhere_KHDY;
 
 
+            // The adjustment rows belong to the current period, so only the first month adds them.
+            bool bTzFirst = false == saTemptableCreated.Contains(tbr);
             if (bRS)
             {
                 sqlbg = " select distinct zrzx,rygh,1.00 sj from " + tbKHSJ_R + " where " + sqlWhere_KHDY + " and " + sqlWhere_hzbg;
@@ -403,7 +405,7 @@ namespace VELRETRO
                         " group by zrzx,datetime,bgly";
                 Global.ExecuteSQL(sqlbg);
 
-                if (bTz == true)
+                if (bTz == true && bTzFirst)
                 {
                     sqlbg =
                         " insert into " + tbr +
@@ -412,7 +414,7 @@ namespace VELRETRO
                         + strJsbm + ") and len(shry)>1 and " + zrzx_where;
                     Global.ExecuteSQL(sqlbg);
                 }
-                if (bTzje == true)
+                if (bTzje == true && bTzFirst)
                 {
                     sqlbg =
                         " insert into " + tbr +
@@ -448,7 +450,7 @@ namespace VELRETRO
                             "";
                     Global.ExecuteSQL(sqlbg);
 
-                    if (bTz == true)
+                    if (bTz == true && bTzFirst)
                     {
                         sqlbg =
                             " insert into " + tbr +
@@ -457,7 +459,7 @@ namespace VELRETRO
                             + strJsbm + ") and len(shry)>1  and " + zrzx_where;
                         Global.ExecuteSQL(sqlbg);
                     }
-                    if (bTzje == true)
+                    if (bTzje == true && bTzFirst)
                     {
                         sqlbg =
                             " insert into " + tbr +
@@ -487,7 +489,7 @@ namespace VELRETRO
                     }
                     Global.ExecuteSQL(sqlbg);
 
-                    if (bTz == true)
+                    if (bTz == true && bTzFirst)
                     {
                         sqlbg =
                         " insert into " + tbr +
@@ -496,7 +498,7 @@ namespace VELRETRO
                         + strJsbm + ") and len(shry)>1  and " + zrzx_where;
                         Global.ExecuteSQL(sqlbg);
                     }
-                    if (bTzje == true)
+                    if (bTzje == true && bTzFirst)
                     {
                         sqlbg =
                         " insert into " + tbr +
