@@ -238,9 +238,9 @@ namespace VELRETRO
                 {
                     Border bord = myCell.Borders[bordIndex[j]];
                     int iST1 = Global.O2I(bord.LineStyle);
-                    // A line style of 0 or less means that edge has no border, so no line is
-                    // stored for it.
-                    if (iST1 <= 0) continue;
+                    // A line style of 0 or the none style means that edge has no border, so no
+                    // line is stored for it.
+                    if (iST1 == 0 || iST1 == Global.O2I(XlLineStyle.xlLineStyleNone)) continue;
                     
                     lKWeight = Global.O2D(bord.Weight);
 
@@ -407,7 +407,7 @@ namespace VELRETRO
                 {
                     Border bord = myCell.Borders[bordIndex[j]];
                     int iST1 = Global.O2I(bord.LineStyle);
-                    if (iST1 <= 0) continue;
+                    if (iST1 == 0 || iST1 == Global.O2I(XlLineStyle.xlLineStyleNone)) continue;
                     
                     lKWeight = Global.O2D(bord.Weight);
 
@@ -733,6 +733,7 @@ namespace VELRETRO
             
             currentPageNumber = 1;
             RefreshSize(prntDoc.DefaultPageSettings.Bounds);
+            prntDoc.BeginPrint += new PrintEventHandler(printDocument_BeginPrint);
             // Header height is the lowest bottom of any header cell or line. The footer height is
             // worked out the same way.
             string strSql = " select max(b) from " + m_tbcell + " where celltype=1"; h_title = Global.GetSingValueDouble(strSql, m_conn);
@@ -779,6 +780,7 @@ namespace VELRETRO
             
             currentPageNumber = 1;
             RefreshSize(prntDoc.DefaultPageSettings.Bounds);
+            prntDoc.BeginPrint += new PrintEventHandler(printDocument_BeginPrint);
             h_title = 0; h_end = 0;
             foreach (DictionaryEntry var_t in m_saCell1)
             {
@@ -810,6 +812,7 @@ namespace VELRETRO
         {
             prntDoc = new PrintDocument();
             prntDoc.PrintPage += new PrintPageEventHandler(printDocument_PrintPage);
+            prntDoc.BeginPrint += new PrintEventHandler(printDocument_BeginPrint);
             prntDoc.DefaultPageSettings.Landscape = true;
             PaperSize _paperSize = null;
             foreach (PaperSize ps in prntDoc.PrinterSettings.PaperSizes)
@@ -839,6 +842,12 @@ namespace VELRETRO
             {
                 prntDialog.Document.Print();
             }
+        }
+        private void printDocument_BeginPrint(object sender, PrintEventArgs e)
+        {
+            m_topStart = 0;
+            m_bottomEnd = 0;
+            currentPageNumber = 1;
         }
         double m_topStart = 0;
         double m_bottomEnd = 0;
@@ -995,11 +1004,11 @@ namespace VELRETRO
         private void PrintEachLine(OleDbDataReader myReader, PrintPageEventArgs e, double topstart, double bottomend
             , int type, double fMainAdd_cell, double fMainAdd_line)
         {
-            // Lines use their own minimum top (fMainAdd_line), not the cell one, so borders and
-            // cells are each aligned by their own first row.
+            // Lines use the cell minimum top (fMainAdd_cell), so borders move together with
+            // their cells.
             float fAddedT = 0;
             if (type == 0
-                && currentPageNumber > 1) fAddedT = (float)(h_title - fMainAdd_line);
+                && currentPageNumber > 1) fAddedT = (float)(h_title - fMainAdd_cell);
             float right = (float)Global.GetRecorderDouble(myReader, 1) + m_iLeft;
             float top = (float)Global.GetRecorderDouble(myReader, 2) + m_iTop + fAddedT;
             float left = (float)Global.GetRecorderDouble(myReader, 3) + m_iLeft;
@@ -1023,7 +1032,7 @@ namespace VELRETRO
         {
             float fAddedT = 0;
             if (type == 0
-                && currentPageNumber > 1) fAddedT = (float)(h_title - fMainAdd_line);
+                && currentPageNumber > 1) fAddedT = (float)(h_title - fMainAdd_cell);
             float right = line.r + m_iLeft;
             float top = line.t + m_iTop + fAddedT;
             float left = line.l + m_iLeft;

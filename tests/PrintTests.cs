@@ -25,7 +25,10 @@ namespace VELRETRO.Tests
             return sheet;
         }
 
-        /// <summary>The pages that the program's own PrintPage handler lays out, counted without a dialog.</summary>
+        /// <summary>
+        /// The pages that the program's own PrintPage handler lays out, counted without a dialog; a second job on the
+        /// same printer, as when printing from the preview, lays out the same pages.
+        /// </summary>
         static int Pages(string tbcell, string tbline, OleDbConnection conn)
         {
             ClassPrint print = new ClassPrint(tbcell, tbline, Global.str_t_BGPageSet, "R1", "收入", conn);
@@ -33,7 +36,10 @@ namespace VELRETRO.Tests
             PreviewPrintController preview = new PreviewPrintController();
             doc.PrintController = preview;
             doc.Print();
-            return preview.GetPreviewPageInfo().Length;
+            int pages = preview.GetPreviewPageInfo().Length;
+            doc.Print();
+            Assert.Equal(pages, preview.GetPreviewPageInfo().Length);
+            return pages;
         }
 
         [Fact]

@@ -20,7 +20,7 @@ namespace Microsoft.Office.Interop.Owc11
     public enum XlReferenceStyle { xlA1 = 1, xlR1C1 = -4150 }
     public enum XlDeleteShiftDirection { xlShiftToLeft = -4159, xlShiftUp = -4162 }
     public enum XlInsertShiftDirection { xlShiftDown = -4121, xlShiftToRight = -4161 }
-    public enum XlLineStyle { xlContinuous = 1 }
+    public enum XlLineStyle { xlContinuous = 1, xlLineStyleNone = -4142 }
     public enum XlBordersIndex { xlEdgeLeft = 7, xlEdgeTop = 8, xlEdgeBottom = 9, xlEdgeRight = 10, xlInsideVertical = 11, xlInsideHorizontal = 12 }
     public enum XlHAlign { xlHAlignGeneral = 1, xlHAlignLeft = -4131, xlHAlignCenter = -4108, xlHAlignRight = -4152 }
     public enum XlVAlign { xlVAlignTop = -4160, xlVAlignCenter = -4108, xlVAlignBottom = -4107 }
