@@ -684,7 +684,7 @@ namespace VELRETRO
                     swhere = swhere + " or " + typefp + "='" + sty.Replace("'","''") + "'";
                 }
 
-                if (str.GetLength(0) == 0)
+                if (str.GetLength(0) == 0 || ry.Trim() == "")
                     swhere = "1=1";
                 
 
