@@ -87,7 +87,7 @@ namespace VELRETRO
                 {
                     // Multiplication and division use an inner join, so only zrzx keys found in
                     // both tables produce a row.
-                    sqlwhat = " insert into " + stbr + " select a.zrzx, a.sj" + theta + "b.sj "
+                    sqlwhat = " insert into " + stbr + " select a.zrzx, a.sj" + theta + "b.sj " + (g_bzb ? ",a.tdatetime,a.zy " : "")
                            + "from " + stb1 + " a , " + stb2 + " " + "b "
                            + "where a." + "zrzx=b." + "zrzx ";
                     Global.ExecuteSQL(sqlwhat);
@@ -113,7 +113,7 @@ namespace VELRETRO
                 else
                 {
                     // Per-staff rows join on both zrzx and rygh.
-                    sqlwhat = " insert into " + stbr + " select a.zrzx, a.rygh,a.sj" + theta + "b.sj "
+                    sqlwhat = " insert into " + stbr + " select a.zrzx, a.rygh,a.sj" + theta + "b.sj " + (g_bzb ? ",a.tdatetime,a.zy " : "")
                            + "from " + stb1 + " a , " + stb2 + " " + "b "
                            + "where a." + "zrzx=b." + "zrzx " + "and a." + "rygh=b." + "rygh";
                     Global.ExecuteSQL(sqlwhat);
