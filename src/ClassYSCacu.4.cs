@@ -196,10 +196,10 @@ namespace VELRETRO
 				if(Global.GetSingValue(strsql) != stype) continue;
 
 				//if_  如果有人工干预的
-				if(gz.IndexOf("/H")!=-1  && gz.IndexOf("/X"+xmbm)==-1) 
+				if(Global.IndexOfHList(gz)!=-1  && sa1[0].ToString().Trim()!=xmbm) 
 				{
 					//获得干预值
-					gz=gz.Substring(gz.IndexOf("/H")+2);
+					gz=gz.Substring(Global.IndexOfHList(gz)+2);
 					if(gz.IndexOf(";")!=-1)gz=gz.Substring(0,gz.IndexOf(";"));
 					gz=gz.Trim();
 					if(gz=="")continue;
@@ -220,7 +220,7 @@ namespace VELRETRO
 				}
 				else //if_  没有人工干预的
 				{
-					if(gz.IndexOf("/X"+xmbm)==-1)continue;
+					if(sa1[0].ToString().Trim()!=xmbm)continue;
 					//开始分解公式
 					if(progress!=null)
 						progress.ShowText("    正在归集HIS数据..."  ); //
@@ -329,6 +329,7 @@ namespace VELRETRO
 					tbks=Global.GetTempTableName()+"_ks";
 					strsql=" create table "+tbks+" ( zrzx varchar(50))";
 					Global.ExecuteSQL(strsql);
+					Global.ExecuteSQL(" delete from "+tbks);
 					//_for 开始处理考核单元
 					for(j=0;j<sa1.Count;j++)
 					{
@@ -391,6 +392,7 @@ namespace VELRETRO
 					tbry=Global.GetTempTableName()+"_ry";
 					strsql=" create table "+tbry +" ( zrzx varchar(50),rygh varchar(50))";
 					Global.ExecuteSQL(strsql);
+					Global.ExecuteSQL(" delete from "+tbry);
 					//_for 处理计算中心人员表
 					for(j=0;j<sa1.Count;j++)
 					{
@@ -478,9 +480,9 @@ namespace VELRETRO
 					//处理收费项目条件
 					xm="";
 					gz=type;
-					if(gz.IndexOf("/H")!=-1)
+					if(Global.IndexOfHList(gz)!=-1)
 					{
-						gz=gz.Substring(gz.IndexOf("/H")+2);
+						gz=gz.Substring(Global.IndexOfHList(gz)+2);
 						if(gz.IndexOf(";")!=-1)gz=gz.Substring(0,gz.IndexOf(";"));
 						gz=gz.Trim();
 						if(gz!="")
