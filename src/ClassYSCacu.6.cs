@@ -301,24 +301,24 @@ namespace VELRETRO
 							// In drug rows the flag is forced to '0', which marks them for the
 							// average-price update at 426. Quantity is loaded as 0, so jj stays 0
 							// for these rows.
-							strSQL=" insert into " + TargetZX + " select MediCode ,'0' MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode ,sum(ActualAmount  ),0,0,0 ,qrks from " +strHISKJData +
+							strSQL=" insert into " + TargetZX + " select MediCode ,'0' MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode ,sum(ActualAmount  ),0,0,0 ,qrks " + strzhxm2 + " from " +strHISKJData +
 								" where " + strDateLimit + " and qrks is not null and qrks <> '' group by  MediCode , MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode,qrks ";
 						}
 						else
 						{
-							strSQL=" insert into " + TargetZX + " select MediCode ,'0' MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode ,sum(ActualAmount  ),0,0,0,qrks from " +strHISKJData +
+							strSQL=" insert into " + TargetZX + " select MediCode ,'0' MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode ,sum(ActualAmount  ),0,0,0,qrks " + strzhxm2 + " from " +strHISKJData +
 								" where " + strDateLimit + " and qrks is not null and qrks <> '' group by   MediCode , MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode,qrks ";
 						}
 						Global.ExecuteSQL(strSQL);
 					
 						if(bCheckmumberZXKS)
 						{
-							strSQL=" insert into " + TargetZX + " select MediCode ,'0'   ,InnerOuterFlag ,FeeCode  ,'YP'+QRKS  ,qrks ,-sum(ActualAmount  ),0,0,0 ,qrks from " + m_constr_his +source +
+							strSQL=" insert into " + TargetZX + " select MediCode ,'0'   ,InnerOuterFlag ,FeeCode  ,'YP'+QRKS  ,qrks ,-sum(ActualAmount  ),0,0,0 ,qrks " + strzhxm2 + " from " + m_constr_his +source +
 								" where " + strDateLimit + " and qrks is not null and qrks <> '' group by  MediCode , MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode,qrks ";
 						}
 						else
 						{
-							strSQL=" insert into " + TargetZX + " select MediCode ,'0'   ,InnerOuterFlag ,FeeCode  ,'YP'+QRKS  ,qrks ,-sum(ActualAmount  ),0,0,0,qrks from " + m_constr_his +source +
+							strSQL=" insert into " + TargetZX + " select MediCode ,'0'   ,InnerOuterFlag ,FeeCode  ,'YP'+QRKS  ,qrks ,-sum(ActualAmount  ),0,0,0,qrks " + strzhxm2 + " from " + m_constr_his +source +
 								" where " + strDateLimit + " and qrks is not null and qrks <> '' group by  MediCode , MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode,qrks ";
 						}
 
@@ -365,12 +365,12 @@ namespace VELRETRO
 				{
 					if(bCheckmumberZXKS)
 					{
-						strSQL=" insert into " + TargetZX + " select MediCode ,'0'   ,InnerOuterFlag ,FeeCode  ,'YP'+QRKS  ,qrks ,sum(ActualAmount  ),0,0,0 ,qrks from " +
+						strSQL=" insert into " + TargetZX + " select MediCode ,'0'   ,InnerOuterFlag ,FeeCode  ,'YP'+QRKS  ,qrks ,sum(ActualAmount  ),0,0,0 " + strzhxm2 + " from " +
 							m_constr_his +source + " where " + strDateLimit + " and qrks is not null and qrks <> '' group by  MediCode , MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode,qrks ";
 					}
 					else
 					{
-						strSQL=" insert into " + TargetZX + " select MediCode ,'0'   ,InnerOuterFlag ,FeeCode  ,'YP'+QRKS  ,qrks ,sum(ActualAmount  ),0,0,0,qrks from " +
+						strSQL=" insert into " + TargetZX + " select MediCode ,'0'   ,InnerOuterFlag ,FeeCode  ,'YP'+QRKS  ,qrks ,sum(ActualAmount  ),0,0,0 " + strzhxm2 + " from " +
 							m_constr_his +source + " where " + strDateLimit + " and qrks is not null and qrks <> '' group by  MediCode , MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode,qrks ";
 					}
 
