@@ -526,7 +526,7 @@ namespace VELRETRO
                     return;
                 System.Collections.ArrayList values = new System.Collections.ArrayList(); ;
                 query = " select distinct zrzx from " + calcsformulapart;
-                query = " select zrzx+'  '+mc from (" + query + ") as a left outer join tb" + Global.m_strZT + kjq + "_khdy b on a.zrzx=b.bm order by zrzx";
+                query = " select zrzx+'  '+mc from (" + query + ") as a left outer join tb" + Global.m_strZT + kjq.Substring(0, 6) + "_khdy b on a.zrzx=b.bm order by zrzx";
                 Global.FillArrayList1(values, query);
                 //取出对应的值设置
                 for (int i = 0; i < dycells.Count; i++)
