@@ -64,6 +64,7 @@ namespace VELRETRO
         //202009 走账簿式不生成项目定义
         private static bool g_bzb = false;
         private static int g_bbgs = 0;  //20200518 走病区组 所有的临床护士进行2个批次考核 从护士输入里面分出护士组  
+        private static Hashtable g_zbTableResult = new Hashtable();
         /// <summary>
         /// 活动式数据处理项目采集的方式
         /// </summary>
@@ -94,7 +95,7 @@ namespace VELRETRO
             }
             //增加临时变量
             Hashtable _hs_bl = new Hashtable();
-            Hashtable tableResult = new Hashtable();
+            Hashtable tableResult = g_zbTableResult;
 
             //结果临时表不存在时先创建
             if (!saTemptableCreated.Contains(m_str_tbResult))
@@ -205,7 +206,8 @@ namespace VELRETRO
 
             //增加临时变量
             Hashtable _hs_bl = new Hashtable();
-            Hashtable tableResult = new Hashtable();
+            g_zbTableResult.Clear();
+            Hashtable tableResult = g_zbTableResult;
 
             string maxDatetime = null;
 
@@ -480,7 +482,7 @@ namespace VELRETRO
             ArrayList m_arrayBGDYSX = new ArrayList();
             LoadTable(bh, path, "考核查询", axSpreadsheet, m_arrayBGDYSX);
 
-            string strFPFS_t = Global.GetSingValue(" select fpfs from " + m_strBGGL + " where no='" + bh + "' and type='" + m_strType + "'");
+            string strFPFS_t = Global.GetSingValue(" select fpfs from " + m_strBGGL + " where no='" + bh.Replace("'", "''") + "' and type='" + m_strType.Replace("'", "''") + "'");
             String temp_GSFile1 = path + "gs.txt";
 
             if (strFPFS_t == "固定式")
