@@ -142,7 +142,7 @@ namespace VELRETRO
                     }
                     if (strsub == "") continue;
                     string strcalc = CalcuGS_(strxmbm, strsub, kjq, ks, formProgress, bzb, zrzx);
-                    gs = gs.Replace(strsub, strcalc);
+                    gs = gs.Substring(0, index) + strcalc + gs.Substring(index + strsub.Length);
                 }
 
                 gs = gs.Replace("\\", "/");
@@ -365,7 +365,7 @@ namespace VELRETRO
             {
                 if (gs.IndexOf("/R") != -1)
                 {
-                    gs.Replace("/R", "/XRYDY");
+                    gs = gs.Replace("/R", "/XRYDY");
                     bRY = true;
                 }
                 else
