@@ -165,7 +165,7 @@ namespace VELRETRO
 			if(bOutAsFile)
 			{
                 axSpreadsheet.Export(strFile, Microsoft.Office.Interop.Owc11.SheetExportActionEnum.ssExportActionNone,
-                    Microsoft.Office.Interop.Owc11.SheetExportFormat.ssExportXMLSpreadsheet);
+                    Microsoft.Office.Interop.Owc11.SheetExportFormat.ssExportHTML);
                 // With file output the results table is not needed, so it is dropped and the file
                 // path is returned in its place. The _td temp table is left for DropTempTables.
                 sSQL = "drop table " + strret;
