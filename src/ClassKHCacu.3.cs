@@ -283,7 +283,7 @@ namespace VELRETRO
                 else
                 {
                     sql = " insert into " + stb + " select zrzx,rygh,sum(" + by + ")/(" + dby.ToString() +
-                          ") from " + stb1 + "     group by zrzx,rygh  ";
+                          ") from " + stb1 + " where zrzx+' '+rygh in ( select zrzx+' '+gh from " + m_strKHRY + " where " + s_where_ry + ")     group by zrzx,rygh  ";
                     Global.ExecuteSQL(sql);
                 }
             }

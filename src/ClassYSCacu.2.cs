@@ -694,7 +694,7 @@ namespace VELRETRO
                  if(Math.Abs(da)<=0.00001) SetConstSJ(stb,"gr","1"); else
                     {  
                         sc=" insert into "+stb+" select zrzx,rygh,sum("+by+")/("+da.ToString()+")"+" from "+stbr+
-                            @"     group by zrzx,rygh  ";
+                            " where zrzx+' '+rygh in ( select zrzx+' '+gh from "+m_strKHRY+" where "+swhere+")     group by zrzx,rygh  ";
                         Global.ExecuteSQL(sc);
                     }
             } 

@@ -474,6 +474,8 @@ namespace VELRETRO
                         strTempTable = ClassYYBB.CreateTB_ks();
                     else
                         strTempTable = ClassYYBB.CreateTB_gr();
+                    if (a.IndexOf("tb_") != -1 && b.IndexOf("tb_") != -1)
+                        ClassYYBB.operate_calcu_tt(strTempTable, a, b, theta, type);
                     return strTempTable;
                 }
             }
@@ -636,7 +638,7 @@ namespace VELRETRO
                 Global.ExecuteSQL(str4);
                 stemp = stemp + "1";
                 by = by.Replace("\\x", "x");
-                string[] src = ry.Split(new char[] { ',' });
+                string[] src = ry.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 string subjbh = Global.GetSXItem_reverse("责任个人", typefp);
                 string str5 = " 1=2 ";
                 for (int index = 0; index < src.GetLength(0); ++index)
@@ -656,7 +658,8 @@ namespace VELRETRO
                 else
                 {
                     string strSql2 = " insert into " + stb + " select zrzx,rygh,sum(" +
-                        by + ")/(" + (totalsum).ToString() + ") from " + stemp + "     group by zrzx,rygh  ";
+                        by + ")/(" + (totalsum).ToString() + ") from " + stemp + " where zrzx+' '+rygh in ( select zrzx+' '+gh from " +
+                        ClassYYBB.m_strKHRY + " where " + str5 + ")    group by zrzx,rygh  ";
                     Global.ExecuteSQL(strSql2);
                 }
             }
