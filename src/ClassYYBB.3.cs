@@ -45,7 +45,7 @@ namespace VELRETRO
                 }
                 else
                 {
-                    sql = " insert into " + stbr + " select a.zrzx, a.sj" + theta + "b.sj from " + stb1 + " a , " + stb2 + " b where a.zrzx=b.zrzx ";
+                    sql = " insert into " + stbr + " select a.zrzx, a.sj" + theta + "b.sj " + (g_bzb ? ",a.tdatetime,a.zy " : "") + " from " + stb1 + " a , " + stb2 + " b where a.zrzx=b.zrzx ";
                     Global.ExecuteSQL(sql);
                 }
             }
@@ -67,7 +67,7 @@ namespace VELRETRO
                 }
                 else
                 {
-                    sql = " insert into " + stbr + " select a.zrzx, a.rygh,a.sj" + theta + "b.sj from " + stb1 + " a , " + stb2 + " b where a.zrzx=b.zrzx and a.rygh=b.rygh";
+                    sql = " insert into " + stbr + " select a.zrzx, a.rygh,a.sj" + theta + "b.sj " + (g_bzb ? ",a.tdatetime,a.zy " : "") + " from " + stb1 + " a , " + stb2 + " b where a.zrzx=b.zrzx and a.rygh=b.rygh";
                     Global.ExecuteSQL(sql);
                 }
             }
@@ -96,7 +96,7 @@ namespace VELRETRO
                     Global.ExecuteSQL(sql);
                     FillConstSJ(stb, type,"0");
                 }
-                sql = " insert into " + stbr + " select zrzx, sj" + theta + "(" + sj + ") " + sdatetime + " from " + stb;
+                sql = " insert into " + stbr + " select zrzx, sum(sj)" + theta + "(" + sj + ") " + sdatetime + " from " + stb + " group by zrzx " + sdatetime;
                 Global.ExecuteSQL(sql);
 
             }
@@ -132,15 +132,18 @@ namespace VELRETRO
                     sql = "insert into " + stb + "  select unitno,sum(cast(data as float)) data  " + sdatetime + " from   " + tbckys + " where reportno='" + reportno + "' and replace(col,'$','')+row='" + col_row + "' and unitno in ( select unitno from " +
                         tbzrzx + ") group by unitno " + sdatetime;
                     Global.ExecuteSQL(sql);
-                    if (theta == "/")
-                    {
-                        FillConstSJ(stb, type, "1e10");
-                        sql = " update " + stb + " set sj=1e10 where sj=0";
-                        Global.ExecuteSQL(sql);
-                    }
-                    else
-                        FillConstSJ(stb, type, "0");
                 }
+                sql = " select zrzx,sum(sj) sj " + sdatetime + " into " + stb + "1 from " + stb + " group by zrzx " + sdatetime;
+                Global.ExecuteSQL(sql);
+                stb = stb + "1";
+                if (theta == "/")
+                {
+                    FillConstSJ(stb, type, "1e10");
+                    sql = " update " + stb + " set sj=1e10 where sj=0";
+                    Global.ExecuteSQL(sql);
+                }
+                else
+                    FillConstSJ(stb, type, "0");
                 sql = " insert into " + stbr + " select zrzx, (" + sj + ")" + theta + "sj " + sdatetime + " from " + stb;
 
             }
@@ -187,7 +190,7 @@ namespace VELRETRO
                         tbzrzx + ") group by unitno " + sdatetime;
                     Global.ExecuteSQL(sql);
                 }
-                sql = " select zrzx,sum(sj) sj into " + stb + "1 from " + stb + " group by zrzx ";
+                sql = " select zrzx,sum(sj) sj " + sdatetime + " into " + stb + "1 from " + stb + " group by zrzx " + sdatetime;
                 Global.ExecuteSQL(sql);
                  stb =stb+ "1";
 
@@ -202,7 +205,7 @@ namespace VELRETRO
                         tbzrzx + ") group by unitno " + sdatetime;
                     Global.ExecuteSQL(sql);
                 }
-                sql = " select zrzx,sum(sj) sj into " + stb1 + "1 from " + stb1 + " group by zrzx ";
+                sql = " select zrzx,sum(sj) sj " + sdatetime + " into " + stb1 + "1 from " + stb1 + " group by zrzx " + sdatetime;
                 Global.ExecuteSQL(sql);
                 stb1 = stb1 + "1";
             }
