@@ -39,6 +39,7 @@ namespace VELRETRO
 			 
 			string  tbhisxm;
 			tbhisxm=Global.GetTempTableName() +"_hisxm";
+			Global.ExecuteSQL(" drop table "+tbhisxm);
 			sql=" create table "+tbhisxm+" (xmbm varchar(50), lx varchar(10) primary key (xmbm,lx) )";
             Global.ExecuteSQL(sql);
 			
@@ -187,9 +188,9 @@ namespace VELRETRO
                 // A rule for another item that carries /H removes its listed codes from this
                 // item's set, so one billing code is not credited to two items. Its prefix match
                 // means "12" also drops "123".
-                if (strgs.IndexOf("/H") != -1 && strgs.IndexOf("/X" + xmbm) == -1)
+                if (Global.IndexOfHList(strgs) != -1 && arys[0].ToString().Trim() != xmbm)
                 {
-                    strgs = strgs.Substring(strgs.IndexOf("/H") + 2);
+                    strgs = strgs.Substring(Global.IndexOfHList(strgs) + 2);
 					if (strgs.IndexOf(";")!=-1)
 						strgs=strgs.Substring(0,strgs.IndexOf(";"));	
 					strgs=strgs.Trim ();
@@ -213,7 +214,7 @@ namespace VELRETRO
 					}
 					continue;						
 				}
-                else if (strgs.IndexOf("/X" + xmbm) == -1)
+                else if (arys[0].ToString().Trim() != xmbm)
                 {
                     continue;
                 }
@@ -325,6 +326,7 @@ namespace VELRETRO
 				// str_t_khdy.
 				if (arysks.Count==0)arysks.Add ("");
 				string  tbks=Global.GetTempTableName() +"_ks";
+				Global.ExecuteSQL(" drop table "+tbks);
 				sql=" create table "+tbks+" ( zrzx varchar(50))";
 				Global.ExecuteSQL(sql);
 				
@@ -387,6 +389,7 @@ namespace VELRETRO
 				Global.GetFormulaPart(leftgs,"/R",";",arysks);
 				if (arysks.Count==0)arysks.Add ("");
 				string  tbry=Global.GetTempTableName() +"_ry";
+				Global.ExecuteSQL(" drop table "+tbry);
 				sql=" create table "+tbry+" ( zrzx varchar(50),rygh varchar(50))";
 				Global.ExecuteSQL(sql);
 				
@@ -479,9 +482,9 @@ namespace VELRETRO
 				
 				string  crit="";
 				strgs=rightgs;
-				if (strgs.IndexOf("/H")!=-1)
+				if (Global.IndexOfHList(strgs)!=-1)
 				{
-					strgs=strgs.Substring(strgs.IndexOf("/H")+2);
+					strgs=strgs.Substring(Global.IndexOfHList(strgs)+2);
 					if (strgs.IndexOf(";")!=-1)
 						strgs=strgs.Substring(0,strgs.IndexOf(";"));
 					strgs=strgs.Trim ();
