@@ -89,6 +89,7 @@ namespace VELRETRO
 						if ( stype[0]=='2' ) str = Global.GetSubSql( "支出项目" , lv , vt , "" );
 						else if ( stype[0]=='0' || stype[0]=='1' ) str = Global.GetSubSql( "收入项目" , lv , vt , "" );
 						else if ( stype == "5") str = Global.GetSubSql( "分配依据" , lv , vt , "" );
+						else continue;
 						
 						// GetSubSql returning "(1=1" is the marker for a type it cannot handle, so
 						// the run stops rather than using an open condition.
@@ -129,10 +130,11 @@ namespace VELRETRO
 			
 			string tb_tbkd = Global.GetTempTableName() + "_tbkd";
 			bool boo = false ;
+			bool resultCleared = false ;
 			for( i = 0 ; i<saGJGZ.Count ; i++ )
 			{
 				s = saGJGZ[i].ToString();
-				if ( s.IndexOf("/X" + xmbm +strZF)!= -1 )boo = true;
+				if ( Global.IsRuleFor( s , xmbm +strZF ) )boo = true;
 			}
 			// Adds a bare "/X<item>;=" rule when no gathering rule names this item. The item is
 			// then still totalled over all departments and people.
@@ -151,7 +153,7 @@ namespace VELRETRO
 				if ( Global.GetSingValue( str )!= stype ) continue ;
 				// A rule for another item can exclude codes with /H. Those codes are removed from
 				// this item's list by prefix, so amounts claimed elsewhere are not counted here.
-				if ( s.IndexOf("/H") != -1 && s.IndexOf("/X" + xmbm ) == -1 )
+				if ( s.IndexOf("/H") != -1 && bm != xmbm )
 				{
 					s = s.Substring( s.IndexOf("/H") + 2);
 					if ( s.IndexOf(";") != -1)s = s.Substring(0,s.IndexOf(";"));
@@ -171,7 +173,7 @@ namespace VELRETRO
 				}
 				// Past this point only rules that name this item, including any "_Z" suffix, are
 				// evaluated.
-				if ( s.IndexOf("/X" + xmbm + strZF ) == -1 )continue;
+				if ( saBM[0].ToString().Trim() != xmbm + strZF )continue;
 
 				string strBGLY = " 1=1 " ;
 				if ( s.IndexOf("/B") != -1 )
@@ -481,11 +483,12 @@ namespace VELRETRO
 					Global.ExecuteSQL( str );
 					saTemptableCreated.Add( m_str_tbResult);
 				}
-				else
+				else if ( !resultCleared )
 				{
 					str = " delete from " + m_str_tbResult + " where xmbm ='" + (xmbm + strZF).Replace("'", "''") +"'" ;
 					Global.ExecuteSQL( str );
 				}
+				resultCleared = true;
 
 				// Result rows are keyed by the item code including any "_Z" suffix.
 				string ss2 = "'" + (xmbm + strZF).Replace("'", "''") +"'";
