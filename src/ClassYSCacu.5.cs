@@ -176,10 +176,8 @@ namespace VELRETRO
                 str_sql=" update "+strJJSQLName+" set je=case when sl>0 then je /sl else 0 end ";
                 Global.ExecuteSQL(str_sql);
                          
-                // jj is set only for rows with flag '0', as quantity times unit price. The join
-                // matches on item code only and not on date, so an item with prices on several
-                // days matches several rows of b.
-                str_sql = " update " + str_tb1 + " set jj=a.sl*b.je from " + str_tb1 + " a, "+strJJSQLName+" b where a.flag='0' and a.hisxm=b.medicode ";
+                // jj is set only for rows with flag '0', as quantity times that day's unit price.
+                str_sql = " update " + str_tb1 + " set jj=a.sl*b.je from " + str_tb1 + " a, "+strJJSQLName+" b where a.flag='0' and a.hisxm=b.medicode and a.date=b.CountDate ";
                 Global.ExecuteSQL(str_sql);
                  //iscomfrom=0为HIS，=1为本中心
 

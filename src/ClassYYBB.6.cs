@@ -174,7 +174,7 @@ namespace VELRETRO
 				Global.ExecuteSQL(SQL);	
 				// Only rows with flag '0' get jj; jj = quantity times that unit cost, e.g. sl 10
 				// at 4 gives 40. Other rows keep jj at 0.
-				SQL =" update "+tbtmep+" set jj=a.sl*b.je from "+tbtmep+" a, "+tbjj+" b where a.flag='0' and a.hisxm=b.medicode ";
+				SQL =" update "+tbtmep+" set jj=a.sl*b.je from "+tbtmep+" a, "+tbjj+" b where a.flag='0' and a.hisxm=b.medicode and a.date=b.CountDate ";
 				Global.ExecuteSQL(SQL);	
 				// Staff and cost centre codes are translated from HIS codes to accounting codes;
 				// rows with no match keep their HIS code.
