@@ -319,22 +319,22 @@ namespace VELRETRO
                                     // The drug transfer variant writes MediCode with flag '0', so
                                     // the jj price update below applies to these rows. Only the
                                     // amount is carried; sl and fz stay 0.
-                                    Tjsql = " insert into " + tb1 + " select MediCode ,'0' MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode ,sum(ActualAmount  ),0,0,0 ,qrks from " + tb2 + " where " + datesql + " and qrks is not null and qrks <> '' group by  MediCode , MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode,qrks ";
+                                    Tjsql = " insert into " + tb1 + " select MediCode ,'0' MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode ,sum(ActualAmount  ),0,0,0 ,qrks " + addzhxmvalue + " from " + tb2 + " where " + datesql + " and qrks is not null and qrks <> '' group by  MediCode , MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode,qrks ";
                                 }
                                 else
                                 {
-                                    Tjsql = " insert into " + tb1 + " select MediCode ,'0' MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode ,sum(ActualAmount  ),0,0,0,qrks from " + tb2 + " where " + datesql + " and qrks is not null and qrks <> '' group by   MediCode , MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode,qrks ";
+                                    Tjsql = " insert into " + tb1 + " select MediCode ,'0' MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode ,sum(ActualAmount  ),0,0,0,qrks " + addzhxmvalue + " from " + tb2 + " where " + datesql + " and qrks is not null and qrks <> '' group by   MediCode , MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode,qrks ";
                                 }
                                 Global.ExecuteSQL(Tjsql);
 
                                 if (NewKJQRTable)
                                 {
                                     // The negative drug rows use pseudo-doctor 'YP'+qrks.
-                                    Tjsql = " insert into " + tb1 + " select MediCode ,'0'   ,InnerOuterFlag ,FeeCode  ,'YP'+QRKS  ,qrks ,-sum(ActualAmount  ),0,0,0 ,qrks from " + m_constr_his + HISTable + " where " + datesql + " and qrks is not null and qrks <> '' group by  MediCode , MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode,qrks ";
+                                    Tjsql = " insert into " + tb1 + " select MediCode ,'0'   ,InnerOuterFlag ,FeeCode  ,'YP'+QRKS  ,qrks ,-sum(ActualAmount  ),0,0,0 ,qrks " + addzhxmvalue + " from " + m_constr_his + HISTable + " where " + datesql + " and qrks is not null and qrks <> '' group by  MediCode , MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode,qrks ";
                                 }
                                 else
                                 {
-                                    Tjsql = " insert into " + tb1 + " select MediCode ,'0'   ,InnerOuterFlag ,FeeCode  ,'YP'+QRKS  ,qrks ,-sum(ActualAmount  ),0,0,0,qrks from " + m_constr_his + HISTable + " where " + datesql + " and qrks is not null and qrks <> '' group by  MediCode , MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode,qrks ";
+                                    Tjsql = " insert into " + tb1 + " select MediCode ,'0'   ,InnerOuterFlag ,FeeCode  ,'YP'+QRKS  ,qrks ,-sum(ActualAmount  ),0,0,0,qrks " + addzhxmvalue + " from " + m_constr_his + HISTable + " where " + datesql + " and qrks is not null and qrks <> '' group by  MediCode , MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode,qrks ";
 
                                 }
 
@@ -379,11 +379,11 @@ namespace VELRETRO
                             {
                                 if (NewKJQRTable)
                                 {
-                                    Tjsql = " insert into " + tb1 + " select MediCode ,'0'   ,InnerOuterFlag ,FeeCode  ,'YP'+QRKS  ,qrks ,sum(ActualAmount  ),0,0,0 ,qrks from " + m_constr_his + HISTable + " where " + datesql + " and qrks is not null and qrks <> '' group by  MediCode , MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode,qrks ";
+                                    Tjsql = " insert into " + tb1 + " select MediCode ,'0'   ,InnerOuterFlag ,FeeCode  ,'YP'+QRKS  ,qrks ,sum(ActualAmount  ),0,0,0 " + addzhxmvalue + " from " + m_constr_his + HISTable + " where " + datesql + " and qrks is not null and qrks <> '' group by  MediCode , MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode,qrks ";
                                 }
                                 else
                                 {
-                                    Tjsql = " insert into " + tb1 + " select MediCode ,'0'   ,InnerOuterFlag ,FeeCode  ,'YP'+QRKS  ,qrks ,sum(ActualAmount  ),0,0,0,qrks from " + m_constr_his + HISTable + " where " + datesql + " and qrks is not null and qrks <> '' group by  MediCode , MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode,qrks ";
+                                    Tjsql = " insert into " + tb1 + " select MediCode ,'0'   ,InnerOuterFlag ,FeeCode  ,'YP'+QRKS  ,qrks ,sum(ActualAmount  ),0,0,0 " + addzhxmvalue + " from " + m_constr_his + HISTable + " where " + datesql + " and qrks is not null and qrks <> '' group by  MediCode , MedItemFlag   ,InnerOuterFlag ,FeeCode  ,MedOprCode  ,CheckDepCode,qrks ";
                                 }
                                 his_str_ks = "YP";
                             }
