@@ -12,6 +12,8 @@ namespace VELRETRO
 {
 	public partial class ClassYYBB
 	{
+        static private Hashtable m_htZZ_kjq = new Hashtable();
+
         #region 多行公式 YDBGDYFORMULARE
 
         /// <summary>
@@ -187,7 +189,7 @@ namespace VELRETRO
 
             //公式变量替换
             Hashtable htVar = new Hashtable();
-            Hashtable htZZ = new Hashtable();
+            Hashtable htZZ = m_htZZ_kjq;
             string osGS = gsfile;
             //建临时表
             if (!saTemptableCreated.Contains(m_str_tbResult))
@@ -286,6 +288,7 @@ namespace VELRETRO
             //gs表达式替换
             Hashtable htVar = new Hashtable();
             Hashtable htZZ = new Hashtable();
+            m_htZZ_kjq = htZZ;
 
 
             string strSQL = null;
@@ -445,7 +448,7 @@ namespace VELRETRO
                         int r = Convert.ToInt32(model.DYBH.Substring(0, l));
                         int c = Convert.ToInt32(model.DYBH.Substring(l + 1));
                         //行集合,取到最大
-                        ly_col = Math.Max(ly_col, c);
+                        ly_col = Math.Max(ly_col, r);
                     }
                 }
                 Worksheet sheet;
