@@ -436,7 +436,7 @@ namespace VELRETRO
                  
                  if (gs.IndexOf("/R")!=-1)
                  {
-                     gs.Replace("/R", "/XRYDY");
+                     gs = gs.Replace("/R", "/XRYDY");
                      blRyFlag = true;
                  }
                  else
@@ -724,7 +724,7 @@ namespace VELRETRO
             string strContinue = alvalues[2];
 
             string whereTime = " 1=1 ";
-            if (g_strDate.Length != 6)
+            if (g_strDate.Length != 6 && g_strDate.Length > 0)
                 whereTime = " datetime='" + g_strDate.Replace("'", "''") + "'";
             
             for (int i = 0; i < alZRZX.Count; i++)
