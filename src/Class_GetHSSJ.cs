@@ -93,9 +93,9 @@ namespace VELRETRO
             m_conn = conn;
             // Compares the first six characters of the set's dqsj with strDate, so strDate must be
             // in the same six-character form; for example "202403" names March 2024 as the current
-            // period. Substring throws when the lookup returns "" (no row, NULL, or SqlException)
-            // or a value shorter than six.
-            if (GetSingValue(" select dqsj from tb_his_zt where bh='" + (strZT ?? "").Replace("'", "''") + "'").Substring(0, 6) != strDate)
+            // period. When the lookup returns "" (no row, NULL, or SqlException) or a value shorter
+            // than six, it is padded with spaces and so does not match.
+            if (GetSingValue(" select dqsj from tb_his_zt where bh='" + (strZT ?? "").Replace("'", "''") + "'").PadRight(6).Substring(0, 6) != strDate)
                 return " tb" + strZT + strDate + "_SR_R ";
             else
                 return " tb" + strZT + strDate + "_SR_R_Total ";
@@ -106,7 +106,7 @@ namespace VELRETRO
             CheckNamePart(strZT, "strZT");
             CheckNamePart(strDate, "strDate");
             m_conn = conn;
-            if (GetSingValue(" select dqsj from tb_his_zt where bh='" + (strZT ?? "").Replace("'", "''") + "'").Substring(0, 6) != strDate)
+            if (GetSingValue(" select dqsj from tb_his_zt where bh='" + (strZT ?? "").Replace("'", "''") + "'").PadRight(6).Substring(0, 6) != strDate)
                 return " tb" + strZT + strDate + "_ZC_R ";
             else
                 return " tb" + strZT + strDate + "_ZC_R_Total ";
