@@ -192,16 +192,28 @@ namespace VELRETRO
                 m_thread.Suspend();
         }
 
+        private void ResumeIfSuspended()
+        {
+            if ((m_thread.ThreadState & (ThreadState.Suspended | ThreadState.SuspendRequested)) != 0)
+                m_thread.Resume();
+        }
+
         private void FormProgressNew_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             if (m_thread != null)
+            {
+                ResumeIfSuspended();
                 m_thread.Abort();
+            }
         }
 
         public void buttonCancel_Click(object sender, System.EventArgs e)
         {
             if (m_thread != null)
+            {
+                ResumeIfSuspended();
                 m_thread.Abort();
+            }
             m_bClose = true;
             this.DialogResult = DialogResult.Cancel;
             this.Dispose();
@@ -213,7 +225,10 @@ namespace VELRETRO
             try
             {
                 if (m_thread != null)
+                {
+                    ResumeIfSuspended();
                     m_thread.Abort();
+                }
             }
             catch
             { }
