@@ -723,17 +723,17 @@ namespace VELRETRO
 				{
 					strCL = " update " + str_t_hssj_Y 
 						+ " set sfcl = 1 where bgly = '" + cb.m_sBH
-						+ "' and substring(DateTime,1,6) ='"+ cb.m_sDate +"'";
+						+ "' and type = '" + str_zc_lx + "' and substring(DateTime,1,6) ='"+ cb.m_sDate +"'";
 					ExecuteSQL(strCL);
 
 					strCL = " update " + str_t_hssj_K 
 						+ " set sfcl = 1 where bgly = '" + cb.m_sBH
-						+ "' and substring(DateTime,1,6) ='"+ cb.m_sDate +"'";
+						+ "' and type = '" + str_zc_lx + "' and substring(DateTime,1,6) ='"+ cb.m_sDate +"'";
 					ExecuteSQL(strCL);
 
 					strCL = " update " + str_t_hssj_R 
 						+ " set sfcl = 1 where bgly = '" + cb.m_sBH
-						+ "' and substring(DateTime,1,6) ='"+ cb.m_sDate +"'";
+						+ "' and type = '" + str_zc_lx + "' and substring(DateTime,1,6) ='"+ cb.m_sDate +"'";
 					ExecuteSQL(strCL);
 
 					continue;
