@@ -327,7 +327,7 @@ namespace VELRETRO
                             // to R100 at the fixed ratio looked up for the chosen department.
                             if (bZB && !bFound)
                             {
-                                sSQL = " select bgly from " + str_t_hssj_R + " where bgly in (" + strNOs + ") and zrzx='" + EscapeSqlText(zrzx) + "' and xmbm='" + EscapeSqlText(xmbm) + "'";
+                                sSQL = " select bgly from " + str_t_hssj_R + " where bgly in (" + strNOs + ") and zrzx='" + EscapeSqlText(zrzx) + "' and xmbm='" + EscapeSqlText(xmbm) + "' and substring(DateTime,1,6) ='" + EscapeSqlText(bg.m_sDate) + "'";
                                 string sBgly = Global.GetSingValue(sSQL);
                                 if (sBgly != "")
                                 {
