@@ -486,7 +486,7 @@ namespace VELRETRO
                 else  //取分配依据第二列的科室
                 {
                     string[] str_x;
-                    string str_y = tj.Substring(0, tj.Length - 1);
+                    string str_y = tj.Length > 0 ? tj.Substring(0, tj.Length - 1) : tj;
                     str_x = str_y.Split(';');
                     string str_xmbm_stand = " (";
                     for (int i = 0; i < str_x.Length; i++) str_xmbm_stand = str_xmbm_stand + "'" + str_x[i] + "',";
