@@ -54,8 +54,7 @@ namespace VELRETRO
             if (strType == "科室分配依据")
             {
 
-                // When tj contains neither marker, strsql_sub stays null and both queries below
-                // are built from a null subquery.
+                // When tj contains neither marker, strsql_sub stays null and nothing is written.
                 string strsql_sub = null;
                 if (strTj.IndexOf("总") != -1)
                 {
@@ -79,6 +78,11 @@ namespace VELRETRO
                     strsql_sub = " ( select  zrzx_bm as zrzx, sum(cast(sfcy as float) *jsxs) as rs from " + str_t_cyry_zc + " aa left outer join (" + strsql_cbfl + ") as bb on aa.zrzx_bm=bb.bm and aa.ry_gh=bb.gh " + where + " and  xm_bm ='" + xm + "' group by zrzx_bm ) as b ";
 
                     strsql_sub = " select a.bm, b.rs as rs from " + strsql_sub + " left outer join " + str_t_zrzx + " a on b.zrzx=a.bm where a.bm is not null";
+                }
+                if (strsql_sub == null)
+                {
+                    cnt.Close();
+                    return bok;
                 }
 
                     //科室1分配一个工分人数
@@ -249,7 +253,8 @@ namespace VELRETRO
                 if (Math.Abs(fz) < 0.0000000001)
                 {
                     strSql = " select bm ,gh,a.cbfl from " + str_t_rydy + " a left outer join " + str_t_zrzx + " b on a.zrzx=b.mc ";
-                    strSql = " select a.gh  rygh,1.0 from (" + strSql + ") as a where a.bm = '" + zrzx + "'";
+                    strSql = " select a.gh  rygh,cast(1.0 as float) as sj from (" + strSql + ") as a where a.bm = '" + zrzx + "'";
+                    fz = GetSingValueDouble(" select cast(count(*) as float ) from (" + strSql + ") as g ");
                 }
 
                 OleDbDataReader Reader = null;
@@ -263,8 +268,8 @@ namespace VELRETRO
                         string ry_gh = EscapeSqlText(Reader.GetString(0));
                         double sj = 1.0;
 
-                        // In the fallback, sj stays 1.0 and fz stays near 0, so the stored
-                        // denominator is the zero total, not the headcount.
+                        // In the fallback, sj reads 1.0 and fz is the headcount, so the stored
+                        // denominator gives an equal split.
                         if (Math.Abs(fz) > 0.0000000001)
                              sj =  Reader.GetDouble(1);
 
@@ -343,6 +348,11 @@ namespace VELRETRO
 
                     strSql = " select ry_gh, b.rs as rs from " + strSql + " left outer join " + str_t_zrzx + " a on b.zrzx=a.bm where bm='" + zrzx + "'";
 
+                }
+                if (strSql == null)
+                {
+                    cnt.Close();
+                    return bok;
                 }
 
                 // If no person matches, the sum is NULL; what fz becomes then depends on
@@ -577,7 +587,7 @@ namespace VELRETRO
                     {
 
                         string ry_gh = EscapeSqlText(Reader.GetString(0));
-                        double sj = Reader.GetDouble(1);
+                        double sj = Reader.IsDBNull(1) ? 0 : Reader.GetDouble(1);
 
                         // Same fixed trailing values as the other result inserts; the share per
                         // person is sj/fz.
