@@ -32,7 +32,7 @@ namespace VELRETRO
 			nColumns[0] = dtObj.Columns["DXLB"];
 			dtObj.PrimaryKey = nColumns;
 			string strReturn = null;
-			int nSecondStart = 0;
+			int nSecondStart = 1;
 			int nSecondLen = 0;
 			switch(strLX)
 			{
@@ -71,7 +71,7 @@ namespace VELRETRO
 						strReturn = "SUBSTRING(NBBM, " + nSecondStart + ", " + nSecondLen + ") = '" + QuoteSqlText(strSXZ) + "'";
 					nSecondStart += nSecondLen;
 
-					nSecondLen = Int32.Parse(dtObj.Rows.Find("管理分类")["ZMCD"].ToString()) + Int32.Parse(dtObj.Rows.Find("病源分类")["SZCD"].ToString());
+					nSecondLen = Int32.Parse(dtObj.Rows.Find("管理分类")["ZMCD"].ToString()) + Int32.Parse(dtObj.Rows.Find("管理分类")["SZCD"].ToString());
 					if(strSX == "管理分类")
 						strReturn = "SUBSTRING(NBBM, " + nSecondStart + ", " + nSecondLen + ") = '" + QuoteSqlText(strSXZ) + "'";
 					nSecondStart += nSecondLen;
@@ -88,7 +88,7 @@ namespace VELRETRO
 				}
 				case "支出项目":
 				{
-					nSecondStart = 0;
+					nSecondStart = 1;
 					dbCommand.CommandText = "SELECT * FROM " + strTbYSKM + " WHERE DXLX = '支出项目' AND SXLX = '核算分类'";
 					dbAdapter.Fill(dsObj, "tbHSFL");
 					if(strSX == "核算分类")
@@ -121,63 +121,63 @@ namespace VELRETRO
 					nSecondStart++;
 					nSecondLen = Int32.Parse(dtObj.Rows.Find("资本化属性")["ZMCD"].ToString()) + Int32.Parse(dtObj.Rows.Find("资本化属性")["SZCD"].ToString());
 					if(strSX == "资本化属性")
-						strReturn = "SUBSTRING(NBBM, " + nSecondStart + ", len) = '" + QuoteSqlText(strSXZ) + "'";
+						strReturn = "SUBSTRING(NBBM, " + nSecondStart + ", " + nSecondLen + ") = '" + QuoteSqlText(strSXZ) + "'";
 					nSecondStart += nSecondLen;
 					nSecondLen = Int32.Parse(dtObj.Rows.Find("控制性态")["ZMCD"].ToString()) + Int32.Parse(dtObj.Rows.Find("控制性态")["SZCD"].ToString());
 					if(strSX == "控制性态")
-						strReturn = "SUBSTRING(NBBM, " + nSecondStart + ", len) = '" + QuoteSqlText(strSXZ) + "'";
+						strReturn = "SUBSTRING(NBBM, " + nSecondStart + ", " + nSecondLen + ") = '" + QuoteSqlText(strSXZ) + "'";
 					nSecondStart += nSecondLen;
 					nSecondLen = Int32.Parse(dtObj.Rows.Find("变动性态")["ZMCD"].ToString()) + Int32.Parse(dtObj.Rows.Find("变动性态")["SZCD"].ToString());
 					if(strSX == "变动性态")
-						strReturn = "SUBSTRING(NBBM, " + nSecondStart + ", len) = '" + QuoteSqlText(strSXZ) + "'";
+						strReturn = "SUBSTRING(NBBM, " + nSecondStart + ", " + nSecondLen + ") = '" + QuoteSqlText(strSXZ) + "'";
 					break;
 				}
 				case "责任中心":
 				{
-					nSecondStart = 0;
+					nSecondStart = 1;
 					nSecondLen = Int32.Parse(dtObj.Rows.Find("成本分类")["ZMCD"].ToString()) + Int32.Parse(dtObj.Rows.Find("成本分类")["SZCD"].ToString());
 					if(strSX == "成本分类")
-						strReturn = "SUBSTRING(NBBM, " + nSecondStart + ", len) = '" + QuoteSqlText(strSXZ) + "'";
+						strReturn = "SUBSTRING(NBBM, " + nSecondStart + ", " + nSecondLen + ") = '" + QuoteSqlText(strSXZ) + "'";
 					nSecondStart += nSecondLen;
 					nSecondLen = Int32.Parse(dtObj.Rows.Find("会计分类")["ZMCD"].ToString()) + Int32.Parse(dtObj.Rows.Find("会计分类")["SZCD"].ToString());
 					if(strSX == "会计分类")
-						strReturn = "SUBSTRING(NBBM, " + nSecondStart + ", len) = '" + QuoteSqlText(strSXZ) + "'";
+						strReturn = "SUBSTRING(NBBM, " + nSecondStart + ", " + nSecondLen + ") = '" + QuoteSqlText(strSXZ) + "'";
 					nSecondStart += nSecondLen;
 					nSecondLen = Int32.Parse(dtObj.Rows.Find("行政分类")["ZMCD"].ToString()) + Int32.Parse(dtObj.Rows.Find("行政分类")["SZCD"].ToString());
 					if(strSX == "行政分类")
-						strReturn = "SUBSTRING(NBBM, " + nSecondStart + ", len) = '" + QuoteSqlText(strSXZ) + "'";
+						strReturn = "SUBSTRING(NBBM, " + nSecondStart + ", " + nSecondLen + ") = '" + QuoteSqlText(strSXZ) + "'";
 					nSecondStart += nSecondLen;
 					nSecondLen = Int32.Parse(dtObj.Rows.Find("医学分类")["ZMCD"].ToString()) + Int32.Parse(dtObj.Rows.Find("医学分类")["SZCD"].ToString());
 					if(strSX == "医学分类")
-						strReturn = "SUBSTRING(NBBM, " + nSecondStart + ", len) = '" + QuoteSqlText(strSXZ) + "'";
+						strReturn = "SUBSTRING(NBBM, " + nSecondStart + ", " + nSecondLen + ") = '" + QuoteSqlText(strSXZ) + "'";
 					break;
 				}
 				case "员工角色":
 				{
-					nSecondStart = 0;
+					nSecondStart = 1;
 					nSecondLen = Int32.Parse(dtObj.Rows.Find("成本分类")["ZMCD"].ToString()) + Int32.Parse(dtObj.Rows.Find("成本分类")["SZCD"].ToString());
 					if(strSX == "成本分类")
-						strReturn = "SUBSTRING(NBBM, " + nSecondStart + ", len) = '" + QuoteSqlText(strSXZ) + "'";
+						strReturn = "SUBSTRING(NBBM, " + nSecondStart + ", " + nSecondLen + ") = '" + QuoteSqlText(strSXZ) + "'";
 					nSecondStart += nSecondLen;
 					nSecondLen = Int32.Parse(dtObj.Rows.Find("会计分类")["ZMCD"].ToString()) + Int32.Parse(dtObj.Rows.Find("会计分类")["SZCD"].ToString());
 					if(strSX == "会计分类")
-						strReturn = "SUBSTRING(NBBM, " + nSecondStart + ", len) = '" + QuoteSqlText(strSXZ) + "'";
+						strReturn = "SUBSTRING(NBBM, " + nSecondStart + ", " + nSecondLen + ") = '" + QuoteSqlText(strSXZ) + "'";
 					nSecondStart += nSecondLen;
 					nSecondLen = Int32.Parse(dtObj.Rows.Find("职业分类")["ZMCD"].ToString()) + Int32.Parse(dtObj.Rows.Find("职业分类")["SZCD"].ToString());
 					if(strSX == "职业分类")
-						strReturn = "SUBSTRING(NBBM, " + nSecondStart + ", len) = '" + QuoteSqlText(strSXZ) + "'";
+						strReturn = "SUBSTRING(NBBM, " + nSecondStart + ", " + nSecondLen + ") = '" + QuoteSqlText(strSXZ) + "'";
 					nSecondStart += nSecondLen;
 					nSecondLen = Int32.Parse(dtObj.Rows.Find("行政分类")["ZMCD"].ToString()) + Int32.Parse(dtObj.Rows.Find("行政分类")["SZCD"].ToString());
 					if(strSX == "行政分类")
-						strReturn = "SUBSTRING(NBBM, " + nSecondStart + ", len) = '" + QuoteSqlText(strSXZ) + "'";
+						strReturn = "SUBSTRING(NBBM, " + nSecondStart + ", " + nSecondLen + ") = '" + QuoteSqlText(strSXZ) + "'";
 					nSecondStart += nSecondLen;
 					nSecondLen = Int32.Parse(dtObj.Rows.Find("人事分类")["ZMCD"].ToString()) + Int32.Parse(dtObj.Rows.Find("人事分类")["SZCD"].ToString());
 					if(strSX == "人事分类")
-						strReturn = "SUBSTRING(NBBM, " + nSecondStart + ", len) = '" + QuoteSqlText(strSXZ) + "'";
+						strReturn = "SUBSTRING(NBBM, " + nSecondStart + ", " + nSecondLen + ") = '" + QuoteSqlText(strSXZ) + "'";
 					nSecondStart += nSecondLen;
 					nSecondLen = Int32.Parse(dtObj.Rows.Find("技术职级")["ZMCD"].ToString()) + Int32.Parse(dtObj.Rows.Find("技术职级")["SZCD"].ToString());
 					if(strSX == "技术职级")
-						strReturn = "SUBSTRING(NBBM, " + nSecondStart + ", len) = '" + QuoteSqlText(strSXZ) + "'";
+						strReturn = "SUBSTRING(NBBM, " + nSecondStart + ", " + nSecondLen + ") = '" + QuoteSqlText(strSXZ) + "'";
 					break;
 				}
 				default:
@@ -253,7 +253,7 @@ namespace VELRETRO
 						strReturn = "SUBSTRING(" + strItem + ", " + nSecondStart + ", " + nSecondLen + ") = '" + QuoteSqlText(strSXZ) + "'";
 					nSecondStart += nSecondLen;
 					
-					nSecondLen = Int32.Parse(dtObj.Rows.Find("管理分类")["ZMCD"].ToString()) + Int32.Parse(dtObj.Rows.Find("病源分类")["SZCD"].ToString());
+					nSecondLen = Int32.Parse(dtObj.Rows.Find("管理分类")["ZMCD"].ToString()) + Int32.Parse(dtObj.Rows.Find("管理分类")["SZCD"].ToString());
 					if(strSX == "管理分类")
 						strReturn = "SUBSTRING(" + strItem + ", " + nSecondStart + ", " + nSecondLen + ") = '" + QuoteSqlText(strSXZ) + "'";
 					nSecondStart += nSecondLen;
