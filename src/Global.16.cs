@@ -667,7 +667,8 @@ namespace VELRETRO
                     if (primaryKey != "")
                         value = value.Substring(0, value.Length - 1) + ", primary key " + primaryKey + ")";
                 }
-                table[key] = value;
+                if (table != null)
+                    table[key] = value;
             }
             reader.Close();
             return true;
