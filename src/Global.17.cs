@@ -864,9 +864,9 @@ namespace VELRETRO
 										else
 										{
 											string Ch = Sl;
-											Pn2 = Sr.Length-1;
-											while((Pn2>0)&&(Sr[Pn2]<'0'||Sr[Pn2]>'9'))
-												Pn2--;
+											Pn2 = 0;
+											while((Pn2<Sr.Length)&&(Sr[Pn2]<'0'||Sr[Pn2]>'9'))
+												Pn2++;
 											string Ch1 = Sr.Substring(0,Pn2);
 
 											int T =  a2i(Ch1) - a2i(Ch)+1;
