@@ -35,8 +35,7 @@ namespace VELRETRO
 		}
 
 		/// <summary>
-		/// This overload takes a char and does not escape backslashes. Callers pass it only
-		/// characters from InvalChar, which has no backslash.
+		/// This overload takes a char and escapes backslashes and braces for RTF.
 		/// </summary>
 		public static void SetErrorSel(ArrayList alSelection,int nPos,int nLen,char str)
 		{
@@ -44,7 +43,8 @@ namespace VELRETRO
 			CSelection cs=new CSelection();
 			cs.start=nPos;
 			cs.length=nLen;
-			cs.sRtf="{\\rtf1\\ansicpg936 "+strColorTbl+"\\ulwave\\cb1\\cf2 "+str+"\\cb0\\cf0 }";
+			string sCh=(str=='{'||str=='}'||str=='\\')?"\\"+str:str.ToString();
+			cs.sRtf="{\\rtf1\\ansicpg936 "+strColorTbl+"\\ulwave\\cb1\\cf2 "+sCh+"\\cb0\\cf0 }";
 			alSelection.Add(cs);
 		}
 		/// <summary>
