@@ -519,9 +519,8 @@ namespace VELRETRO
 				strsql = " insert into " + tmptbl + " select [XMBM], [XMNM], [ZRZX], [ZRZXNM], 'RYGH' [RYGH], 'RYNM ' [RYNM], [DateTime], [BGLY], sj  [YSSJ], cast(1 as float) [GDBL], cast(1 as float) [FPYJBL],  [SJ], [ZY], [YWBH] from tb" + m_strZT + m_strDate + "_HSSJ_K_kj where [Type]='收入' and    bgly='" + strBH + "'";
 				ExecuteSQL(strsql);
 
-				// GDBL and FPYJBL are summed, so each comes out as the number of source rows in
-				// its group rather than 1.
-				strsql = " insert into " + srTotaltbl + "( [XMBM], [XMNM], [ZRZX], [ZRZXNM], [RYGH], [RYNM], [DateTime], [BGLY],   [YSSJ], [GDBL], [FPYJBL], [SJ]) select [XMBM], [XMNM], [ZRZX], [ZRZXNM], [RYGH], [RYNM], [DateTime], [BGLY], sum( [YSSJ]) YSSJ,sum( [GDBL]) GDBL, sum([FPYJBL]) FPYJBL, sum([SJ]) SJ from " + tmptbl + " group by [XMBM], [XMNM], [ZRZX], [ZRZXNM], [RYGH], [RYNM], [DateTime], [BGLY]";
+				// GDBL and FPYJBL are fixed at 1 for each group and not summed.
+				strsql = " insert into " + srTotaltbl + "( [XMBM], [XMNM], [ZRZX], [ZRZXNM], [RYGH], [RYNM], [DateTime], [BGLY],   [YSSJ], [GDBL], [FPYJBL], [SJ]) select [XMBM], [XMNM], [ZRZX], [ZRZXNM], [RYGH], [RYNM], [DateTime], [BGLY], sum( [YSSJ]) YSSJ,cast(1 as float) GDBL, cast(1 as float) FPYJBL, sum([SJ]) SJ from " + tmptbl + " group by [XMBM], [XMNM], [ZRZX], [ZRZXNM], [RYGH], [RYNM], [DateTime], [BGLY]";
 				ExecuteSQL(strsql);
 				strsql = " drop table " + tmptbl;
 				ExecuteSQL(strsql);
