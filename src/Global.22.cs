@@ -55,9 +55,9 @@ namespace VELRETRO
             // previous run are never merged in.
             ExecuteSQL(" drop table " + zy);
             ExecuteSQL(" drop table " + mz);
-            // Stops before creating the tables when the table named by m_strTT_mz still reports
+            // Stops before creating the tables when the table named by mz still reports
             // rows after the drops.
-            if (GetTableCount(m_strTT_mz) > 0) return;
+            if (GetTableCount(mz) > 0) return;
 
             ExecuteSQL("Create table " + zy + " ( gh varchar(30),xm varchar(30),zrzx_name varchar (100), zrzx_code varchar(100),rynm varchar(100),zrzxnm varchar(100))");
             ExecuteSQL("Create table " + mz + " ( gh varchar(30),xm varchar(30),zrzx_name varchar (100), zrzx_code varchar(100),rynm varchar(100),zrzxnm varchar(100))");
@@ -73,7 +73,7 @@ namespace VELRETRO
             {
                 // Only "cbhs" fills htzxnbbm. For "jxkh" it stays empty, so every nbbm lookup
                 // yields whatever o2s returns for a missing key.
-                FillHashTable(htzxnbbm, " select bm,nbbm from " + sqldy);
+                FillHashTable(htzxnbbm, " select mc,nbbm from " + sqldy);
                 FillHashTable(htbmzx, " select mc,bm from " + sqldy);
 
             }
