@@ -408,7 +408,7 @@ namespace VELRETRO
                             progress.ShowText("正在处理科室:" + zrzx + "....");
                             sql = " insert into " + str_t_xmcb_KS
                                 + " select ProviceItemCode,zrzx_from,'" + zrzx + "' ,xmbm,Amount*sj/" + jzamounttotal.ToString()
-                                + " sj  from  " + str_t_total + "   a,"
+                                + " sj  from  " + str_t_yjsr_j + "   a,"
                                 + "(select * from  " + str_t_zc + " where zrzx='" + zrzx + "') as  b ";
                             ExecuteSQL(sql);
                         }
@@ -482,7 +482,7 @@ namespace VELRETRO
                     progress.ShowText("公式定义错误 : " + str_zrzx + " ");
                     return;
                 }
-                if (str[0] == '!' || str[1] == '！') continue;
+                if (str[0] == '!' || str[0] == '！') continue;
                 str = str.ToUpper();
                 if (str.Substring(0, 4) == "/KD0") saKD.Add(str);
                 if (str.Substring(0, 4) == "/KD1") saZY.Add(str);

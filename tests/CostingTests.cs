@@ -91,6 +91,7 @@ namespace VELRETRO.Tests
                 "insert into tb01202403_zc_r (xmbm, xmlx, zrzx, rygh, datetime, bgly, sj) values('Z02', '支出', '0301', '', '202403', 'ZC', 300)",
                 "insert into tb01202403_xmcb_gs values('1', 1, '/KD0;/K/L业务分类/V门诊={/ZH}*0.6')",
                 "insert into tb01202403_xmcb_gs values('1', 2, '/KD0={/ZH}*0.2')",
+                "insert into tb01202403_xmcb_gs values('1', 3, '/KD0;/K/L业务分类/V门诊={/K0201/ZH}*0.1')",
                 "insert into vt_xmcb_his.his_srxm values('1001', '普通门诊诊查费', '1', '', 'X001')",
                 "insert into vt_xmcb_his.his_srxm values('1002', '血常规', '1', '', 'X002')",
                 "insert into vt_xmcb_his.InsIncomeInterFace_Doc values('20240305', '0', '1', '', 'X001', '1001', 'H11', 'D01', '', 3, 300)",
@@ -111,8 +112,9 @@ namespace VELRETRO.Tests
 
             Assert.Equal("X001|0101|3|300;X001|0201|2|200;X002|0101|1|100",
                 Rows("select srxm, zrzx, sl, je from tb01202403_xmcb_sr where srlx='1' order by srxm, zrzx"));
-            // 60 % of the outpatient department's cost, then 20 % of every department's, each by its items' income
-            Assert.Equal("X001|门诊|600;X001|住院|100;X002|门诊|200",
+            // 60 % of the outpatient department's cost, then 20 % of every department's, each by its items' income;
+            // then 10 % of 外科's by the outpatient department's income alone
+            Assert.Equal("X001|门诊|600;X001|住院|137.5;X002|门诊|200;X002|住院|12.5",
                 Rows("select srxm, mzsx, cb from tb01202403_xmcb_fyys where fyys='F01' order by srxm, mzsx desc"));
             Assert.Equal("0", Global.GetSingValue("select count(*) from tb01202403_xmcb_fyys where fyys<>'F01'"));
             Assert.Equal("X001|普通门诊诊查费;X002|血常规", Rows("select bm, mc from tbylxmbmdy order by bm"));
