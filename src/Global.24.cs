@@ -212,7 +212,8 @@ namespace VELRETRO
 							+" a , "+tempzcyptemp1+" b where a.ProviceItemCode=b.ProviceItemCode";
 						Global.ExecuteSQL(sql);
 
-						sql = "insert into "+temptable1+" select  ProviceItemCode,'0',je  from " + tempzcyptemp2 ;
+						sql = "insert into "+temptable1+" select  ProviceItemCode,'0',je  from " + tempzcyptemp2
+							+ " where ProviceItemCode in (select ProviceItemCode from " + tempzcyptemp1 + ")";
 						Global.ExecuteSQL(sql);
 
 						Global.ExecuteSQL(" drop table "+tempzcyptemp2);
@@ -514,7 +515,7 @@ namespace VELRETRO
 						
 							sql = " insert into "+ypcb_ks+" select ProviceItemCode,zrzx_from,'"+zrzxfrom+"' "
 								+ ",xmbm,Amount*sj/"+total.ToString()+" sj  from  "+
-								temp1+"   a,(select * from  "+tempzc+" where zrzx='"+zrzxfrom+"') as  b ";
+								"(select * from "+temp1+" where checkdepcode in (select zrzx from "+tempzrzx+")) as  a,(select * from  "+tempzc+" where zrzx='"+zrzxfrom+"') as  b ";
 							ExecuteSQL(sql);
 						}
 
