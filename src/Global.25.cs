@@ -141,7 +141,7 @@ namespace VELRETRO
 
                             sql = " select * into " + tempsql1 + " from " + i_str_constr_his + " where " + condition + " and ItemCode not in ( select srxm from " + tbypwc + " where srlx='2') ";
                             ExecuteSQL(sql);
-                            sql = " select  ItemCode ProviceItemCode,sum(Amount) /(1e-9+sum(OutQuan))  price from " + tempsql1 + " where  ProviceItemCode in ( select ProviceItemCode from " + m_constr_his + "his_srxm where  flag='2') group by ProviceItemCode";
+                            sql = " select  ItemCode ProviceItemCode,sum(Amount) /(1e-9+sum(OutQuan))  price from " + tempsql1 + " where  ItemCode in ( select ProviceItemCode from " + m_constr_his + "his_srxm where  flag='2') group by ItemCode";
                             sql = "insert into " + tbypwc + " select ProviceItemCode,'2',(case when price>2100 then price-100 else price/1.05 end)   from (" + sql + ") as a ";
                             ExecuteSQL(sql);
                             ExecuteSQL(" drop table " + tempsql1);
@@ -323,7 +323,7 @@ namespace VELRETRO
                             {
                                 ksorxm = sa_temp[j].ToString();
                                 progress.ShowText("正在处理科室:" + ksorxm + "....");
-                                sql = " insert into " + m_depzctable + " select ProviceItemCode,zrzx_from,'" + ksorxm + "' ,xmbm,Amount*sj/" + sumAmount.ToString() + " sj  from  " + m_hisitem_out + "   a,(select * from  " + m_zc_table + " where zrzx='" + ksorxm + "') as  b ";
+                                sql = " insert into " + m_depzctable + " select ProviceItemCode,zrzx_from,'" + ksorxm + "' ,xmbm,Amount*sj/" + sumAmount.ToString() + " sj  from  " + srtable + "   a,(select * from  " + m_zc_table + " where zrzx='" + ksorxm + "') as  b ";
                                 ExecuteSQL(sql);
                             }
                         }
