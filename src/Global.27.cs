@@ -265,7 +265,7 @@ namespace VELRETRO
 
                 string strTableName = htsr[ss] as string;
                 string strTableName1 = GetTempTableName() + "_wlcb_ks";
-                s = " select srxm,zrzx_from,mzsx,zcxm,sum(cb) cb into " + strTableName1 + " from tb" + m_strZT + ss + "_xmcb_ks a left outer join tb" + m_strZT + ss + "_zrzx b on a.zrzx=b.bm group by  srxm,zrzx_from,mzsx,zcxm";
+                s = " select srxm,zrzx_from,mzsx,zcxm,sum(cb) cb into " + strTableName1 + " from tb" + m_strZT + ss + "_wlcb_ks a left outer join tb" + m_strZT + ss + "_zrzx b on a.zrzx=b.bm group by  srxm,zrzx_from,mzsx,zcxm";
 				ExecuteSQL(s);
 				s=" select a.srxm,a.zrzx_from,a.mzsx,a.zcxm,a.cb/sl cb  into " + strTablexmcbfinal + " from " + strTableName1 + " a left outer join " + strTableName + " b on a.srxm=b.srxm where b.srlx='2'";
 	
