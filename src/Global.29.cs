@@ -58,7 +58,12 @@ namespace VELRETRO
                 }
             }
             catch
-            { }
+            {
+                // A failed read writes nothing and leaves the start cell where it was.
+                if (dr != null) dr.Close();
+                myConnection.Close();
+                return;
+            }
             if (dr != null) dr.Close();
             myConnection.Close();
             if (m_arrL.Count > 0)
