@@ -374,7 +374,7 @@ namespace VELRETRO
 
                 // select * relies on str_t_hssj_K and str_rt_K having matching column order and
                 // count.
-                strSQL = " insert into " + str_rt_K + "  select * from (" + strSQL_01 + ")  ";
+                strSQL = " insert into " + str_rt_K + "  select * from (" + strSQL_01 + ") as c ";
 
                 ExecuteSQL(strSQL);
 
