@@ -181,6 +181,8 @@ namespace VELRETRO
 				WriteSQLlog(sql); 
 			int ret=-1;
 			OleDbConnection conn =ConnectDB() ;
+			if (conn==null)
+				return -1 ;
 			
 			if (conn.State != ConnectionState.Open) 
 			{
@@ -262,9 +264,10 @@ namespace VELRETRO
 				WriteSQLlog(sql); 
 			string str="";
 			OleDbCommand cmd = new OleDbCommand(sql, conn);
-			OleDbDataReader reader = cmd.ExecuteReader(); 
+			OleDbDataReader reader = null;
 			try
 			{
+				reader = cmd.ExecuteReader(); 
 				if (reader.Read())
 				{
 					str = GetRecorderString(reader,0);
@@ -287,7 +290,8 @@ namespace VELRETRO
 			} 
 			finally
 			{
-				reader.Close(); 
+				if ( reader != null )
+					reader.Close(); 
 			}
 			return str;
 		}
@@ -364,7 +368,6 @@ namespace VELRETRO
 			{
 				reader.Close(); 
 			}
-			m_conn.Close();
 		}
 		// 获取多值
 		public static void GetMultiValue_Array(string sql,ArrayList sa)
@@ -875,12 +878,13 @@ namespace VELRETRO
 					string str_11 = str_1.Substring(0,str_1.IndexOf("=")) ;
 					string str_12 = str_1.Substring(str_1.IndexOf("=")+1) ;
 					int j2 = str.IndexOf("ELSE") ;
-					if( j2==-1 )
+					if( j2==-1 || j2<j1+4 )
 					{
 						break ;
 					}
+					string str_13 = str.Substring(j1+4,j2-j1-4) ;
 					string str_2 = str.Substring(j2+4) ;
-					s = str1 +" decode(" + str_11 + "," + str_12 + "," + str_2 +")" + str2 ;
+					s = str1 +" decode(" + str_11 + "," + str_12 + "," + str_13 + "," + str_2 +")" + str2 ;
 				}
 
 
