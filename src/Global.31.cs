@@ -531,11 +531,11 @@ namespace VELRETRO
 			foreach(string sCell in arrTn)
 			{
 				// Table names are "tb" + code + "_" + suffix, so the code is what lies between
-				// "tb" and the first underscore. Codes shorter than 5 characters are ignored.
+				// "tb" and the first underscore. Codes shorter than 6 characters are ignored.
 				string sCellCode = sCell;
 				sCellCode = sCellCode.Substring(2);
 				sCellCode = sCellCode.Substring(0, sCellCode.IndexOf("_"));
-				if (sCellCode.Length < 5) continue;
+				if (sCellCode.Length < 6) continue;
 				arrZt.Add(sCellCode);
 			}
 			
@@ -552,7 +552,7 @@ namespace VELRETRO
 			
 			System.IO.StreamReader reader = System.IO.File.OpenText(file_path);
 			string sLine;
-			string sVersion = null;
+			string sVersion = "0";
 			string sOldVersion = "0";
 			while((sLine = reader.ReadLine()) != null)
 			{
