@@ -538,7 +538,7 @@ namespace VELRETRO
 						if(ExecuteSQL(sql)==-1)
 						{
 							
-							sql=" update "+str_rt_R+" set yssj = yssj+("+sj+") where xmbm='"+projid+"' and zrzx='"+zrzxbm+"' and substring(DateTime,1,6) ='"+bg.m_sDate+"' and bgly='"+bg.m_sBH+"'";
+							sql=" update "+str_rt_K+" set yssj = yssj+("+sj+"),sj = sj+("+sj+") where xmbm='"+projid+"' and zrzx='"+zrzxbm+"' and substring(DateTime,1,6) ='"+bg.m_sDate+"' and bgly='"+bg.m_sBH+"'";
 							ExecuteSQL(sql);
 						}
 					}
