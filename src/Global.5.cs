@@ -416,6 +416,7 @@ namespace VELRETRO
                 sql = "select  xmbm zrzx_from, zrzx,rygh,datetime,bgly,"
                     + "sum(fzcb_zr_sj) sj into " + tempTable + " from " + str_rt_zc_R
                     + " where xmlx='辅助' and bgly='" + bgly + "'"
+                    + " and substring(DateTime,1,6) ='" + SqlEscape(date) + "'"
                     + " group by xmbm , zrzx,rygh,datetime,bgly";
                 ExecuteSQL(sql);
 
