@@ -274,7 +274,7 @@ namespace VELRETRO
 
             strSql = " select xmbm,zrzx,datetime,bgly,sum(sj+isnull(fzcb_zr_sj,0)) sj into " + str_temp3 + " from " + str_rt_zc_R +
                 " where bgly in " + strBgs + " and zrzx in ( select zrzx_from from " + str_temp2 +
-                ") and xmlx='支出' and " + strExcludeSql + " group by xmbm,zrzx,datetime,bgly";
+                ") and xmlx='支出' and (" + strExcludeSql + ") group by xmbm,zrzx,datetime,bgly";
             ExecuteSQL(strSql);
             // Auxiliary amounts come from the run table if it already holds rows for these
             // batches, and from the stored table otherwise.
