@@ -343,9 +343,11 @@ namespace VELRETRO
 			catch
 			{
 				rd.Close();        
+				conn.Close();
 				return false;
 			}      
-			// The connection opened above is not closed on either path.
+			// The connection opened above is closed on both paths.
+			conn.Close();
 			return true;
 		}
 
