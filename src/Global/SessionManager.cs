@@ -12,11 +12,10 @@ namespace Global
             set { HttpContext.Current.Session["LoginUser"] = value; }
         }
 
-        private static string _OtherSession1;
         public static string OtherSession1
         {
-            get { return SessionManager._OtherSession1; }
-            set { SessionManager._OtherSession1 = value; }
+            get { return HttpContext.Current.Session["OtherSession1"] as string; }
+            set { HttpContext.Current.Session["OtherSession1"] = value; }
         }
     }
 }
