@@ -178,7 +178,7 @@ namespace VELRETRO
                 // If no collection rule names this item, a bare "/X<item>;=" rule is added. The
                 // item then still goes through the loop below with no /K, /R or /H part, so it
                 // covers all units and staff.
-                if (str13.IndexOf("/X" + xmbm + str17) != -1)
+                if (Global.IsRuleFor(str13, xmbm + str17))
                 {
                     flag = true;
                 }
@@ -187,6 +187,7 @@ namespace VELRETRO
             {
                 saGJGZ.Add("/X" + xmbm + str17 + ";=");
             }
+            bool resultCleared = false;
             // The rules run in list order. A rule for another item that carries /H first removes
             // the matching codes from this item's set. Results written by a rule then zero the
             // amounts it used, so a later rule cannot count the same amounts again.
@@ -233,7 +234,7 @@ namespace VELRETRO
                 }
                 // The prefix delete runs only when the rule does not name this item, so a rule
                 // never takes codes away from its own item.
-                if ((str13.IndexOf("/H") != -1) && (str13.IndexOf("/X" + xmbm) == -1))
+                if ((str13.IndexOf("/H") != -1) && (str38 != xmbm))
                 {
                     str13 = str13.Substring(str13.IndexOf("/H") + 2);
                     if (str13.IndexOf(";") != -1)
@@ -265,7 +266,7 @@ namespace VELRETRO
                 }
                 // Past this point only rules for this exact item, including its "_Z" suffix, go
                 // on. str13 still holds the full rule text here.
-                if (str13.IndexOf("/X" + xmbm + str17) == -1)
+                if (arrayList4[0].ToString().Trim() != xmbm + str17)
                 {
                     continue;
                 }
@@ -606,11 +607,12 @@ namespace VELRETRO
                     Global.ExecuteSQL(str23);
                     saTemptableCreated.Add(m_str_tbResult);
                 }
-                else
+                else if (!resultCleared)
                 {
                     str23 = " delete from " + m_str_tbResult + " where xmbm ='" + SqlText(xmbm + str17) + "'";
                     Global.ExecuteSQL(str23);
                 }
+                resultCleared = true;
                 if (str8 == "")
                 {
                     // A "个人" allocation keeps per-person rows. Otherwise only units are kept and
