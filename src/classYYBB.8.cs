@@ -632,7 +632,7 @@ namespace VELRETRO
                     if (n == -1) continue;
                     int rint = System.Convert.ToInt32(sx.DYBH.Substring(0, n));
                     int rintcol = System.Convert.ToInt32(sx.DYBH.Substring(n + 1));
-                    nstartRow = System.Math.Max(nstartRow, rintcol);
+                    nstartRow = System.Math.Max(nstartRow, rint);
                 }
                 Worksheet wFrom;
                 if (axSpreadsheet != null)
