@@ -94,6 +94,7 @@ namespace VELRETRO
                 if (!(reg.IsMatch(upDown_left.Value.ToString()) && reg.IsMatch(upDown_right.Value.ToString()) && reg.IsMatch(upDown_top.Value.ToString()) && reg.IsMatch(upDown_bott.Value.ToString())))
                 {
                     MessageBox.Show("请输入正确的页边距");
+                    this.DialogResult = DialogResult.None;
                     return;
                 }
             }
@@ -267,7 +268,7 @@ namespace VELRETRO
             string sql = "SELECT * FROM " + this.dataTBName + " WHERE NO = '" + SqlText(this.tbNo) + "' AND Type = '" + SqlText(this.tbType) + "'";
             System.Data.OleDb.OleDbDataAdapter objDaOle = new System.Data.OleDb.OleDbDataAdapter(sql, Conn);
             DataSet objDsTabela = new DataSet();
-            objDaOle.Fill(objDsTabela);
+            if (!string.IsNullOrEmpty(this.dataTBName)) objDaOle.Fill(objDsTabela); else objDsTabela.Tables.Add();
             // Only the first matching row is read; formInit uses Rows[0].
             if (objDsTabela.Tables[0].Rows.Count > 0)
             {
