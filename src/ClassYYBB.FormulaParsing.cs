@@ -18,20 +18,20 @@ namespace VELRETRO
         private static string CreateTB_gr()
         {
             ClassYYBB.m_random++;
-            string str1 = Global.GetTempTableName() + ClassYYBB.m_random;
-            string strSQL = " create table " + str1 + "(zrzx varchar(50),rygh varchar(50),sj float default 0) ";
+            string stb = Global.GetTempTableName() + ClassYYBB.m_random;
+            string strSQL = " create table " + stb + "(zrzx varchar(50),rygh varchar(50),sj float default 0) ";
             if (ClassYYBB.g_bzb)
-                strSQL = " create table " + str1 + "(zrzx varchar(50),rygh varchar(50),sj float default 0,tdatetime varchar(50),zy varchar(500)) ";
+                strSQL = " create table " + stb + "(zrzx varchar(50),rygh varchar(50),sj float default 0,tdatetime varchar(50),zy varchar(500)) ";
             Global.ExecuteSQL(strSQL);
-            return str1;
+            return stb;
         }
         private static string CreateTB_xm()
         {
             ClassYYBB.m_random++;
-            string str1 = Global.GetTempTableName() + ClassYYBB.m_random;
-            string strSQL = " create table " + str1 + " ( xmbm varchar(50),zrzx varchar(50),rygh varchar(50),sj float ) ";
+            string stb = Global.GetTempTableName() + ClassYYBB.m_random;
+            string strSQL = " create table " + stb + " ( xmbm varchar(50),zrzx varchar(50),rygh varchar(50),sj float ) ";
             Global.ExecuteSQL(strSQL);
-            return str1;
+            return stb;
         }
         //字符串值转义
         private static string EscapeSqlText(string value)
@@ -44,22 +44,22 @@ namespace VELRETRO
 
         private static void splitItem(string org, ArrayList sa, string split)
         {
-            string str1 = "$^+-*/()!";
+            string oper = "$^+-*/()!";
             int startIndex = 0;
             while (true)
             {
                 if (startIndex < org.Length)
                 {
-                    string str2 = read(ref startIndex, org + "!");
-                    if (str2 == "")
+                    string sread = read(ref startIndex, org + "!");
+                    if (sread == "")
                         break;
-                    if (str1.IndexOf(str2) != -1)
+                    if (oper.IndexOf(sread) != -1)
                         continue;
-                    if (str2.IndexOf(split) == 0)
+                    if (sread.IndexOf(split) == 0)
                     {
-                        string str3 = str2.Substring(split.Length);
-                        if (!sa.Contains(str3))
-                            sa.Add(str3);
+                        string item = sread.Substring(split.Length);
+                        if (!sa.Contains(item))
+                            sa.Add(item);
                     }
                 }
                 else
@@ -114,7 +114,7 @@ namespace VELRETRO
         {
             ArrayList zql = new ArrayList();
             string strTable = Global.str_ys_yszb;
-            string str1 = Global.str_ys_zrzx;
+            string strTableZRZX = Global.str_ys_zrzx;
             string strSql;
             //按第一个函数主体 KS函数
             Global.GetFormulaPart(sf, "/K", "/", zql);
@@ -138,22 +138,22 @@ namespace VELRETRO
                     {
                         strSql = " delete from " + ks;
                         Global.ExecuteSQL(strSql);
-                        strSql = " insert into " + ks + " select bm from " + str1;
+                        strSql = " insert into " + ks + " select bm from " + strTableZRZX;
                         Global.ExecuteSQL(strSql);
                         continue;
                     }
                     if (item.Contains("/L") == true)
                     {
-                        string str4 = "";
-                        string str5 = "";
-                        Global.GetLV(item, ref str4, ref str5);
-                        if (str5 == "")
+                        string lv = "";
+                        string vt = "";
+                        Global.GetLV(item, ref lv, ref vt);
+                        if (vt == "")
                         {
                             return "1=2";
                         }
-                        string str7 = Global.GetSubSql("责任中心", str4, str5, "");
-                        strSql = " select bm from " + str1 + " where " + str7;
-                        if (string.Equals(str7.Trim(), "(1=1"))
+                        string strWhere = Global.GetSubSql("责任中心", lv, vt, "");
+                        strSql = " select bm from " + strTableZRZX + " where " + strWhere;
+                        if (string.Equals(strWhere.Trim(), "(1=1"))
                         {
                             return "1=2";
                         }
@@ -161,8 +161,8 @@ namespace VELRETRO
                         Global.ExecuteSQL(" insert into " + ks + " " + strSql + " ");
                         continue;
                     }
-                    int num2 = item.IndexOf("tb_");
-                    if (num2 != -1)
+                    int tbIndex = item.IndexOf("tb_");
+                    if (tbIndex != -1)
                     {
 
                         ks = item;
@@ -170,15 +170,15 @@ namespace VELRETRO
                     }
                     else
                     {
-                        foreach (string str6 in item.Split(new char[]{ ',' }))
+                        foreach (string part in item.Split(new char[]{ ',' }))
                         {
-                            if (str6.Trim() == "")
+                            if (part.Trim() == "")
                             {
                                 continue;
                             }
                             else
                             {
-                                string zrzx = str6.Trim();
+                                string zrzx = part.Trim();
                                 if (bSetRelated)
                                 {
                                     if (zrzx[0] == '^')
@@ -191,7 +191,7 @@ namespace VELRETRO
                                 else
                                 {
                                     //这个函数是用来看这个类型的 父子关系从表 在这个父子关系从表里面推出其子表的
-                                    string subzrzx = Global.GetSubZRZX(zrzx, str1);
+                                    string subzrzx = Global.GetSubZRZX(zrzx, strTableZRZX);
                                     ArrayList sazrzx = new ArrayList();
                                     Global.FillArrayList1(sazrzx, " select zrzx from " + subzrzx);
                                     foreach (string subsqzrzx in sazrzx)
@@ -229,30 +229,30 @@ namespace VELRETRO
                     }
                     if (zql[index].ToString().Trim().IndexOf("/L") != -1)
                     {
-                        string str4 = "";
-                        string str5 = "";
-                        Global.GetLV(zql[index].ToString().Trim(), ref str4, ref str5);
-                        if (str5 == "")
+                        string lv = "";
+                        string vt = "";
+                        Global.GetLV(zql[index].ToString().Trim(), ref lv, ref vt);
+                        if (vt == "")
                         {
                             return "1=2";
                         }
-                        string str7 = Global.GetSubSql("责任个人", str4, str5, "");
-                        if (str7.Trim() == "(1=1")
+                        string strWhere = Global.GetSubSql("责任个人", lv, vt, "");
+                        if (strWhere.Trim() == "(1=1")
                         {
                             return "1=2";
                         }
-                        strSql = " delete from " + ry + " where zrzx+' '+rygh in (select zrzx+' '+gh from " + Global.str_t_khry + " where " + str7 + " )";
+                        strSql = " delete from " + ry + " where zrzx+' '+rygh in (select zrzx+' '+gh from " + Global.str_t_khry + " where " + strWhere + " )";
                         Global.ExecuteSQL(strSql);
-                        strSql = " insert into " + ry + " select zrzx,gh from " + Global.str_t_khry + " where " + str7;
+                        strSql = " insert into " + ry + " select zrzx,gh from " + Global.str_t_khry + " where " + strWhere;
                         Global.ExecuteSQL(strSql);
                         continue;
                     }
-                    foreach (string str6 in zql[index].ToString().Trim().Split(new char[]
+                    foreach (string part in zql[index].ToString().Trim().Split(new char[]
                     {
                         ','
                     }))
                     {
-                        string gh = str6.Trim();
+                        string gh = part.Trim();
                         if (!(gh == ""))
                         {
                             strSql = " delete from " + ry + " where rygh ='" + EscapeSqlText(gh) + "'";
@@ -279,26 +279,26 @@ namespace VELRETRO
                 {
                     if (zql[index].ToString().Trim().IndexOf("/L") != -1)
                     {
-                        string str4 = "";
-                        string str5 = "";
-                        Global.GetLV(zql[index].ToString().Trim(), ref str4, ref str5);
-                        if (str5 == "")
+                        string lv = "";
+                        string vt = "";
+                        Global.GetLV(zql[index].ToString().Trim(), ref lv, ref vt);
+                        if (vt == "")
                         {
                             return "1=2";
                         }
-                        string str7 = Global.GetSubSql("考核项目", str4, str5, "");
-                        if (str7.Trim() == "(1=1")
+                        string strWhere = Global.GetSubSql("考核项目", lv, vt, "");
+                        if (strWhere.Trim() == "(1=1")
                         {
                             return "1=2";
                         }
-                        strSql = " select bm from " + strTable + " where " + str7;
+                        strSql = " select bm from " + strTable + " where " + strWhere;
                         Global.ExecuteSQL(" delete from " + tbxm + " where xmbm in (" + strSql + ") ");
                         Global.ExecuteSQL(" insert into " + tbxm + " " + strSql + " ");
                         continue;
                     }
-                    foreach (string str6 in zql[index].ToString().Trim().Split(new char[]{ ',' }))
+                    foreach (string part in zql[index].ToString().Trim().Split(new char[]{ ',' }))
                     {
-                        string xmbm = str6.Trim();
+                        string xmbm = part.Trim();
                         if (xmbm == "")
                         {
                             continue;
@@ -587,13 +587,13 @@ namespace VELRETRO
                 string strSql = " create table " + stemp + " (zrzx varchar(50)";
                 for (int index = 0; index < sa.Count; ++index)
                     strSql = strSql + ",x" + sa[index] + " float default 0 ";
-                string str1 = strSql + ")";
-                Global.ExecuteSQL(str1);
-                string str2 = " insert into " + stemp + " select zrzx ";//bm is zrzx
+                string strCreate = strSql + ")";
+                Global.ExecuteSQL(strCreate);
+                string strInsert = " insert into " + stemp + " select zrzx ";//bm is zrzx
                 for (int index = 0; index < sa.Count; ++index)
-                    str2 = str2 + ", case when  xmbm ='" + EscapeSqlText(sa[index].ToString()) + "' then  sj  else 0  end ";
-                string str3 = str2 + " from " + ClassYYBB.stb_ks;
-                Global.ExecuteSQL(str3);
+                    strInsert = strInsert + ", case when  xmbm ='" + EscapeSqlText(sa[index].ToString()) + "' then  sj  else 0  end ";
+                string strInsertFrom = strInsert + " from " + ClassYYBB.stb_ks;
+                Global.ExecuteSQL(strInsertFrom);
                 by = by.Replace("\\x", "x");
                 string strSql1 = " select sum(" + by + ") from " + stemp;
                 double totalsum = Global.GetSingValueDouble(strSql1);
@@ -624,32 +624,32 @@ namespace VELRETRO
                 string strSql = " create table " + stemp + " (zrzx varchar(50),rygh varchar(50) ";
                 for (int index = 0; index < sa.Count; ++index)
                     strSql = strSql + ",x" + sa[index] + " float default 0 ";
-                string str1 = strSql + ")";
-                Global.ExecuteSQL(str1);
-                string str2 = " insert into " + stemp + " select zrzx,rygh ";
+                string strCreate = strSql + ")";
+                Global.ExecuteSQL(strCreate);
+                string strInsert = " insert into " + stemp + " select zrzx,rygh ";
                 for (int index = 0; index < sa.Count; ++index)
-                    str2 = str2 + ", case when  xmbm ='" + EscapeSqlText(sa[index].ToString()) + "' then  sj  else 0  end ";
-                string str3 = str2 + " from " + ClassYYBB.stb_ks;
-                Global.ExecuteSQL(str3);
+                    strInsert = strInsert + ", case when  xmbm ='" + EscapeSqlText(sa[index].ToString()) + "' then  sj  else 0  end ";
+                string strInsertFrom = strInsert + " from " + ClassYYBB.stb_ks;
+                Global.ExecuteSQL(strInsertFrom);
                 strSql = "  select zrzx,rygh ";
                 for (int index = 0; index < sa.Count; ++index)
                     strSql = strSql + ", sum(x" + sa[index] + ")+1e-10 x" + sa[index] + "  ";
-                string str4 = strSql + "   into " + stemp + "1 from " + stemp + " group by zrzx,rygh";
-                Global.ExecuteSQL(str4);
+                string strSumInto = strSql + "   into " + stemp + "1 from " + stemp + " group by zrzx,rygh";
+                Global.ExecuteSQL(strSumInto);
                 stemp = stemp + "1";
                 by = by.Replace("\\x", "x");
                 string[] src = ry.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 string subjbh = Global.GetSXItem_reverse("责任个人", typefp);
-                string str5 = " 1=2 ";
+                string strWhere = " 1=2 ";
                 for (int index = 0; index < src.GetLength(0); ++index)
                 {
-                    string str6 = Global.GetSingValue(" select mc from " + Global.str_t_sxdy + " where dxlx='员工角色' and sxlx='" + EscapeSqlText(subjbh) + "' and dm='" + EscapeSqlText(src[index].Trim()) + "'");
-                    str5 = str5 + " or " + typefp + "='" + EscapeSqlText(str6) + "'";
+                    string roleName = Global.GetSingValue(" select mc from " + Global.str_t_sxdy + " where dxlx='员工角色' and sxlx='" + EscapeSqlText(subjbh) + "' and dm='" + EscapeSqlText(src[index].Trim()) + "'");
+                    strWhere = strWhere + " or " + typefp + "='" + EscapeSqlText(roleName) + "'";
                 }
                 if (src.GetLength(0) == 0)
-                    str5 = "1=1";
+                    strWhere = "1=1";
                 string strSql1 = " select sum(" + by + ") from " + stemp + " where zrzx+' '+rygh in ( select zrzx+' '+gh from " +
-                    ClassYYBB.m_strKHRY + " where " + str5 + ")";
+                    ClassYYBB.m_strKHRY + " where " + strWhere + ")";
                 double totalsum = Global.GetSingValueDouble(strSql1);
                 if (Math.Abs(totalsum) <= 1E-05)
                 {
@@ -659,7 +659,7 @@ namespace VELRETRO
                 {
                     string strSql2 = " insert into " + stb + " select zrzx,rygh,sum(" +
                         by + ")/(" + (totalsum).ToString() + ") from " + stemp + " where zrzx+' '+rygh in ( select zrzx+' '+gh from " +
-                        ClassYYBB.m_strKHRY + " where " + str5 + ")    group by zrzx,rygh  ";
+                        ClassYYBB.m_strKHRY + " where " + strWhere + ")    group by zrzx,rygh  ";
                     Global.ExecuteSQL(strSql2);
                 }
             }
@@ -679,13 +679,13 @@ namespace VELRETRO
                 string strSql = " create table " + stemp + " (zrzx varchar(50)";
                 for (int index = 0; index < sa.Count; ++index)
                     strSql = strSql + ",x" + sa[index] + " float default 0 ";
-                string str1 = strSql + ")";
-                Global.ExecuteSQL(str1);
-                string str2 = " insert into " + stemp + " select zrzx ";
+                string strCreate = strSql + ")";
+                Global.ExecuteSQL(strCreate);
+                string strInsert = " insert into " + stemp + " select zrzx ";
                 for (int index = 0; index < sa.Count; ++index)
-                    str2 = str2 + ", case when  xmbm ='" + EscapeSqlText(sa[index].ToString()) + "' then  sj  else 0  end ";
-                string str3 = str2 + " from " + ClassYYBB.stb_ks;
-                Global.ExecuteSQL(str3);
+                    strInsert = strInsert + ", case when  xmbm ='" + EscapeSqlText(sa[index].ToString()) + "' then  sj  else 0  end ";
+                string strInsertFrom = strInsert + " from " + ClassYYBB.stb_ks;
+                Global.ExecuteSQL(strInsertFrom);
                 by = by.Replace("\\x", "x");
                 string strSql1 = " select sum(" + by + ") from " + stemp + " where zrzx in " +
                     "( select bm from " + ClassYYBB.m_strKHDY + " where " + typefp + "='" + EscapeSqlText(kslx) + "') ";
@@ -745,8 +745,8 @@ namespace VELRETRO
                 string nameFromText = Global.GetNameFromText(sxm);
                 foreach (string kjq in sakjq)
                 {
-                    string str2 = "tb" + Global.m_strZT + kjq + "_data";
-                    strSql = "insert into " + stemp + " select unitno,sum(cast(data as float)) data " + sz + " from " + str2 + " where reportno='" + EscapeSqlText(codeFromText) + "' and replace(col,'$','')+row='" + EscapeSqlText(nameFromText) + "' and unitno in ( select unitno from " + tbzrzx + ") group by unitno "
+                    string tbData = "tb" + Global.m_strZT + kjq + "_data";
+                    strSql = "insert into " + stemp + " select unitno,sum(cast(data as float)) data " + sz + " from " + tbData + " where reportno='" + EscapeSqlText(codeFromText) + "' and replace(col,'$','')+row='" + EscapeSqlText(nameFromText) + "' and unitno in ( select unitno from " + tbzrzx + ") group by unitno "
                         + sz;
                     Global.ExecuteSQL(strSql);
                 }
@@ -780,8 +780,8 @@ namespace VELRETRO
                 string nameFromText = Global.GetNameFromText(sxm);
                 foreach (string kjq in sakjq)
                 {
-                    string str2 = "tb" + Global.m_strZT + kjq + "_data";
-                    strSql = "insert into " + stemp + " select unitno,sum(cast(data as float)) data " + sz + " from " + str2 + " where reportno='" + EscapeSqlText(codeFromText) + "' and replace(col,'$','')+row='" + EscapeSqlText(nameFromText) + "' and unitno in ( select unitno from " + tbzrzx + ") group by unitno " + sz;
+                    string tbData = "tb" + Global.m_strZT + kjq + "_data";
+                    strSql = "insert into " + stemp + " select unitno,sum(cast(data as float)) data " + sz + " from " + tbData + " where reportno='" + EscapeSqlText(codeFromText) + "' and replace(col,'$','')+row='" + EscapeSqlText(nameFromText) + "' and unitno in ( select unitno from " + tbzrzx + ") group by unitno " + sz;
                     Global.ExecuteSQL(strSql);
                 }
                 strSql = " select zrzx,sum(sj) sj into " + stemp + "1 from " + stemp + " group by zrzx ";
