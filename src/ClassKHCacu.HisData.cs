@@ -30,7 +30,7 @@ namespace VELRETRO
             }
             else if (gs.IndexOf("/YPKJ") != -1)
             {
-                temptablename = m_str_tbKJ;
+                temptablename = m_str_tbYPKJ;
                 srctablename = "InsMedCountInterFace";
             }
             else if (gs.IndexOf("/YPEX") != -1)

@@ -34,7 +34,7 @@ namespace VELRETRO
            }
            else if (gs.IndexOf("/YPKJ") != -1)
            {
-               stb = m_str_tbKJ;
+               stb = m_str_tbYPKJ;
                sHISEXtb = "InsMedCountInterFace"; //药品有科室
            }
            else

@@ -30,7 +30,7 @@ namespace VELRETRO
 			}
 			else if(gs.IndexOf("/YPKJ")!=-1)
 			{
-				target=m_str_tbKJ;
+				target=m_str_tbYPKJ;
 				source="InsMedCountInterFace";
 			}
 			else if(gs.IndexOf("/YPEX")!=-1)
@@ -75,8 +75,7 @@ namespace VELRETRO
 				return false;
 
 			// Each target table is built once and remembered in saTemptableCreated, so a later
-			// call for the same target returns true without reloading. /KJ and /YPKJ both write to
-			// m_str_tbKJ, so whichever of them runs first is the one that fills that table.
+			// call for the same target returns true without reloading.
 			if(saTemptableCreated.Contains(target))
 				return true;
 			

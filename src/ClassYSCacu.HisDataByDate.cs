@@ -31,7 +31,7 @@ namespace VELRETRO
             }
             else if (gs.IndexOf("/YPKJ") != -1)
             {
-                str_tb = m_str_tbKJ;
+                str_tb = m_str_tbYPKJ;
                 str_tbhis = "InsMedCountInterFace";
             }
             else if (gs.IndexOf("/YPEX") != -1)

@@ -42,7 +42,7 @@ namespace VELRETRO
                 else
                     if (gs.IndexOf("/YPKJ") != -1)
                     {
-                        BBLX = m_str_tbKJ;
+                        BBLX = m_str_tbYPKJ;
                         HISTable = "InsMedCountInterFace";
 
                     }

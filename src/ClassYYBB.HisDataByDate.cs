@@ -33,7 +33,7 @@ namespace VELRETRO
 			}
 			else if( gs.IndexOf("/YPKJ") != -1) 
 			{
-				m_str_tb = m_str_tbKJ;
+				m_str_tb = m_str_tbYPKJ;
 				m_str_tbname = "InsMedCountInterFace";
 			}
 			else if( gs.IndexOf("/YPEX") != -1) 
