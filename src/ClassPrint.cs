@@ -734,14 +734,16 @@ namespace VELRETRO
             currentPageNumber = 1;
             RefreshSize(prntDoc.DefaultPageSettings.Bounds);
             prntDoc.BeginPrint += new PrintEventHandler(printDocument_BeginPrint);
-            // Header height is the lowest bottom of any header cell or line. The footer height is
-            // worked out the same way.
+            // Header height is the lowest bottom of any header cell or line. The footer's height
+            // runs from its top to its lowest bottom, as it is drawn at the foot of each page.
             string strSql = " select max(b) from " + m_tbcell + " where celltype=1"; h_title = Global.GetSingValueDouble(strSql, m_conn);
             strSql = " select max(b) from " + m_tbline + " where linetype=1";
             h_title = Math.Max(Global.GetSingValueDouble(strSql, m_conn),h_title);
             strSql = " select max(b) from " + m_tbcell + " where celltype=2"; h_end = Global.GetSingValueDouble(strSql, m_conn);
             strSql = " select max(b) from " + m_tbline + " where linetype=2";
             h_end = Math.Max(h_end, Global.GetSingValueDouble(strSql, m_conn));
+            strSql = " select min(t) from " + m_tbcell + " where celltype=2"; t_end = Global.GetSingValueDouble(strSql, m_conn);
+            h_end -= t_end;
         }
 
         /// <summary>
@@ -781,7 +783,7 @@ namespace VELRETRO
             currentPageNumber = 1;
             RefreshSize(prntDoc.DefaultPageSettings.Bounds);
             prntDoc.BeginPrint += new PrintEventHandler(printDocument_BeginPrint);
-            h_title = 0; h_end = 0;
+            h_title = 0; h_end = 0; t_end = 1E10;
             foreach (DictionaryEntry var_t in m_saCell1)
             {
                 print_Cell var_cell = (print_Cell)var_t.Value;
@@ -791,6 +793,7 @@ namespace VELRETRO
             {
                 print_Cell var_cell = (print_Cell)var_t.Value;
                 h_end = Math.Max(h_end, var_cell.b);
+                t_end = Math.Min(t_end, var_cell.t);
             }
             foreach (DictionaryEntry var_t in m_saLine1)
             {
@@ -802,6 +805,7 @@ namespace VELRETRO
                 print_Line var_cell = (print_Line)var_t.Value;
                 h_end = Math.Max(h_end, var_cell.b);
             }
+            if (h_end > 0) h_end -= t_end;
             // With no footer, a 5-unit gap is still kept at the foot of each page.
             if (h_end == 0) h_end = 5f;
         }
@@ -853,6 +857,7 @@ namespace VELRETRO
         double m_bottomEnd = 0;
         double h_title = 0;
         double h_end = 0;
+        double t_end = 0;
 
 
         private void PrintEachCell(OleDbDataReader myReader, PrintPageEventArgs e, double topstart, double bottomend
@@ -861,10 +866,12 @@ namespace VELRETRO
             // Body items on pages after the first are shifted so that the topmost body row in the
             // window lands right under the repeated header. Example: h_title 120, first body top
             // 940 gives a shift of -820, so 940 prints at 120. Page 1 keeps sheet positions
-            // because the header is already above the body there.
+            // because the header is already above the body there. Footer items move to the foot
+            // of the page, below the body window.
             float fAddedT = 0;
             if (type == 0
                 && currentPageNumber > 1) fAddedT = (float)(h_title - fMainAdd_cell);
+            else if (type == 2) fAddedT = (float)(e.MarginBounds.Height - h_end - t_end);
             
             // Stored coordinates are relative to the sheet origin. The page margins are added here
             // because drawing uses page coordinates.
@@ -941,6 +948,7 @@ namespace VELRETRO
             float fAddedT = 0;
             if (type == 0
                 && currentPageNumber > 1) fAddedT = (float)(h_title - fMainAdd_cell);
+            else if (type == 2) fAddedT = (float)(e.MarginBounds.Height - h_end - t_end);
 
             float right = cell.r + m_iLeft;
             float top = cell.t + m_iTop + fAddedT;
@@ -1009,6 +1017,7 @@ namespace VELRETRO
             float fAddedT = 0;
             if (type == 0
                 && currentPageNumber > 1) fAddedT = (float)(h_title - fMainAdd_cell);
+            else if (type == 2) fAddedT = (float)(e.MarginBounds.Height - h_end - t_end);
             float right = (float)Global.GetRecorderDouble(myReader, 1) + m_iLeft;
             float top = (float)Global.GetRecorderDouble(myReader, 2) + m_iTop + fAddedT;
             float left = (float)Global.GetRecorderDouble(myReader, 3) + m_iLeft;
@@ -1033,6 +1042,7 @@ namespace VELRETRO
             float fAddedT = 0;
             if (type == 0
                 && currentPageNumber > 1) fAddedT = (float)(h_title - fMainAdd_cell);
+            else if (type == 2) fAddedT = (float)(e.MarginBounds.Height - h_end - t_end);
             float right = line.r + m_iLeft;
             float top = line.t + m_iTop + fAddedT;
             float left = line.l + m_iLeft;

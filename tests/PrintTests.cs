@@ -10,7 +10,7 @@ namespace VELRETRO.Tests
 {
     public class PrintTests
     {
-        /// <summary>A merged title over A1:C1, then 100 bordered body rows.</summary>
+        /// <summary>A merged title over A1:C1, then 100 bordered body rows, and a footer below them in A103.</summary>
         static Worksheet Report()
         {
             Worksheet sheet = new SpreadsheetClass().ActiveSheet;
@@ -22,6 +22,7 @@ namespace VELRETRO.Tests
                 Global.SetRangeText(sheet, "B" + row, row * 10);
             }
             sheet.get_Range("A2", "C101").Borders.LineStyle = XlLineStyle.xlContinuous;
+            Global.SetRangeText(sheet, "A103", "制表人");
             return sheet;
         }
 
@@ -47,7 +48,7 @@ namespace VELRETRO.Tests
         {
             Database.WithPeriodTables("vt_print");
             OleDbConnection conn = Global.ConnectDB();
-            Global.ExecuteSQL("insert into " + Global.str_t_BGPageSet + " values('R1','收入',1,0,0,0,0,0,100,'A1:C1',9,0,'')");
+            Global.ExecuteSQL("insert into " + Global.str_t_BGPageSet + " values('R1','收入',1,0,0,0,0,0,100,'A1:C1',9,0,'A103')");
             Worksheet sheet = Report();
             string cell = Global.GetTempTableName(), line = Global.GetTempTableName();
 
