@@ -270,10 +270,12 @@ namespace VELRETRO
                     {
                         // The leading 1<>1 lets every term start with "or". An empty value list
                         // therefore matches nothing, and each term is a substring LIKE on hsfl.
-                        s = " ( 1<>1  ";
+                        // A negated condition puts its not before the whole group, as the IN
+                        // lists above do, so it excludes every listed value.
+                        s = " " + not + " ( 1<>1  ";
 
                         for (int i = 0; i < s2.GetLength(0); i++)
-                            s = s + " or hsfl  " + not + " like '%" + EscapeSqlValue(s2[i].Trim()) + "%'";
+                            s = s + " or hsfl like '%" + EscapeSqlValue(s2[i].Trim()) + "%'";
 
                         s = s + ")";
                     }
@@ -289,9 +291,9 @@ namespace VELRETRO
                     }
                     else if (l == "核算分类")
                     {
-                        s = " ( 1<>1  ";
+                        s = " " + not + " ( 1<>1  ";
                         for (int i = 0; i < s2.GetLength(0); i++)
-                            s = s + " or hsfl  "+not+" like '%" + EscapeSqlValue(s2[i].Trim()) + "%'";
+                            s = s + " or hsfl like '%" + EscapeSqlValue(s2[i].Trim()) + "%'";
                         s = s + ")";
                     }
                     break;
@@ -487,7 +489,7 @@ namespace VELRETRO
                 p_strConnString = o2s(GetProfileValue("数据库登录", "用户名", m_strUser));
                 m_strUser = p_strConnString;
 
-                p_strConnString = o2s(GetProfileValue("数据库登录", "口令", m_strUser));
+                p_strConnString = o2s(GetProfileValue("数据库登录", "口令", m_strPWD));
                 m_strPWD = p_strConnString;
 
                 if (type == SQLSVR)
@@ -587,8 +589,9 @@ namespace VELRETRO
                     hklm.Close();
 
                     // The local form falls back to the current main connection string when the
-                    // registry holds none.
-                    if (s == null) s = strConnString;
+                    // registry holds none. That string starts with its provider, so its fields are
+                    // found by name.
+                    if (s == null) return GetConnStrElement_(strConnString, element);
                 }
                 else
                 {
@@ -598,6 +601,8 @@ namespace VELRETRO
                         Microsoft.Win32.RegistryKey hklm = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Talretix\XGGetHisData\StoreConnectionString");
                         s = (string)hklm.GetValue("HisConnStr");
                         hklm.Close();
+                        // With no HIS setting at all, every field is empty.
+                        if (s == null) return "";
                     }
                 }
 

@@ -82,8 +82,8 @@ namespace VELRETRO.Tests
                 "insert into tb01202403_rydy (gh, xm, zrzx, nbbm, jssx) values('002', '李医生', '外科', 'R002', '0')",
                 "insert into tb01202403_ryjsbmdz values('D01', '001')",
                 "insert into tb01202403_ryjsbmdz values('D02', '002')",
-                "insert into tb01202403_zcxm (dm, mc, tjfl) values('Z01', '人员经费', '人员经费')",
-                "insert into tb01202403_zcxm (dm, mc, tjfl) values('Z02', '卫生材料费', '卫生材料费')",
+                "insert into tb01202403_zcxm (dm, mc, tjfl, hsfl) values('Z01', '人员经费', '人员经费', '人员类')",
+                "insert into tb01202403_zcxm (dm, mc, tjfl, hsfl) values('Z02', '卫生材料费', '卫生材料费', '材料类')",
                 "insert into tb01202403_sxdy values('F01', '人员经费', '支出项目', '费用要素')",
                 "insert into tb01202403_sxdy values('F02', '卫生材料费', '支出项目', '费用要素')",
                 "insert into tb01202403_zc_r (xmbm, xmlx, zrzx, rygh, datetime, bgly, sj) values('Z01', '支出', '0101', '', '202403', 'ZC', 1000)",
@@ -92,6 +92,7 @@ namespace VELRETRO.Tests
                 "insert into tb01202403_xmcb_gs values('1', 1, '/KD0;/K/L业务分类/V门诊={/ZH}*0.6')",
                 "insert into tb01202403_xmcb_gs values('1', 2, '/KD0={/ZH}*0.2')",
                 "insert into tb01202403_xmcb_gs values('1', 3, '/KD0;/K/L业务分类/V门诊={/K0201/ZH}*0.1')",
+                "insert into tb01202403_xmcb_gs values('1', 4, '/KD0={/Z/E/L核算分类/V人员类,材料类}*0.5')",
                 "insert into vt_xmcb_his.his_srxm values('1001', '普通门诊诊查费', '1', '', 'X001')",
                 "insert into vt_xmcb_his.his_srxm values('1002', '血常规', '1', '', 'X002')",
                 "insert into vt_xmcb_his.InsIncomeInterFace_Doc values('20240305', '0', '1', '', 'X001', '1001', 'H11', 'D01', '', 3, 300)",
@@ -106,14 +107,18 @@ namespace VELRETRO.Tests
             Application.DoEvents();
             Assert.EndsWith("错误:不能连接到HIS中间库", Global.formProgress.textBox.Text.TrimEnd());
             Assert.Equal("0", Global.GetSingValue("select count(*) from tb01202403_xmcb_sr"));
+            Assert.Equal("", Global.GetConnStrElement("his", "ser"));
             Sql("insert into tbyyjbxx_zt (zt, mc, sj) values('01', 'HIS服务器', '" + his + "')");
+            // the HIS server links back to this one by the program's own login
+            Assert.Equal("127.0.0.1", Global.GetConnStrElement("local", "ser"));
 
             Run(form.barButtonItemXMCB);
 
             Assert.Equal("X001|0101|3|300;X001|0201|2|200;X002|0101|1|100",
                 Rows("select srxm, zrzx, sl, je from tb01202403_xmcb_sr where srlx='1' order by srxm, zrzx"));
             // 60 % of the outpatient department's cost, then 20 % of every department's, each by its items' income;
-            // then 10 % of 外科's by the outpatient department's income alone
+            // then 10 % of 外科's by the outpatient department's income alone; a line for every item but those of both
+            // accounting classes takes none
             Assert.Equal("X001|门诊|600;X001|住院|137.5;X002|门诊|200;X002|住院|12.5",
                 Rows("select srxm, mzsx, cb from tb01202403_xmcb_fyys where fyys='F01' order by srxm, mzsx desc"));
             Assert.Equal("0", Global.GetSingValue("select count(*) from tb01202403_xmcb_fyys where fyys<>'F01'"));

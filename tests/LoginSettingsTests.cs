@@ -69,5 +69,15 @@ namespace VELRETRO.Tests
             Assert.Equal("vt_login", Global.m_strDataBase);
             Assert.Equal("01", Global.m_strZT);
         }
+
+        [Fact]
+        public void AProfileWithoutAPasswordKeepsTheSessionsPassword()
+        {
+            Database.Login("vt_login");
+            Global.SetProfileValue("数据库登录", "用户名", "sa");
+            Microsoft.Win32.Registry.CurrentUser.OpenSubKey("syvenex\\数据库登录", true).DeleteValue("口令");
+            Global.GetConnStringFromReg();
+            Assert.EndsWith(";User ID=sa;Password=postgres", Global.strConnString);
+        }
     }
 }
