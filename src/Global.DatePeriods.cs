@@ -268,7 +268,7 @@ namespace VELRETRO
 			if(sel.IndexOf("月") != -1)
 				ret = sel.Substring(0,4)+sel.Substring(5,2);
 			else if(sel.IndexOf("季度")!=-1)
-				ret = sel.Substring(0,4)+sel.Substring(6,1);
+				ret = sel.Substring(0,4)+sel.Substring(5,1);
 
 			else
 			//年度
