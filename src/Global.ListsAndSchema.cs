@@ -671,8 +671,8 @@ namespace VELRETRO
 			reader.Close();
 			
 			// The version written back is the last block version found in the file, and only if it
-			// is newer.
-			if(float.Parse(sVersion) - float.Parse(m_strVer) > 0.000001)
+			// is newer and a command ran; with no unit tables yet the blocks stay due.
+			if(bCommand && float.Parse(sVersion) - float.Parse(m_strVer) > 0.000001)
 				m_strVer = sVersion;
 
 			formProgress.Close();

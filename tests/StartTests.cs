@@ -47,7 +47,13 @@ namespace VELRETRO.Tests
         [Fact]
         public void UpdateDateBaseRunsTheNewerBlocksForEachPeriod()
         {
-            Database.WithPeriodTables("vt_update");
+            // before any period's tables exist the blocks have nothing to update, and they stay due
+            FormMain form = Database.Started("vt_update");
+            Global.UpdateDateBase();
+            Assert.Equal("1.0", Global.GetSingValue("select sj from tbyyjbxx where mc='版本号'"));
+
+            form.barButtonItemCreateZT.PerformClick();
+            Global.formProgress.m_thread.Join();
             Global.ExecuteSQL("insert into " + Global.str_t_zrzx + " (bm, mc) values('0101', '内科门诊')");
 
             Global.UpdateDateBase();
