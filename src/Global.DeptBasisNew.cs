@@ -162,8 +162,9 @@ namespace VELRETRO
                 else
                 {
                     // tj is expected to be a ';'-terminated list, so the last character is dropped
-                    // before splitting. For example, "A;B;" gives the codes A and B.
-                    string[] arr_xm = tj.Substring(0, tj.Length - 1).Split(new char[] { ';' });
+                    // before splitting. For example, "A;B;" gives the codes A and B; an empty tj
+                    // gives no code.
+                    string[] arr_xm = (tj.Length > 0 ? tj.Substring(0, tj.Length - 1) : tj).Split(new char[] { ';' });
                     string str_in = " (";
                     for (int i = 0; i < arr_xm.Length; i++)
                         str_in = str_in + "'" + EscapeSqlLiteral(arr_xm[i]) + "',";

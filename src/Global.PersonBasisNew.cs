@@ -97,9 +97,9 @@ namespace VELRETRO
 					else
 					{
 						// tj is taken as a ';'-separated item list ending in one trailing
-						// character that is cut off, e.g. "A;B;" gives 'A','B'. An empty tj makes
-						// Substring throw.
-						string t1 = tj.Substring (0, tj.Length-1);
+						// character that is cut off, e.g. "A;B;" gives 'A','B'. An empty tj gives
+						// no item.
+						string t1 = tj.Length > 0 ? tj.Substring (0, tj.Length-1) : tj;
 						string[] tjItem = t1.Split(';');
 						string tt = " (" ;
 						for ( int i = 0; i < tjItem.Length; i++ )
@@ -152,7 +152,7 @@ namespace VELRETRO
 					}
 					else
 					{
-						string t1 = tj.Substring (0, tj.Length-1);
+						string t1 = tj.Length > 0 ? tj.Substring (0, tj.Length-1) : tj;
 						string[] tjItem = t1.Split(';');
 						string tt = " (" ;
 						for ( int i = 0; i < tjItem.Length; i++ )

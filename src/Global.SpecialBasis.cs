@@ -219,8 +219,8 @@ namespace VELRETRO
 
                     // Otherwise tj is a ';'-separated item list whose last character is dropped
                     // before splitting; e.g. "A;B;" gives A and B. The appended '' entry keeps the
-                    // IN list valid even if the list is empty, and an empty tj throws here.
-                    string[] arrCbfl = strTj.Substring(0, strTj.Length - 1).Split(';');
+                    // IN list valid even if the list is empty, as with an empty tj.
+                    string[] arrCbfl = (strTj.Length > 0 ? strTj.Substring(0, strTj.Length - 1) : strTj).Split(';');
 
                     string inset = " (";
 
@@ -486,7 +486,7 @@ namespace VELRETRO
                     else
                     {
 
-                        string[] arrCbfl = strTj.Substring(0, strTj.Length - 1).Split(';');
+                        string[] arrCbfl = (strTj.Length > 0 ? strTj.Substring(0, strTj.Length - 1) : strTj).Split(';');
 
                         string inset = " (";
 
@@ -539,7 +539,7 @@ namespace VELRETRO
 
                         // Item-list branch as above: trailing character dropped, ';'-split, ''
                         // entry keeps the IN list valid.
-                        string[] arrCbfl = strTj.Substring(0, strTj.Length - 1).Split(';');
+                        string[] arrCbfl = (strTj.Length > 0 ? strTj.Substring(0, strTj.Length - 1) : strTj).Split(';');
 
                         string inset = " (";
 

@@ -292,6 +292,8 @@ namespace VELRETRO.Tests
             Sql("insert into " + t + "_sxdy (dxlx, sxlx, dm, mc) values('员工角色', '成本分类', '01', '医生')");
             Sql("update " + t + "_rydy set cbfl='医生'");
             Sql("insert into " + t + "_ftyj (bm, mc, lx, sjly, ryfl, tj) values('YJ6', '净收入', '科室分配依据', '按收入分配', '01', '参与分配的净收入')");
+            // an income basis whose condition is not filled in yet, used by no scheme
+            Sql("insert into " + t + "_ftyj (bm, mc, lx, sjly, ryfl, tj) values('YJ7', '项目收入', '科室分配依据', '按收入分配', '01', '')");
             Sql("insert into " + t + "_fpyjbl (zc_bh, zc_lx, fpfw, xm_bm, zrzx_bm, fpyj_bm, bl) values('F2', '辅助', '科室', '0201', '##', 'YJ6', 100)");
             foreach (string ks in new[] { "0101", "0102" })
                 Sql("insert into " + t + "_fpyjbl (zc_bh, zc_lx, fpfw, xm_bm, zrzx_bm, fpyj_bm, bl) values('F2', '辅助', '个人', '0201', '" + ks + "', 'YJ2', 100)");
