@@ -122,7 +122,6 @@ namespace VELRETRO
             {
                 strSql = " delete from " + strTable_hssj_k + " where bgly='" + strNo + "' and type='" + m_strType + "'";
             }
-            Global.ExecuteSQL(strSql);
             foreach (BGDYSX m_bgly in m_arrayBGDYSX)
             {
                 int j = m_bgly.DYBH.IndexOf("-");
@@ -178,12 +177,14 @@ namespace VELRETRO
             string strZrzx = "";
             string strXmcode = "";
             double dSum = 0.0;
-            strSql = "";
             if (colZrzx == 0)
             {
                 System.Windows.Forms.MessageBox.Show("没有找到责任中心");
                 return bRes;
             }
+            // The report's earlier rows go only once the sheet can be saved in their place.
+            Global.ExecuteSQL(strSql);
+            strSql = "";
             for (int i = 1; i <= rows; i++)
             {
                 if (!(i-1 < m_listZRZX.Count)) continue;
@@ -253,7 +254,6 @@ namespace VELRETRO
             {
                 strSql = " delete from " + strTable_hssj_r + " where bgly='" + strNo + "'";
             }
-            Global.ExecuteSQL(strSql);
             foreach (BGDYSX m_bgly in m_arrayBGDYSX)
             {
                 int j = m_bgly.DYBH.IndexOf("-");
@@ -321,12 +321,13 @@ namespace VELRETRO
             string code_rydy="";
             string code_zrzx = "";
             string code_xmzb = "";
-            strSql = "";
             if (colRy == 0 || colZrzx==0)
             {
                 System.Windows.Forms.MessageBox.Show("没有找到责任中心或者人员");
                 return bRes;
             }
+            Global.ExecuteSQL(strSql);
+            strSql = "";
             for (int i = 1; i <= rows; i++)
             {
                 if (!(i-1<m_listZRZX.Count)) continue;

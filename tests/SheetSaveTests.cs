@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Windows.Forms;
 using Microsoft.Office.Interop.Owc11;
 using VELRETRO;
 using Xunit;
@@ -44,6 +45,28 @@ namespace VELRETRO.Tests
 
             Assert.True(ClassBBSave.SaveSpreadToTable("20240315", "R1", "收入", "个人", "", Layout("责任中心代码", "人员姓名"), sheet));
             Assert.Equal("4", Global.GetSingValue("select sj from tb01202403_hisdata_r where rygh='007' and zrzx='0101' and xmbm='1002' and rynbbm='Z7'"));
+
+            // a layout without the person column is refused with a message, and the rows saved before stay
+            Timer timer = new Timer { Interval = 200 };
+            timer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f.Modal)
+                    {
+                        f.Close();
+                        return;
+                    }
+            };
+            timer.Start();
+            try
+            {
+                ClassBBSave.SaveSpreadToTable("20240315", "R1", "收入", "个人", "", Layout("责任中心代码"), sheet);
+            }
+            finally
+            {
+                timer.Dispose();
+            }
+            Assert.Equal("2", Global.GetSingValue("select count(*) from tb01202403_hisdata_r where rygh='007'"));
         }
     }
 }
