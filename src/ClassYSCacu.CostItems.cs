@@ -297,7 +297,10 @@ namespace VELRETRO
                 {
                     d2 = Global.s2t(date + "1231");
                 }
-                for (t = d1; t <= d2; t = t.AddMonths(1))
+                // The source months are loaded once per call, by the first rule of this item, so
+                // later rules draw only on the amounts that earlier rules left.
+                bool tbkdLoaded = saTemptableCreated.Contains(tb_tbkd);
+                for (t = d1; t <= d2 && !tbkdLoaded; t = t.AddMonths(1))
                 {
                     yf = t.ToString("yyyyMM");
                     strZB = " 1=1 ";
@@ -312,9 +315,8 @@ namespace VELRETRO
                         continue;
                     }
                     tbkdExists = true;
-                    // saTemptableCreated is shared across calls. Only the first month that reaches
-                    // this point creates the _tbkd table with SELECT INTO; every later one appends
-                    // to it.
+                    // Only the first month that reaches this point creates the _tbkd table with
+                    // SELECT INTO; every later one appends to it.
                     if (!saTemptableCreated.Contains(tb_tbkd))
                     {
                         tbkdExists = false;

@@ -197,7 +197,10 @@ namespace VELRETRO
 				// that one month only.
 				if (date.Length == 4) d2 = Global.s2t( date + "1231" );
 				string yf, tb_hssj_r , tb_hssj_k , tb_sr_r , tb_sr_k , tb_zc_r;
-				for( DateTime t  = d1 ; t <= d2 ; t = t.AddMonths(1) )
+				// The source months are loaded once per call, by the first rule of this item, so
+				// later rules draw only on the amounts that earlier rules left.
+				bool tbkdLoaded = saTemptableCreated.Contains( tb_tbkd );
+				for( DateTime t  = d1 ; t <= d2 && !tbkdLoaded ; t = t.AddMonths(1) )
 				{
 					yf = t.ToString("yyyyMM");
 					string strZB = " 1=1 " ;
@@ -214,7 +217,7 @@ namespace VELRETRO
 					#region 准备数据
 					bool boo2 = true;
 					// tb_tbkd is created with SELECT INTO the first time it is used, and appended
-					// to afterwards. saTemptableCreated remembers this across calls and months.
+					// to for the later months.
 					if ( !saTemptableCreated.Contains( tb_tbkd) )
 					{
 						boo2 = false ;

@@ -152,6 +152,20 @@ namespace VELRETRO.Tests
             Assert.Equal(new[] { "0101", "内科", "30" }, new[] { Cell(form, "A2"), Cell(form, "B2"), Cell(form, "C2") });
             form = Compute(main, true, "Y3  考核查询");
             Assert.Equal(new[] { "日期", "门诊收入", "150", "151" }, new[] { Cell(form, "A1"), Cell(form, "C1"), Cell(form, "C5"), Cell(form, "D5") });
+
+            // Y4's item Y100 collects the period's income (预算经营数据来源 01) by two rules, 外科's, then 内科's
+            Global.ExecuteSQL("insert into tbyyjbxx_zt (zt, mc, sj) values('01', '预算经营数据来源', '01')");
+            Global.ExecuteSQL("insert into " + Global.str_ys_yszb + " (bm, mc, sjlx) values('Y100', '收入', '0')");
+            Global.ExecuteSQL("insert into " + Global.str_t_sr_xm + " (dm, mc) values('S01', '挂号')");
+            Global.ExecuteSQL("insert into tb01202403_hssj_r (xmbm, type, zrzx, rygh, datetime, bgly, sj) values('S01', '收入', '0101', '001', '20240301', 'S1', 100)");
+            Global.ExecuteSQL("insert into tb01202403_hssj_r (xmbm, type, zrzx, rygh, datetime, bgly, sj) values('S01', '收入', '0102', '002', '20240301', 'S1', 40)");
+            Global.ExecuteSQL("insert into " + Global.str_t_xmcb_gs + " values('3', 1, '/XY100;/K0102=')");
+            Global.ExecuteSQL("insert into " + Global.str_t_xmcb_gs + " values('3', 2, '/XY100;/K0101=')");
+            Report(Global.str_ys_bggl, Global.str_ys_tables, Global.str_ys_bgdysx, "Y4", "考核查询", "活动式",
+                new[] { "A1=科室代码", "B1=科室", "C1=收入" }, new[] { "!归集规则" },
+                "1-0 责任中心代码 列 ", "2-0 责任中心名称 列 ", "3-0 项目代码 行 Y100");
+            form = Compute(main, true, "Y4");
+            Assert.Equal(new[] { "0101", "100" }, new[] { Cell(form, "A2"), Cell(form, "C2") });
         }
 
         [Fact]
