@@ -481,10 +481,9 @@ namespace VELRETRO
 
                     if (mgs.IndexOf("$") != -1)
                     {
-                        // The start row comes from the largest column number in the definition
-                        // ranges ("row-col" in DYBH), while the end row comes from the used range.
-                        // The shown code sets the starting row this way and does not check it
-                        // further.
+                        // DYBH is "column-row" (as ClassBBSave reads it), so nEndCol holds the
+                        // largest row number of the definitions and the fill starts after it; the
+                        // end row comes from the used range.
                         for (int i = nEndCol + 1; i < nRowEnd + 1; i++)
                         {
                             string mNum = mgs.Replace("$", i.ToString());
