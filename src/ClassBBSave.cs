@@ -167,6 +167,14 @@ namespace VELRETRO
                     }
                 }
             }
+            // Checked before the data range is taken, which needs the definitions' columns.
+            if (colZrzx == 0)
+            {
+                System.Windows.Forms.MessageBox.Show("没有找到责任中心");
+                return bRes;
+            }
+            // The report's earlier rows go only once the sheet can be saved in their place.
+            Global.ExecuteSQL(strSql);
             Microsoft.Office.Interop.Owc11.Range rgdata;
             if (axSpreadsheet != null)
                 rgdata = axSpreadsheet.get_Range(Global.CacuCellfromNum("A", 1, 1, m_iminRow - 1), Global.CacuCellfromNum("A", m_imaxCol, 0, iRowNum));
@@ -177,13 +185,6 @@ namespace VELRETRO
             string strZrzx = "";
             string strXmcode = "";
             double dSum = 0.0;
-            if (colZrzx == 0)
-            {
-                System.Windows.Forms.MessageBox.Show("没有找到责任中心");
-                return bRes;
-            }
-            // The report's earlier rows go only once the sheet can be saved in their place.
-            Global.ExecuteSQL(strSql);
             strSql = "";
             for (int i = 1; i <= rows; i++)
             {
@@ -307,6 +308,12 @@ namespace VELRETRO
                     }
                 }
             }
+            if (colRy == 0 || colZrzx==0)
+            {
+                System.Windows.Forms.MessageBox.Show("没有找到责任中心或者人员");
+                return bRes;
+            }
+            Global.ExecuteSQL(strSql);
             Microsoft.Office.Interop.Owc11.Range rgdata;
             if (axSpreadsheet != null)
                 rgdata = axSpreadsheet.get_Range(Global.CacuCellfromNum("A", 1, 1, m_iminRow-1), Global.CacuCellfromNum("A", m_imaxCol, 0, iRowNum));
@@ -321,12 +328,6 @@ namespace VELRETRO
             string code_rydy="";
             string code_zrzx = "";
             string code_xmzb = "";
-            if (colRy == 0 || colZrzx==0)
-            {
-                System.Windows.Forms.MessageBox.Show("没有找到责任中心或者人员");
-                return bRes;
-            }
-            Global.ExecuteSQL(strSql);
             strSql = "";
             for (int i = 1; i <= rows; i++)
             {

@@ -46,7 +46,8 @@ namespace VELRETRO.Tests
             Assert.True(ClassBBSave.SaveSpreadToTable("20240315", "R1", "收入", "个人", "", Layout("责任中心代码", "人员姓名"), sheet));
             Assert.Equal("4", Global.GetSingValue("select sj from tb01202403_hisdata_r where rygh='007' and zrzx='0101' and xmbm='1002' and rynbbm='Z7'"));
 
-            // a layout without the person column is refused with a message, and the rows saved before stay
+            // a layout without the person column, or with no definitions at all, is refused with a message, and the
+            // rows saved before stay
             Timer timer = new Timer { Interval = 200 };
             timer.Tick += delegate
             {
@@ -61,6 +62,7 @@ namespace VELRETRO.Tests
             try
             {
                 ClassBBSave.SaveSpreadToTable("20240315", "R1", "收入", "个人", "", Layout("责任中心代码"), sheet);
+                ClassBBSave.SaveSpreadToTable("20240315", "R1", "收入", "个人", "", new ArrayList(), sheet);
             }
             finally
             {
